@@ -1,0 +1,33 @@
+using System;
+using TriangleNet.Geometry;
+using TriangleNet.Meshing;
+using TriangleNet.Meshing.Algorithm;
+using TriangleNet.Meshing.Iterators;
+using TriangleNet.Tools;
+using TriangleNet.Topology;
+using TriangleNet.Topology.DCEL;
+
+namespace TriangleNet
+{
+	/// <summary>
+	/// Stores factories, not instances; the one-argument constructor supplies one that creates a
+	/// new TrianglePool on every call.
+	/// </summary>
+	public class Configuration
+	{
+		public Configuration(Func<IPredicates> predicates)
+			: this(predicates, () => new TrianglePool())
+		{
+		}
+
+		public Configuration(Func<IPredicates> predicates, Func<TrianglePool> trianglePool)
+		{
+			Predicates = predicates;
+			this.TrianglePool = trianglePool;
+		}
+
+		public System.Func<IPredicates> Predicates { get; set; }
+
+		public System.Func<TrianglePool> TrianglePool { get; set; }
+	}
+}
