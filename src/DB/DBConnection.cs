@@ -5,6 +5,7 @@ using Mono.Data.Sqlite;
 using System;
 using PS;
 using de.garneno.EB.Universal.PSM;
+using de.garneno.EB.Enums;
 
 namespace DB
 {

@@ -1,11 +1,7 @@
 using System;
 using TriangleNet.Geometry;
 using TriangleNet.Meshing;
-using TriangleNet.Meshing.Algorithm;
-using TriangleNet.Meshing.Iterators;
-using TriangleNet.Tools;
 using TriangleNet.Topology;
-using TriangleNet.Topology.DCEL;
 
 namespace TriangleNet
 {

@@ -26,6 +26,16 @@ namespace de.garneno.EB.ASD
         {
             if (!paused)
             {
+                // Text written to the console from elsewhere is cut to the newest characters.
+                if (console.text.Length > maxTextLength)
+                {
+                    console.text = console.text.Substring(console.text.Length - maxTextLength);
+                }
+                // 0 is the bottom of the scroll view, so the newest entry stays in sight.
+                if (scrollRect != null)
+                {
+                    scrollRect.verticalNormalizedPosition = 0f;
+                }
             }
         }
         void OnEnable()

@@ -13,7 +13,6 @@ using de.garneno.external;
 using de.garneno.EB.Crypt;
 using de.garneno.EB.DB;
 using UnityEngine.EventSystems;
-using UnityEngine.Experimental.Rendering;
 using de.garneno.Network;
 using de.garneno.VuforiaExt;
 

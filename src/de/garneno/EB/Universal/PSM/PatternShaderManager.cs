@@ -132,7 +132,7 @@ namespace de.garneno.EB.Universal.PSM {
             floorReadyLoaded = false;
             // In AR mode the old floor fades out while textures load; otherwise the loading
             // spinner is shown instead and no fade runs.
-            if ( QualityMode.mode == QualityMode.QualitySetting.AR_Enabled ) {
+            if ( QualityMode.mode == QualityMode.Mode.AR_Enabled ) {
                 StartCoroutine( FadeOut( 1f ) );
             } else {
                 floorChangingSign.GetComponent<CanvasGroup>().alpha = 1;
@@ -323,7 +323,7 @@ namespace de.garneno.EB.Universal.PSM {
                 SetShaderTextures();
             }
 
-            if ( QualityMode.mode == QualityMode.QualitySetting.AR_Enabled ) {
+            if ( QualityMode.mode == QualityMode.Mode.AR_Enabled ) {
                 StartCoroutine( FadeIn( 1f ) );
             } else {
                 floorChangingSign.GetComponent<CanvasGroup>().alpha = 0;
@@ -594,31 +594,202 @@ namespace de.garneno.EB.Universal.PSM {
         }
 
         public void CreatePattern_LEITERVERBAND() {
+            Debug.Log( "CreatePattern_LEITERVERBAND()" );
 
+            SetUsedTilesCount( 2 );
+
+            ArrayTextureID[0] = 1;
+            ArrayTextureID[1] = 1;
+            ArrayMask[0] = 1;
+            ArrayMask[1] = 1;
+
+            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
+                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
+                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
+            }
+
+            // A row of planks lying side by side alternates with a single row of planks laid
+            // across, like the rungs and rails of a ladder. One repeat holds both rows, e.g.
+            // height 1.0, width 0.2, joint 0.01 gives 1.01 + 0.21 = 1.22.
+            float ladderRepeat = ArrayTileHeight[0] + ArrayTileWidth[0] + 2f * jointWidth;
+
+            // Slot 0 is the row of planks side by side.
+            ArrayTexXrepeat[0] = ArrayTileWidth[0] + jointWidth;
+            ArrayTexYrepeat[0] = ladderRepeat;
+            ArrayTexXcenter[0] = 0;
+            ArrayTexYcenter[0] = 0;
+            ArrayTexXoffset[0] = 0;
+            ArrayTexYoffset[0] = 0;
+            ArrayTexRotation[0] = 0;
+            ArrayRandomOffset[0] = 0;
+
+            // Slot 1 is the cross row: turned by 90 degrees, the planks lie end to end along x,
+            // one joint above the ends of the planks of slot 0, and start flush with the left edge
+            // of the first plank of slot 0.
+            ArrayTexXrepeat[1] = ArrayTileHeight[1] + jointWidth;
+            ArrayTexYrepeat[1] = ladderRepeat;
+            ArrayTexXcenter[1] = 0.5f * ( ArrayTileHeight[1] - ArrayTileWidth[0] );
+            ArrayTexYcenter[1] = 0.5f * ( ArrayTileHeight[0] + jointWidth ) + 0.5f * ( ArrayTileWidth[1] + jointWidth );
+            ArrayTexXoffset[1] = 0;
+            ArrayTexYoffset[1] = 0;
+            ArrayTexRotation[1] = 90;
+            ArrayRandomOffset[1] = 0;
         }
 
         public void CreatePattern_QUERSTAB_1ER() {
+            Debug.Log( "CreatePattern_QUERSTAB_1ER()" );
 
+            // Two planks side by side with one cross bar at their ends (Altdeutscher Verband).
+            CreatePattern_QUERSTAB( 2, 1 );
         }
 
         public void CreatePattern_QUERSTAB_2ER() {
+            Debug.Log( "CreatePattern_QUERSTAB_2ER()" );
 
+            // Two planks side by side with two cross bars at their ends.
+            CreatePattern_QUERSTAB( 2, 2 );
         }
 
         public void CreatePattern_QUERSTAB_3ER() {
+            Debug.Log( "CreatePattern_QUERSTAB_3ER()" );
 
+            // Three planks side by side with three cross bars at their ends.
+            CreatePattern_QUERSTAB( 3, 3 );
+        }
+
+        /// <summary>
+        /// Groups of planks lying side by side, each group followed along its length by cross
+        /// bars turned by 90 degrees. The cross bars are planks shortened to the width of the
+        /// group. Neighbouring groups are shifted by half a repeat, as in the 1:2 bond.
+        /// </summary>
+        void CreatePattern_QUERSTAB( int planks, int crossBars ) {
+            SetUsedTilesCount( planks + crossBars );
+
+            for ( int i = 0; i < planks + crossBars; i++ ) {
+                ArrayTextureID[i] = 1;
+                ArrayMask[i] = 1;
+            }
+
+            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
+                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
+                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
+            }
+
+            float plankPitch = ArrayTileWidth[0] + jointWidth;
+            // Example: two planks of width 0.07 with joint 0.003 give a cross bar of 0.143.
+            float crossBarLength = planks * ArrayTileWidth[0] + ( planks - 1 ) * jointWidth;
+            // One repeat along y is a plank, its joint and the cross bars with their joints.
+            float groupRepeat = ArrayTileHeight[0] + jointWidth + crossBars * plankPitch;
+
+            for ( int i = 0; i < planks + crossBars; i++ ) {
+                ArrayTexXrepeat[i] = planks * plankPitch;
+                ArrayTexYrepeat[i] = groupRepeat;
+                ArrayTexXoffset[i] = 0;
+                ArrayTexYoffset[i] = 0.5f;
+                ArrayRandomOffset[i] = 0;
+
+                if ( i < planks ) {
+                    ArrayTexXcenter[i] = i * plankPitch;
+                    ArrayTexYcenter[i] = 0;
+                    ArrayTexRotation[i] = 0;
+                } else {
+                    int crossBar = i - planks;
+                    ArrayTileHeight[i] = crossBarLength;
+                    // Centred over the group, stacked one joint above the ends of its planks.
+                    ArrayTexXcenter[i] = 0.5f * ( planks - 1 ) * plankPitch;
+                    ArrayTexYcenter[i] = 0.5f * ( ArrayTileHeight[0] + jointWidth ) + ( crossBar + 0.5f ) * plankPitch;
+                    ArrayTexRotation[i] = 90;
+                }
+            }
         }
 
         public void CreatePattern_CHEST() {
+            Debug.Log( "CreatePattern_CHEST()" );
 
+            CreatePattern_CHEST( 1 );
         }
 
         public void CreatePattern_CHEST_2MAT() {
+            Debug.Log( "CreatePattern_CHEST_2MAT()" );
 
+            // The squares laid across are of the second material.
+            CreatePattern_CHEST( 2 );
+        }
+
+        /// <summary>
+        /// Squares of planks side by side whose direction turns by 90 degrees from square to
+        /// square, like a chessboard. A square is about one plank long; as many planks as fit lie
+        /// in it and are shortened so they close it exactly. Both materials take the size of the
+        /// first one.
+        /// </summary>
+        void CreatePattern_CHEST( int crossTextureId ) {
+            float plankPitch = ArrayTexWidth[0] + jointWidth;
+            // Example: height 0.6, width 0.1, joint 0.004 gives round(5.8) = 6 planks per square.
+            // Two squares of slots must stay below the 30 slots.
+            int planksPerSquare = Mathf.Clamp( Mathf.RoundToInt( ( ArrayTexHeight[0] + jointWidth ) / plankPitch ), 1, ArrayTextureID.Length / 2 - 1 );
+            float squareSize = planksPerSquare * plankPitch;
+
+            SetUsedTilesCount( 2 * planksPerSquare );
+
+            for ( int i = 0; i < 2 * planksPerSquare; i++ ) {
+                ArrayTextureID[i] = i < planksPerSquare ? 1 : crossTextureId;
+                ArrayMask[i] = 1;
+            }
+
+            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
+                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
+                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
+            }
+
+            for ( int i = 0; i < 2 * planksPerSquare; i++ ) {
+                int plank = i % planksPerSquare;
+
+                ArrayTileWidth[i] = ArrayTexWidth[0];
+                ArrayTileHeight[i] = squareSize - jointWidth;
+
+                // One column of two squares, lengthwise below and crosswise above. Each column is
+                // moved by one square against the last, which alternates the directions along x.
+                ArrayTexXrepeat[i] = squareSize;
+                ArrayTexYrepeat[i] = 2f * squareSize;
+                ArrayTexXoffset[i] = 0;
+                ArrayTexYoffset[i] = 0.5f;
+                ArrayRandomOffset[i] = 0;
+
+                if ( i < planksPerSquare ) {
+                    ArrayTexXcenter[i] = plank * plankPitch;
+                    ArrayTexYcenter[i] = 0;
+                    ArrayTexRotation[i] = 0;
+                } else {
+                    ArrayTexXcenter[i] = 0.5f * ( squareSize - plankPitch );
+                    ArrayTexYcenter[i] = 0.5f * squareSize + ( plank + 0.5f ) * plankPitch;
+                    ArrayTexRotation[i] = 90;
+                }
+            }
         }
 
         public void CreatePattern_ROLLEN() {
+            Debug.Log( "CreatePattern_ROLLEN()" );
 
+            SetUsedTilesCount( 1 );
+
+            ArrayTextureID[0] = 1;
+            ArrayMask[0] = 1;
+
+            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
+                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
+                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
+            }
+
+            // Rolls lie side by side in their full length: joints run only between the rolls,
+            // and along a roll the texture repeats without a joint.
+            ArrayTexXrepeat[0] = ArrayTileWidth[0] + jointWidth;
+            ArrayTexYrepeat[0] = ArrayTileHeight[0];
+            ArrayTexXcenter[0] = 0;
+            ArrayTexYcenter[0] = 0;
+            ArrayTexXoffset[0] = 0;
+            ArrayTexYoffset[0] = 0;
+            ArrayTexRotation[0] = 0;
+            ArrayRandomOffset[0] = 0;
         }
 
 
@@ -673,10 +844,95 @@ namespace de.garneno.EB.Universal.PSM {
 
 
         public void CreatePattern_HEXAGON_2ARTIKEL() {
+            Debug.Log( "CreatePattern_HEXAGON_2ARTIKEL()" );
 
+            SetUsedTilesCount( 2 );
+
+            // The hexagon lattice of CreatePattern_HEXAGON, with the second row of each repeat of
+            // the second material, so the rows alternate between the two articles.
+            ArrayTextureID[0] = 1;
+            ArrayTextureID[1] = 2;
+
+            ArrayMask[0] = 2; // Hexagon Front is 2
+            ArrayMask[1] = 2; // Hexagon Front is 2
+
+            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
+                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
+                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
+            }
+
+            // The first material sets the hexagon size, corrected as in CreatePattern_HEXAGON.
+            if ( ArrayTileHeight[0] < ArrayTileWidth[0] / ( 0.5f * (float)Math.Sqrt( 3.0 ) ) ) {
+                ArrayTileWidth[0] = ArrayTileHeight[0] * 0.5f * (float)Math.Sqrt( 3.0 );
+            } else {
+                ArrayTileHeight[0] = ArrayTileWidth[0] / ( 0.5f * (float)Math.Sqrt( 3.0 ) );
+            }
+            ArrayTileHeight[1] = ArrayTileHeight[0];
+            ArrayTileWidth[1] = ArrayTileWidth[0];
+
+            ArrayTexXrepeat[0] = ArrayTileWidth[0] + jointWidth;
+            ArrayTexYrepeat[0] = 1.5f * ArrayTileHeight[0] + 2f * (float)Math.Sin( Math.PI / 3 ) * jointWidth;
+            ArrayTexXcenter[0] = 0f;
+            ArrayTexYcenter[0] = 0f;
+            ArrayTexXoffset[0] = 0f;
+            ArrayTexYoffset[0] = 0f;
+            ArrayTexRotation[0] = 0f;
+            ArrayRandomOffset[0] = 0;
+
+            ArrayTexXrepeat[1] = ArrayTileWidth[0] + jointWidth;
+            ArrayTexYrepeat[1] = 1.5f * ArrayTileHeight[0] + 2f * (float)Math.Sin( Math.PI / 3 ) * jointWidth;
+            ArrayTexXcenter[1] = .5f * ArrayTileWidth[0] + .5f * jointWidth;
+            ArrayTexYcenter[1] = .75f * ArrayTileHeight[0] + (float)Math.Sin( Math.PI / 3 ) * jointWidth;
+            ArrayTexXoffset[1] = 0f;
+            ArrayTexYoffset[1] = 0f;
+            ArrayTexRotation[1] = 0f;
+            ArrayRandomOffset[1] = 0;
         }
 
         public void CreatePattern_HEXAGON_2ARTIKEL_02() {
+            Debug.Log( "CreatePattern_HEXAGON_2ARTIKEL_02()" );
+
+            // The hexagon lattice of CreatePattern_HEXAGON with a repeat three hexagons wide: two
+            // rows of three. Every third hexagon is of the second material, so each of them is
+            // ringed by six hexagons of the first.
+            SetUsedTilesCount( 6 );
+
+            for ( int i = 0; i < 6; i++ ) {
+                ArrayTextureID[i] = 1;
+                ArrayMask[i] = 2; // Hexagon Front is 2
+            }
+            ArrayTextureID[1] = 2;
+            ArrayTextureID[5] = 2;
+
+            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
+                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
+                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
+            }
+
+            // The first material sets the hexagon size, corrected as in CreatePattern_HEXAGON.
+            if ( ArrayTileHeight[0] < ArrayTileWidth[0] / ( 0.5f * (float)Math.Sqrt( 3.0 ) ) ) {
+                ArrayTileWidth[0] = ArrayTileHeight[0] * 0.5f * (float)Math.Sqrt( 3.0 );
+            } else {
+                ArrayTileHeight[0] = ArrayTileWidth[0] / ( 0.5f * (float)Math.Sqrt( 3.0 ) );
+            }
+
+            for ( int i = 0; i < 6; i++ ) {
+                // Slots 0-2 are the lower row, 3-5 the upper row, moved by half a hexagon.
+                int row = i / 3;
+                int column = i % 3;
+
+                ArrayTileHeight[i] = ArrayTileHeight[0];
+                ArrayTileWidth[i] = ArrayTileWidth[0];
+
+                ArrayTexXrepeat[i] = 3f * ( ArrayTileWidth[0] + jointWidth );
+                ArrayTexYrepeat[i] = 1.5f * ArrayTileHeight[0] + 2f * (float)Math.Sin( Math.PI / 3 ) * jointWidth;
+                ArrayTexXcenter[i] = ( column + .5f * row ) * ( ArrayTileWidth[0] + jointWidth );
+                ArrayTexYcenter[i] = row * ( .75f * ArrayTileHeight[0] + (float)Math.Sin( Math.PI / 3 ) * jointWidth );
+                ArrayTexXoffset[i] = 0f;
+                ArrayTexYoffset[i] = 0f;
+                ArrayTexRotation[i] = 0f;
+                ArrayRandomOffset[i] = 0;
+            }
         }
 
 

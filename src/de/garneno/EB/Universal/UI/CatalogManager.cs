@@ -4,7 +4,7 @@ namespace de.garneno.EB.Universal.UI
     using System.Collections.Generic;
     using de.garneno.ABL;
     using de.garneno.EB.DB;
-    using de.garneno.Universal.PSM;
+    using de.garneno.EB.Universal.PSM;
     using de.garneno.EB.Enums;
     using de.garneno.EB.Mobile.TranformManipulation;
     using de.garneno.EB.DataStructures;

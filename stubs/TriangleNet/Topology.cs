@@ -1,0 +1,26 @@
+// Stand-in for Triangle.NET's TriangleNet.Topology.Triangle and TriangleNet.Meshing.IMesh: the result of a triangulation.
+using System.Collections.Generic;
+using TriangleNet.Geometry;
+
+namespace TriangleNet.Topology
+{
+    /// <summary>Three vertices in counter-clockwise order.</summary>
+    public partial class Triangle : ITriangle
+    {
+        internal int id;
+        internal readonly Vertex[] vertices = new Vertex[3];
+
+        public int ID { get { return id; } set { id = value; } }
+        public Vertex GetVertex(int index) { return vertices[index]; }
+        public int GetVertexID(int index) { return vertices[index].id; }
+    }
+}
+
+namespace TriangleNet.Meshing
+{
+    public partial interface IMesh
+    {
+        ICollection<Vertex> Vertices { get; }
+        ICollection<TriangleNet.Topology.Triangle> Triangles { get; }
+    }
+}

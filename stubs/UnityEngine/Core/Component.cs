@@ -1,0 +1,117 @@
+// Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: lifecycle state, GetComponent forwarding,
+// coroutines and Invoke (run by EngineHost each frame).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    public partial class Component : Object
+    {
+        [ThreadStatic] internal static GameObject s_constructingFor;
+        internal GameObject m_gameObject;
+        internal bool m_awake, m_started, m_enabledState;
+
+        public Component() { m_gameObject = s_constructingFor; }
+
+        public GameObject gameObject => m_gameObject;
+        public Transform transform => m_gameObject?.m_transform;
+        internal override string StandInGetName() => m_gameObject != null ? m_gameObject.name : base.StandInGetName();
+        internal override void StandInSetName(string v) { if (m_gameObject != null) m_gameObject.name = v; else base.StandInSetName(v); }
+        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
+        public bool CompareTag(string t) => gameObject.CompareTag(t);
+        // Whether the lifecycle treats this component as enabled (Behaviour.enabled, Collider.enabled, ...).
+        internal virtual bool StandInEnabled => true;
+
+        public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public Component GetComponent(Type type) => gameObject.GetComponent(type);
+        public Component GetComponent(string type) => gameObject.GetComponent(type);
+        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
+        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
+        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public Component GetComponentInChildren(Type t) => gameObject.GetComponentInChildren(t);
+        public Component GetComponentInChildren(Type t, bool includeInactive) => gameObject.GetComponentInChildren(t, includeInactive);
+        public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(results);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
+        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentsInChildren(t, includeInactive);
+        public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
+        public Component GetComponentInParent(Type t) => gameObject.GetComponentInParent(t);
+        public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();
+        public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject.GetComponentsInParent<T>(includeInactive);
+        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
+        public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject.SendMessage(methodName, value, options);
+        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, value, options);
+    }
+
+    public partial class Behaviour : Component
+    {
+        internal bool m_enabled = true;
+        public bool enabled
+        {
+            get => m_enabled;
+            set { if (m_enabled == value) return; m_enabled = value; if (m_gameObject != null) EngineHost.RefreshComponent(this); }
+        }
+        internal override bool StandInEnabled => m_enabled;
+        public bool isActiveAndEnabled => m_enabledState;
+    }
+
+    public partial class MonoBehaviour : Behaviour
+    {
+        public bool useGUILayout { get; set; } = true;
+        public static void print(object message) => Debug.Log(message);
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (routine == null) throw new NullReferenceException("routine is null");
+            return Coroutines.Start(this, routine, null);
+        }
+        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
+        public Coroutine StartCoroutine(string methodName, object value)
+        {
+            var mi = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
+            if (mi == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
+            var r = mi.Invoke(this, value == null ? null : new[] { value }) as IEnumerator;
+            return r == null ? null : Coroutines.Start(this, r, methodName);
+        }
+        public void StopCoroutine(IEnumerator routine) { if (routine != null) Coroutines.Stop(this, c => c.m_root == routine); }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
+        public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.m_methodName == methodName);
+        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
+
+        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
+        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
+        public void CancelInvoke() => Invokes.Cancel(this, null);
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
+        public bool IsInvoking() => Invokes.IsInvoking(this, null);
+        public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
+    }
+
+    internal static class Invokes
+    {
+        internal class Entry { public MonoBehaviour owner; public string method; public float due, repeat; public bool dead; }
+        internal static readonly List<Entry> s_list = new List<Entry>();
+        internal static void Add(MonoBehaviour mb, string m, float t, float rep) => s_list.Add(new Entry { owner = mb, method = m, due = Time.time + Math.Max(0, t), repeat = rep });
+        internal static void Cancel(MonoBehaviour mb, string m) { foreach (var e in s_list) if (e.owner == (object)mb && (m == null || e.method == m)) e.dead = true; s_list.RemoveAll(e => e.dead); }
+        internal static bool IsInvoking(MonoBehaviour mb, string m) { foreach (var e in s_list) if (!e.dead && e.owner == (object)mb && (m == null || e.method == m)) return true; return false; }
+        internal static void Run()
+        {
+            foreach (var e in s_list.ToArray())
+            {
+                if (e.dead) continue;
+                if (Object.IsNull(e.owner)) { e.dead = true; continue; }
+                if (Time.time < e.due || !e.owner.gameObject.activeInHierarchy) continue;
+                if (e.repeat > 0) e.due += e.repeat; else e.dead = true;
+                EngineHost.SendMessageTo(e.owner, e.method, null, false);
+            }
+            s_list.RemoveAll(e => e.dead);
+        }
+    }
+}
