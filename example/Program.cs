@@ -1,17 +1,23 @@
 using System;
 using System.IO;
-using UnityEngine;
 
 namespace Example
 {
+    /// <summary>The start: plays Unity's part for the mobile app, then the VR app ("mobile" or "vr" runs one).</summary>
     public static class Program
     {
         public static int Main(string[] args)
         {
-            LocalServer.Start();
+            string which = args.Length > 0 ? args[0] : "all";
             string device = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
-            MobileApp.Run(device);
-            LocalServer.Server.Stop();
+            if (which != "vr")
+            {
+                LocalServer.Start();
+                MobileApp.Run(device);
+                LocalServer.Server.Stop();
+            }
+            if (which != "mobile")
+                VrApp.Run(device + "-vr");
             return 0;
         }
     }

@@ -80,6 +80,9 @@ namespace UnityEngine
                 if (http != null)
                 {
                     http.AllowAutoRedirect = true;
+                    // .NET's default of 2 connections per host would queue Downloader's parallel downloads; Unity has no such limit.
+                    http.ServicePoint.ConnectionLimit = 64;
+                    http.ServicePoint.Expect100Continue = false;
                     if (timeoutSeconds > 0) http.ReadWriteTimeout = timeoutSeconds * 1000;
                     foreach (var h in headers) SetHeader(http, h.Key, h.Value);
                 }

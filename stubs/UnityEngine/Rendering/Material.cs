@@ -5,7 +5,14 @@ namespace UnityEngine
 {
     public partial class Shader : Object
     {
-        public static Shader Find(string name) { return new Shader { name = name }; }
+        static readonly Dictionary<string, Shader> shaders = new Dictionary<string, Shader>();
+        // One Shader object per name, as Unity returns the same shader asset each time.
+        public static Shader Find(string name)
+        {
+            Shader s;
+            if (!shaders.TryGetValue(name, out s) || s == null) shaders[name] = s = new Shader { name = name };
+            return s;
+        }
         public bool isSupported { get { return true; } }
     }
 

@@ -297,7 +297,8 @@ namespace UnityEngine
 
         public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
 
-        public static RenderTexture active { get; set; }
+        static RenderTexture s_active;
+        public static RenderTexture active { get { return s_active; } set { RenderingReset.Hook(); s_active = value; } }
         public override int width { get { return w; } set { w = value; pixels = null; } }
         public override int height { get { return h; } set { h = value; pixels = null; } }
         public int depth { get; set; }
@@ -312,6 +313,7 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0); }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
         {
+            RenderingReset.Hook();
             var rt = new RenderTexture(width, height, depthBuffer); temporaries.Add(rt); return rt;
         }
         public static void ReleaseTemporary(RenderTexture temp) { temporaries.Remove(temp); temp.Release(); }
@@ -325,13 +327,30 @@ namespace UnityEngine
 
         // Stand-in only: the host sets the screen's content (Screen.width x Screen.height, row 0 at the bottom);
         // null or a wrong size gives a blank black screen.
-        public static void SetScreenPixels(Color32[] colors) { screenPixels = colors == null ? null : (Color32[])colors.Clone(); }
+        public static void SetScreenPixels(Color32[] colors) { RenderingReset.Hook(); screenPixels = colors == null ? null : (Color32[])colors.Clone(); }
+
+        internal static void ResetState() { s_active = null; screenPixels = null; temporaries.Clear(); }
 
         internal static Color32[] ScreenPixels(out int sw, out int sh)
         {
             sw = Screen.width; sh = Screen.height;
             if (screenPixels == null || screenPixels.Length != sw * sh) return Blank(sw * sh);
             return screenPixels;
+        }
+    }
+}
+
+namespace UnityEngine
+{
+    // Clears the rendering stand-ins' static state when the host resets the engine (hooked on first use).
+    internal static class RenderingReset
+    {
+        static bool hooked;
+        internal static void Hook()
+        {
+            if (hooked) return;
+            hooked = true;
+            EngineHost.OnReset += () => { RenderTexture.ResetState(); WebCamTexture.ResetState(); };
         }
     }
 }

@@ -19,16 +19,19 @@ namespace UnityEngine
         int seenVersion = -1;
 
         // Stand-in only: the cameras the device has (WebCamTexture.devices); none by default.
-        public static void SetDevices(params WebCamDevice[] devices) { hostDevices = devices == null ? new WebCamDevice[0] : (WebCamDevice[])devices.Clone(); }
+        public static void SetDevices(params WebCamDevice[] devices) { RenderingReset.Hook(); hostDevices = devices == null ? new WebCamDevice[0] : (WebCamDevice[])devices.Clone(); }
         // Stand-in only: the latest camera frame (row 0 at the bottom), seen by every playing WebCamTexture.
         public static void SetFrame(Color32[] pixels, int width, int height)
         {
+            RenderingReset.Hook();
             if (pixels != null && pixels.Length != width * height) throw new ArgumentException("expected " + (width * height) + " pixels");
             hostFrame = pixels == null ? null : (Color32[])pixels.Clone(); hostFrameWidth = width; hostFrameHeight = height; hostFrameVersion++;
         }
         // Stand-in only: what the camera reports about its image.
-        public static int hostVideoRotationAngle;
-        public static bool hostVideoVerticallyMirrored;
+        public static void SetVideoOrientation(int rotationAngle, bool verticallyMirrored) { RenderingReset.Hook(); hostVideoRotationAngle = rotationAngle; hostVideoVerticallyMirrored = verticallyMirrored; }
+        static int hostVideoRotationAngle;
+        static bool hostVideoVerticallyMirrored;
+        internal static void ResetState() { hostDevices = new WebCamDevice[0]; hostFrame = null; hostFrameWidth = hostFrameHeight = 0; hostVideoRotationAngle = 0; hostVideoVerticallyMirrored = false; }
 
         public WebCamTexture() : this("", 0, 0, 0) { }
         public WebCamTexture(string deviceName) : this(deviceName, 0, 0, 0) { }

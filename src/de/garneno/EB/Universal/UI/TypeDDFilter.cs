@@ -20,7 +20,12 @@ namespace de.garneno.EB.Universal.UI
         protected IEnumerator InitialiseFilter()
         {
             Debug.Log("Init TypeFilter");
-            int callId = tableCall.GetAllTypes();
+            int callId;
+            // -1 means no call could be started yet, so the request is retried once per frame.
+            while ((callId = tableCall.GetAllTypes()) == -1)
+            {
+                yield return null;
+            }
             // Polls once per frame until the call finishes, then fills the options from the first
             // column.
             while (!tableCall.DbCallCompleted(callId))
