@@ -87,13 +87,13 @@ namespace Example
             Console.WriteLine("reset: " + Ids(tab));
         }
 
-        static void Click(SelectionButton b)
+        public static void Click(SelectionButton b)
         {
             b.GetComponent<Button>().onClick.Invoke();
             Settle();
         }
 
-        static void Choose(string dropdown, int option)
+        public static void Choose(string dropdown, int option)
         {
             Find<Dropdown>(dropdown).value = option;
             Settle();
@@ -133,16 +133,32 @@ namespace Example
             var ground = Ground(m);
             m.shaderUpToDate = false;
             Console.WriteLine("floor laid: " + WaitFloor(m) + " " + Describe(ground));
-            foreach (int pattern in Visible(m.patternTab))
+            var laid = new System.Collections.Generic.HashSet<int>();
+            foreach (int product in Visible(m.materialTabs[0]))
             {
-                Tap(m.patternTab, pattern);
-                bool laid = WaitFloor(m);
-                Console.WriteLine("pattern " + ground.curSelection?.patternName + ": laid " + laid + ", " + Describe(ground));
+                Tap(m.materialTabs[0], product);
+                EngineHost.FramesUntil(() => m.materialTabs[0].SelectedId == product, 2000);
+                Settle();
+                foreach (int pattern in Visible(m.patternTab).Where(laid.Add))
+                {
+                    Tap(m.patternTab, pattern);
+                    bool ok = WaitFloor(m);
+                    Console.WriteLine("product " + product + ", pattern " + ground.curSelection.pattern + ": laid " + ok + ", " + Describe(ground));
+                }
             }
+            Tap(m.materialTabs[0], 100003);
+            EngineHost.FramesUntil(() => m.materialTabs[0].SelectedId == 100003, 2000);
+            Console.WriteLine("product 100003 again: laid " + WaitFloor(m) + ", " + Describe(ground));
             var compass = Find<AngleInput>("LayingDirectionJoystick");
             compass.HardSetNeedle(90f);
             m.shaderUpToDate = false;
             Console.WriteLine("laying direction 90: laid " + WaitFloor(m) + ", " + Describe(ground));
+            var slider = Object.FindObjectOfType<JointSlider>();
+            slider.slider.value += 1;
+            Console.WriteLine("joint width " + slider.JointWidth + ": laid " + WaitFloor(m) + ", " + Describe(ground));
+            int colour = Visible(m.jointTab).Last();
+            Tap(m.jointTab, colour);
+            Console.WriteLine("joint colour " + colour + ": laid " + WaitFloor(m) + ", " + Describe(ground));
             Console.WriteLine("info box: " + m.infoBox.infoText.text.Replace("\n", " | "));
         }
 
@@ -151,7 +167,7 @@ namespace Example
             var mat = g.m_Material;
             var ids = mat.GetFloatArray("_ArrayTextureID");
             return "textures " + (ids == null ? "none" : string.Join(" ", ids.Take(6))) + ", rotation " + g.globalShaderRotation +
-                   ", joint " + g.jointWidth + " " + g.jointColor + ", tile texture " + (mat.GetTexture("_TileTexture01") != null);
+                   ", joint " + g.jointWidth + " " + g.jointColor + ", tile texture " + ((mat.GetTexture("_TexArray01") != null) + " " + (mat.GetTexture("_TexArray02") != null));
         }
     }
 }

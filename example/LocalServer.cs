@@ -21,7 +21,8 @@ namespace Example
             Port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             string data = Path.Combine(Path.GetTempPath(), "server-" + Port);
-            Server = new StandInServer(Port, data, StandInServer.FindCatalogSql());
+            string sql = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.sql");
+            Server = new StandInServer(Port, data, File.Exists(sql) ? sql : StandInServer.FindCatalogSql());
             Server.Start();
             // The built-in worker hosts are reached through the stand-in as a proxy.
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);

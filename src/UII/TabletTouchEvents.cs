@@ -43,7 +43,7 @@ namespace UII
         void LateUpdate()
         {
             // Intensity set during this frame's Update is sent once here, then reset.
-            if (hapticIntensity >= 0)
+            if (hapticIntensity > 0)
             {
                 VRTK_ControllerHaptics.TriggerHapticPulse(VRTK_ControllerReference.GetControllerReference(events.gameObject), hapticIntensity);
                 hapticIntensity = 0;
@@ -82,9 +82,9 @@ namespace UII
         }
         private void CheckColliderLoose()
         {
-            // Catches the finger leaving all colliders without passing through hover alone. It
-            // fires once, because the event then stays NOEVENT.
-            if (eventInLastFrame != Event.NOEVENT && currentColliders.Count == 0)
+            // Catches the finger leaving all colliders from a click or press without passing
+            // through hover alone. It fires once, because the event then stays NOEVENT.
+            if ((eventInLastFrame == Event.CLICK || eventInLastFrame == Event.PRESS) && currentColliders.Count == 0)
                 OnTabletRelease();
         }
         /// <summary>

@@ -179,10 +179,11 @@ namespace de.garneno.arFoundationExt
 
         /// <summary>
         /// Applies the same redirect on removal, so a merged id keeps resolving to the surviving
-        /// plane.
+        /// plane; ids redirected to the removed plane go with it.
         /// </summary>
         private void PlaneManager_PlaneRemoved(ARPlaneRemovedEventArgs obj)
         {
+            foreach (TrackableId id in new List<TrackableId>(idToPlanes.Keys)) if (idToPlanes[id] == obj.plane) idToPlanes.Remove(id);
             if (idToPlanes.ContainsKey(obj.plane.boundedPlane.SubsumedById))
             {
                 idToPlanes[obj.plane.boundedPlane.Id] = idToPlanes[obj.plane.boundedPlane.SubsumedById];

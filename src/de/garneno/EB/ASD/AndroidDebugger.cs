@@ -63,8 +63,9 @@ namespace de.garneno.EB.ASD
                 string logString = Time.realtimeSinceStartup + "\n" + log+"\n--\n";
                 if(console.text.Length + logString.Length > maxTextLength)
                 {
-                    // Drops as many of the oldest characters as the new entry adds.
-                    console.text = console.text.Substring(logString.Length, console.text.Length - logString.Length);
+                    // Drops as many of the oldest characters as the new entry adds (at most all of
+                    // them; Update trims a longer entry).
+                    console.text = console.text.Substring(Mathf.Min(logString.Length, console.text.Length));
                 }
                 console.text += logString;
             }

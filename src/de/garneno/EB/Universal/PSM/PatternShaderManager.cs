@@ -206,7 +206,7 @@ namespace de.garneno.EB.Universal.PSM {
                         ArrayTexCount[i] = shaderData.tileData[i].tileCount;
                     }
                 } else if (i == 1) {
-                    if ( lastSelection != null &&
+                    if ( lastSelection == null || lastSelection.tileData.Count <= i ||
                          lastSelection.tileData[i].id != curSelection.tileData[i].id ) {
                         shaderData.tileData[i].LoadAlbedos( textureLoader );
                         shaderData.tileData[i].LoadNormals( textureLoader );
@@ -300,10 +300,10 @@ namespace de.garneno.EB.Universal.PSM {
                     CreatePattern_ROLLEN();
                     break;
                 case PatternName.VERBAND_HEXAGON:
-                    CreatePattern_HEXAGON_2ARTIKEL_02();
+                    CreatePattern_HEXAGON();
                     break;
                 case PatternName.VERBAND_HEXAGON_2ARTIKEL:
-                    CreatePattern_HEXAGON();
+                    CreatePattern_HEXAGON_2ARTIKEL();
                     break;
                 case PatternName.VERBAND_HEXAGON_2ARTIKEL_02:
                     CreatePattern_HEXAGON_2ARTIKEL_02();
