@@ -193,9 +193,10 @@ namespace Example
             tile.AddComponent<RectTransform>();
             var prev = tile.AddComponent<GalleryPrevManager>();
             var worker = tile.AddComponent<ScreenshotWorker>();
+            worker.OnChangedStatus = new UnityEngine.Events.UnityEvent();
             var image = Add<Image>("Image", Ui("SquareMask", tile.transform).transform);
             image.gameObject.AddComponent<AspectRatioFitter>();
-            Add<LongPressEventTrigger>("Button", image.transform);
+            Add<LongPressEventTrigger>("Button", image.transform).longPressProgressSlider = Ui("LongPressProgress", tile.transform).AddComponent<Slider>();
             var delete = Button("Delete", tile.transform);
             delete.gameObject.AddComponent<CanvasGroup>();
             delete.gameObject.AddComponent<DisableCGOnClick>();
@@ -290,6 +291,7 @@ namespace Example
             Step("Disclaimer: accept");
             GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
             Catalog.Run();
+            Photos.Run();
         }
 
         public static void Step(string what) => Console.WriteLine("\n=== " + what + " ===");

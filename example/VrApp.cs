@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Reflection;
+using System.Linq;
 using de.garneno.EB.Standalone.UII.FloorSelection;
 using UII;
 using UnityEngine;
@@ -74,9 +74,9 @@ public class VrScene
         Trigger<SphereCollider>(s.Tip.gameObject, 2);
         s.Touch = s.Tip.gameObject.AddComponent<TabletTouchEvents>();
         var laser = O("PointerLaser", s.RightHand);
-        var ray = laser.AddComponent<TabletRaycast>(); ray.finger = finger;
-        var renderer = laser.AddComponent<Tablet_StrightPointRenderer>(); renderer.customRaycast = ray;
-        (s.Pointer = laser.AddComponent<VRTK_Pointer>()).pointerRenderer = renderer;
+        var r = laser.AddComponent<Tablet_StrightPointRenderer>();
+        var ray = laser.AddComponent<TabletRaycast>(); ray.finger = finger; r.customRaycast = ray;
+        (s.Pointer = laser.AddComponent<VRTK_Pointer>()).pointerRenderer = r;
 
         // The tablet: hover z 0.41-0.49, click 0.49-0.51, backward 0.51-0.57 (world), on layer TouchCollider.
         s.Tablet = O("Tablet", s.LeftHand, new Vector3(0.2f, 0, 0.1f)).transform;
@@ -85,10 +85,9 @@ public class VrScene
         var canvas = O("TabletCanvas", s.Tablet, default, true);
         s.Canvas = canvas.AddComponent<Canvas>();
         canvas.AddComponent<VRTK_UICanvas>(); canvas.AddComponent<CanvasScaler>();
-        var swatch = O("ColorButton", canvas.transform, default, true);
-        swatch.AddComponent<Image>();
-        s.Swatch = swatch.AddComponent<ChangeColor>(); s.Swatch.events = s.Touch;
-        var button = swatch.AddComponent<Button>();
+        var button = O("ColorButton", canvas.transform, default, true).AddComponent<Button>();
+        button.gameObject.AddComponent<Image>();
+        (s.Swatch = button.gameObject.AddComponent<ChangeColor>()).events = s.Touch;
         button.onClick.AddListener(s.Swatch.ChangeColorRand_shortClick);
         button.onClick.AddListener(s.Swatch.ChangeColorRand_longClick);
         // VRTK's UI pointer: a trigger click with the cursor on the tablet clicks the button under it.
@@ -117,7 +116,7 @@ public class VrScene
 
         var scale = O("XRSettings", null).AddComponent<VRStandardAssets.Examples.ExampleRenderScale>();
         scale.gameObject.AddComponent<NAMESPACE.DeactivateVR>();
-        scale.GetType().GetField("m_RenderScale", (BindingFlags)36).SetValue(scale, 1.4f); // [SerializeField] private
+        scale.GetType().GetField("m_RenderScale", (System.Reflection.BindingFlags)36).SetValue(scale, 1.4f); // [SerializeField] private
 
         // Rooms at x -4, 0, 4, z 1-5; each room volume a FloorCollider trigger; room 1 has two (z 1-3, 3-5).
         for (int i = 0; i < 3; i++)
@@ -177,9 +176,9 @@ public static class VrApp
         var s = Scene; var p = s.Player;
         Debug.Log($"XR showDeviceView {XRSettings.showDeviceView}, render scale {XRSettings.eyeTextureResolutionScale}; operator display {s.Operator.operatorScreenId} active {Display.displays[1].active}");
         s.Touchpad(true, true);
-        var pressed = $"down {p.ButtonDown(s.LeftHand)} pressed {p.ButtonPressed(s.LeftHand)}";
+        var pressed = (p.ButtonDown(s.LeftHand), p.ButtonPressed(s.LeftHand));
         s.Touchpad(true, false);
-        Debug.Log($"Left touchpad pressed: {pressed}; released: down {p.ButtonDown(s.LeftHand)} released {p.ButtonReleased(s.LeftHand)}");
+        Debug.Log($"Left touchpad (down, pressed) {pressed}; released: down {p.ButtonDown(s.LeftHand)} released {p.ButtonReleased(s.LeftHand)}");
         var a = s.Rig.gameObject.AddComponent<Valve.VR.InteractionSystem.Interactable>();
         p.HoverLock(a, s.RightHand); p.HoverUnlock(null, s.RightHand);
         var locked = p.HoverLocked(s.RightHand);
@@ -200,21 +199,20 @@ public static class VrApp
         Debug.Log($"Short click: colour {img.color}");
         foreach (var hold in new[] { s.Swatch.longClickTime + 0.1f, 0.5f })
         {
-            var before = img.color;
+            var (before, t) = (img.color, s.Touch);
             s.TipTo(0.45f); s.TipTo(0.5f);
-            EngineHost.FramesUntil(() => s.Touch.clickedSince > hold / 2, 500);
-            Debug.Log($"Pressing {s.Touch.clickedSince:0.00} s: colour {img.color}");
-            EngineHost.FramesUntil(() => s.Touch.clickedSince > hold, 500);
+            EngineHost.FramesUntil(() => t.clickedSince > hold / 2, 500);
+            var mid = img.color;
+            EngineHost.FramesUntil(() => t.clickedSince > hold, 500);
             s.TipTo(0.45f); s.TipTo(0.3f, 30);
-            Debug.Log($"Released after {hold:0.0} s: colour {before} -> {img.color}, full pulses {pulses.FindAll(q => q.strength == 1).Count}");
+            Debug.Log($"Pressed {hold:0.0} s: colour {before}, at half {mid}, after {img.color}; full pulses {pulses.FindAll(q => q.strength == 1).Count}");
         }
 
         var model = VrScene.O("Model", s.RightCtl).AddComponent<MeshRenderer>();
         EngineHost.Frame();
-        var adds = new List<bool>();
-        for (int i = 0; i < 3; i++) adds.Add(s.Page.AddItem(i, new GameObject("Tile", typeof(RectTransform))));
+        var adds = string.Join(" ", new[] { 0, 1, 2 }.Select(i => s.Page.AddItem(i, new GameObject("Tile", typeof(RectTransform)))));
         s.Page.ClearPage();
-        Debug.Log($"Controller model renderer enabled: {model.enabled}; material page adds {string.Join(" ", adds)}, after ClearPage {s.Page.materials.Count}");
+        Debug.Log($"Controller model renderer enabled: {model.enabled}; material page adds {adds}, after ClearPage {s.Page.materials.Count}");
         foreach (var b in new[] { s.TakeScreen, s.TakeVr })
         {
             b.onClick.Invoke();

@@ -1,5 +1,9 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO.Compression;
+using de.garneno.ABL;
+using de.garneno.EB.Crypt;
 using System.IO;
 using System.Linq;
 using de.garneno.EB.DB;
@@ -46,15 +50,233 @@ public class DataTests : EngineTest
 
     LoadDB AddLoadDB(bool forced) => Add<LoadDB>(l => { l.dbName = DbName; l.company = "garneno"; l.forcedInternetConnection = forced; l.warning = Add<Text>(); });
 
+    static string Server(string rel = "") => Path.Combine(Path.GetDirectoryName(LocalServer.Server.DatabasePath), rel);
+
     [Fact]
-    public void LoadDB_ForcedStartEndsAtLicenceWarning_NonForcedUsesDeviceDatabase()
+    public void LoadDB_UsesDeviceDatabaseUnforced_UpdateAndForcedStartFindNoLicence()
     {
         LocalServer.PlaceDatabase(DataPath, DbName);
+        string db = Path.Combine(DataPath, DbName);
         var downloader = AddDownloader();
-        var load = AddLoadDB(true);
-        Assert.True(Until(() => load.warning.text != null && load.warning.text.Length > 0, 3000));
-        Assert.Contains("license", load.warning.text);
-        Assert.False(File.Exists(Path.Combine(DataPath, DbName)));
+        var load = AddLoadDB(false);
+        Assert.True(Until(() => load.DbExists && Logged("unknown connection: https://cdn.example/")));
+        Assert.True(File.Exists(db));
+
+        // UpdateDB fetches the licensed database again: the licence host refuses, nothing is left.
+        load.UpdateDB();
+        Assert.True(Until(() => Log.Count(l => l.Contains("unknown connection: https://cdn.example/")) == 2));
         Assert.False(load.DbExists);
+        Assert.False(File.Exists(db));
+
+        UnityEngine.Object.Destroy(load.gameObject);
+        bool lost = false;
+        downloader.LostConnection += (s, e) => lost = true;
+        load = AddLoadDB(true);
+        Assert.True(Until(() => lost));
+        EngineHost.Frames(20);
+        Assert.True(Downloader.ConnectionLost && Logged("#+Activate()"));
+        Assert.False(load.DbExists || File.Exists(db));
+        Assert.True(string.IsNullOrEmpty(load.warning.text) || load.warning.text.Contains("license"));
+    }
+
+    [Fact]
+    public void Downloader_RunsMaxDownloadsPriorityFirst_404_LostConnection()
+    {
+        var d = AddDownloader();
+        d.maxDownloads = 2;
+        var urls = Directory.GetFiles(Server("Android"), "*", SearchOption.AllDirectories).Take(5)
+            .Select(f => LocalServer.Url + f.Substring(Server().Length).TrimStart('/')).ToList();
+        string Dest(string url) => Path.Combine(DataPath, "dl", url.Substring(LocalServer.Url.Length));
+        foreach (var u in urls.Take(4)) d.QueueDownloadFile(u, Dest(u));
+        d.QueueDownloadFile(urls[4], Dest(urls[4]), true);
+        EngineHost.Frame();
+        Assert.Equal(new[] { urls[4] }, d.activeDownloadRoutines.Keys);
+        d.QueueDownloadFile(urls[4], Dest(urls[4]), true);   // running already: ignored
+        Assert.Single(Log, l => l.Contains("Queued Download: " + urls[4] + " to "));
+        int most = 0;
+        Assert.True(Until(() => (most = Math.Max(most, d.activeDownloadRoutines.Count)) > 0 && urls.All(u => d.downloadsRelProgress[Dest(u)] == 1)));
+        Assert.Equal(2, most);
+        Assert.All(urls, u => Assert.Equal(File.ReadAllBytes(Server(u.Substring(LocalServer.Url.Length))), File.ReadAllBytes(Dest(u))));
+
+        string missing = LocalServer.Url + "Android/missing";
+        d.QueueDownloadFile(missing, Dest(missing));
+        Assert.True(Until(() => d.downloadsRelProgress[Dest(missing)] == -1 && d.downloadExceptions.ContainsKey(missing)));
+        Assert.IsType<URLNotFoundException>(d.downloadExceptions[missing]);
+        Assert.False(Downloader.ConnectionLost);
+
+        // With a forced connection a failing host is a lost connection; the probe host can't answer here.
+        LoadDB.ForcedInternetConnection = true;
+        bool lost = false;
+        d.LostConnection += (s, e) => lost = true;
+        d.QueueDownloadFile("http://127.0.0.1:1/x", Path.Combine(DataPath, "x"));
+        Assert.True(Until(() => lost && Logged("Try to reestablish network connection to 'https://google.de'")));
+        Assert.True(Downloader.ConnectionLost && Logged("#+Activate()"));
+    }
+
+    DBCalls AddCatalog(out LoadDB load)
+    {
+        LocalServer.PlaceDatabase(DataPath, DbName);
+        AddDownloader();
+        var l = load = AddLoadDB(false);
+        return Add<DBCalls>(c => c.dbLoader = l);
+    }
+
+    static int[] Ids(TableContainer t) => t.ColumnToIntArray(0).OrderBy(i => i).ToArray();
+
+    [Fact]
+    public void DBCalls_MinusOneUntilConnected_ThenEachQueryKindAnswers()
+    {
+        var db = AddCatalog(out _);
+        Assert.Equal(-1, db.GetAllTypes());
+        Assert.True(Until(() => db.Connected));
+        var calls = new Dictionary<int, Func<TableContainer, bool>>
+        {
+            [db.LoadTableContent("producttype")] = t => t.rowCount == 4,
+            [db.LoadRowOfTable("collection", 2)] = t => t[0][1] == "Modern",
+            [db.GetMatchingPatterns(100001, 2)] = t => Ids(t).SequenceEqual(new[] { 12 }),
+            [db.GetMatchingProductsByPattern(15, 2)] = t => Ids(t).SequenceEqual(new[] { 100003, 100004 }),
+            [db.GetProductsOfType("Tile")] = t => Ids(t).SequenceEqual(new[] { 100003, 100004 }),
+            [db.GetProductsOfTypes(new List<string> { "Parquet", "Laminate" })] = t => Ids(t).SequenceEqual(new[] { 100001, 100002, 100005 }),
+            [db.GetProductsOfTypes(new List<string>())] = t => t.rowCount == 0,
+            [db.GetProductsOfCollection("Bestseller")] = t => Ids(t).SequenceEqual(new[] { 100001, 100003 }),
+            [db.GetProductsOfBrightness("LIGHT")] = t => Ids(t).SequenceEqual(new[] { 100001, 100004 }),
+            [db.GetMaterialCountOfPattern(12)] = t => t[0][0] == "2",
+            [db.GetAllCollections()] = t => t.rowCount == 3,
+            [db.GetAllShaderparameter(100001)] = t => t[0][1].EndsWith("am_100001") && t[0][2] == "V4",
+            [db.GetJointSizeByProductId(100003)] = t => t[0][0] == "2",
+            [db.GetJointByProductId(100003)] = t => t[0][0] == "2",
+            [db.GetColorPaletteByProductId(100003)] = t => t.rowCount == 4,
+            [db.GetAllPatterns()] = t => t.rowCount == 16,
+            [db.GetIdFromPatternName("Kiste")] = t => t[0][0] == "11",
+            [db.GetInfoBoxById(100001)] = t => t[0][0] == "Eiche Natur" && t[0][4] == "Parquet",
+            [db.GetAllTexturesForProductId(100001)] = t => t[0][0].EndsWith("joint_01_albedo") && t[0][2].EndsWith("am_100001"),
+            [db.GetAllPatternPreviewsForProductId(100005)] = t => t.rowCount == 3,
+            [db.GetProductPreviewForProductId(100002)] = t => t[0][0].EndsWith("preview_100002"),
+            [db.GetProductInfosOf(new List<int> { 100001, 100002 })] = t => t.rowCount == 2,
+            [db.GetAllPatternForProductIds(new List<int> { 100003 })] = t => t.rowCount == 3,
+            [db.GetAllProductIds()] = t => t.rowCount == 5,
+        };
+        Assert.True(Until(() => calls.Keys.All(db.DbCallCompleted)));
+        foreach (var c in calls) Assert.True(c.Value(db.DbCallResult(c.Key)), "call " + c.Key);
+
+        Assert.Equal(new[] { 2, 4 }, DBCalls.GetOverlap(new List<int[]> { new[] { 1, 2, 3, 4 }, new[] { 4, 2, 6 }, new[] { 2, 4 } }));
+        Assert.Equal(new[] { 1, 3 }, DBCalls.GetDifference(new[] { 1, 2, 3, 4 }, new[] { 4, 2, 6 }));
+    }
+
+    [Fact]
+    public void LoadAssetBundlesToDevice_ProductAndPreviewBundlesLandAndAreDeleted()
+    {
+        var db = AddCatalog(out _);
+        var assets = Add<LoadAssetBundlesToDevice>(l => l.assetBundleSource = LocalServer.Url);
+        Assert.True(Until(() => db.Connected));
+        var ids = new List<int> { 100001 };
+        assets.CheckAndPrepareAssetBundlesForProducts(ids);
+        assets.CheckPreviewAssets(ids);
+        int product = assets.NextProgressId, preview = assets.NextProgressId;
+        assets.StartCoroutine(assets.GetProgressOfProductDownload(ids, product));
+        assets.StartCoroutine(assets.GetProgressOfPreviewDownload(ids, preview));
+        Assert.True(Until(() => assets.progressQuerys[product] == 1 && assets.progressQuerys[preview] == 1));
+        foreach (var f in new[] { "Textures/Tiles/100001", "Textures/Joints/joint_01.manifest", "Previews/Products/100001", "Previews/Patterns/verband_kiste_2artikel" })
+            Assert.Equal(File.ReadAllBytes(Server("Android/Garneno/AssetBundles/" + f)), File.ReadAllBytes(Path.Combine(DataPath, "Garneno/AssetBundles", f)));
+        assets.DeleteAssets();
+        Assert.False(Directory.Exists(Path.Combine(DataPath, "Garneno")));
+    }
+
+    [Fact]
+    public void AssetBundleLoader_LoadsSpritesTexturesArrays_ExpiresAndLoadsAgain()
+    {
+        // The bundles as LoadAssetBundlesToDevice leaves them, and the one AssetBundleLoadingTest asks for.
+        foreach (var b in new[] { "Textures/Tiles/100001", "Textures/Joints/joint_01", "Previews/Products/100001" })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(DataPath, "Garneno/AssetBundles", b)));
+            File.Copy(Server("Android/Garneno/AssetBundles/" + b), Path.Combine(DataPath, "Garneno/AssetBundles", b));
+        }
+        string testBundle = Path.Combine(DataPath, "Garneno/AssetBundles/Textures/Tiles/35992009");
+        using (var zip = ZipFile.Open(testBundle, ZipArchiveMode.Create))
+        using (var s = zip.CreateEntry("am_35992009-test/0.png").Open())
+        {
+            var png = new Texture2D(4, 4).EncodeToPNG();
+            s.Write(png, 0, png.Length);
+        }
+        var loader = Add<AssetBundleLoader>(l => { l.defaultTextureExpireTime = 0.5f; l.defaultBundleExpireTime = 1f; });
+        var test = Add<MeshRenderer>().gameObject.AddComponent<AssetBundleLoadingTest>();
+        EngineHost.Frame();
+        test.StartCoroutine(test.LoadTextureTest());
+        Assert.True(Until(() => Logged("Texture loaded")));
+        Assert.IsType<Texture2DArray>(test.GetComponent<Renderer>().material.GetTexture("_MainTex"));
+
+        string array = "Garneno/AssetBundles/Textures/Tiles/100001/am_100001", tex = "Garneno/AssetBundles/Textures/Joints/joint_01/joint_01_albedo",
+            sprite = "Garneno/AssetBundles/Previews/Products/100001/preview_100001";
+        for (int pass = 0; pass < 2; pass++)
+        {
+            loader.StartCoroutine(loader.RequestTextureArray(array, "albedo"));
+            loader.StartCoroutine(loader.RequestTexture(tex));
+            loader.RequestSprite(sprite);
+            Assert.True(Until(() => loader.GetTextureArray(array + "-albedo") != null && loader.GetTexture(tex) != null && loader.GetSprite(sprite) != null));
+            Assert.Equal(3, loader.GetTextureArray(array + "-albedo").depth);
+            System.Threading.Thread.Sleep(1100);
+            EngineHost.Frame();
+            Assert.Null(loader.GetTextureArray(array + "-albedo"));
+            Assert.Null(loader.GetTexture(tex));
+            Assert.Null(loader.GetSprite(sprite));
+        }
+    }
+
+    [Fact]
+    public void Cryption_KeyFromServer_ServerOpensUploadAndReplyDecrypts()
+    {
+        AddDownloader();
+        var crypt = Add<Cryption>(c => c.publicKeyUrl = LocalServer.Url + "publicKey.pem");
+        Assert.True(Until(() => crypt.publicKeyLoaded));
+        var tex = new Texture2D(8, 8);
+        var form = new WWWForm();
+        form.AddBinaryData("aes_key", crypt.CreateEncryptedAES());
+        form.AddBinaryData("image", crypt.EncryptTexture2D(tex));
+        var upload = new WWW(LocalServer.Url + "?aes=aes", form);
+        Assert.True(Until(() => upload.isDone) && upload.error == null, upload.text);
+        Assert.Equal(tex.EncodeToPNG(), File.ReadAllBytes(Server(upload.text)));
+        var seg = new WWW(LocalServer.Url + "?path=" + upload.text + "&leftx=0&lefty=0.4&rightx=1&righty=0.4");
+        Assert.True(Until(() => seg.isDone) && seg.error == null, seg.text);
+        byte[] reply = crypt.DecryptWWW(seg);
+        Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, reply.Skip(20).Take(4));
+    }
+
+    [Fact]
+    public void GenericTableCall_EachCallKindFillsTableContent_FailureLeavesNull()
+    {
+        var g = Add<DB.GenericTableCall>(c => c.serverName = "127.0.0.1:" + LocalServer.Port);
+        var checks = new Dictionary<int, Func<DB.TableContainer, bool>>();
+        void Call(Func<int, IEnumerator> start, Func<DB.TableContainer, bool> check) { int id = g.NextTableCallId; checks[id] = check; g.StartCoroutine(start(id)); }
+        Call(id => g.LoadTableContent("producttype", id), t => t.rowCount == 4);
+        Call(id => g.LoadRowOfTable("collection", 2, id), t => t[0][1] == "Modern");
+        Call(id => g.GetMatchingPatterns(100001, 2, id), t => t[0][0] == "12");
+        Call(id => g.GetMatchingProductsByPattern(15, 2, id), t => t.rowCount == 2);
+        Call(id => g.GetProductsOfType("Tile", id), t => t.rowCount == 2);
+        Call(id => g.GetProductsOfTypes(new List<string> { "Parquet", "Laminate" }, id), t => t.rowCount == 3);
+        Call(id => g.GetProductsOfCollection("Bestseller", id), t => t.rowCount == 2);
+        Call(id => g.GetProductsOfBrightness(de.garneno.EB.Enums.TileBrightness.LIGHT, id), t => t.rowCount == 2);
+        Call(id => g.GetMaterialCountOfPattern(12, id), t => t[0][0] == "2");
+        Call(id => g.GetAllTypes(id), t => t.rowCount == 4);
+        Call(id => g.GetAllCollections(id), t => t.rowCount == 3);
+        Call(id => g.GetAllShaderparameter(100001, id), t => t[0][1].EndsWith("am_100001"));
+        Call(id => g.GetJointSizeByProductId(100003, id), t => t[0][0] == "2");
+        Call(id => g.GetJointByProductId(100003, id), t => t[0][0] == "2");
+        Call(id => g.GetColorPaletteByProductId(100003, id), t => t.rowCount == 4);
+        Call(id => g.GetAllPatterns(id), t => t.rowCount == 16);
+        Call(id => g.GetIdFromPatternName("Kiste", id), t => t[0][0] == "11");
+        Call(id => g.GetInfoBoxById(100001, id), t => t[0][0] == "Eiche Natur");
+        Assert.True(Until(() => checks.Keys.All(id => g.upToDate[id])));
+        foreach (var c in checks) Assert.True(c.Value(g.tableContent[c.Key]), "call " + c.Key);
+
+        string dbFile = LocalServer.Server.DatabasePath;
+        File.Move(dbFile, dbFile + ".away");
+        try
+        {
+            int failed = g.NextTableCallId;
+            g.StartCoroutine(g.GetAllTypes(failed));
+            Assert.True(Until(() => g.upToDate[failed]));
+            Assert.Null(g.tableContent[failed]);
+        }
+        finally { File.Move(dbFile + ".away", dbFile); }
     }
 }

@@ -92,4 +92,67 @@ public class MobileCatalogTests : EngineTest
         Catalog.Settle();
         Assert.Equal(all, Catalog.Visible(tab));
     }
+
+    [Fact]
+    public void ChoosingAProductShowsItsPatternsJointsAndSecondMaterial()
+    {
+        var m = StartCatalog();
+        // A product with a fixed joint size hides the joint tab.
+        Catalog.Tap(m.materialTabs[0], 100001);
+        Assert.True(EngineHost.FramesUntil(() => m.materialTabs[0].SelectedId == 100001, 2000));
+        Assert.True(EngineHost.FramesUntil(() => !m.jointTab.Active && !Object.FindObjectOfType<JointSlider>().Active, 1000));
+        Catalog.Tap(m.materialTabs[0], 100003);
+        Assert.True(EngineHost.FramesUntil(() => m.materialTabs[0].SelectedId == 100003 && m.patternTab.SelectedId >= 0, 2000));
+        Catalog.Settle();
+        Assert.Equal(new[] { 14, 15, 16 }, Catalog.Visible(m.patternTab));
+        Assert.True(m.jointTab.Active);
+        Assert.Equal(new[] { 1, 2, 3, 4 }, Catalog.Visible(m.jointTab));
+        Assert.True(Object.FindObjectOfType<JointSlider>().Active);
+        Assert.False(m.materialTabs[1].Active);
+        Catalog.Tap(m.patternTab, 15);
+        Assert.True(EngineHost.FramesUntil(() => m.materialTabs[1].Active && m.materialTabs[1].SelectedId > 0, 300));
+
+    }
+
+    [Fact]
+    public void FloorGetsEveryPatternAndAppliesRotationAndJointChanges()
+    {
+        var m = StartCatalog();
+        var ground = Catalog.Ground(m);
+        var laid = new System.Collections.Generic.HashSet<string>();
+        foreach (int product in new[] { 100001, 100003 })
+        {
+            Catalog.Tap(m.materialTabs[0], product);
+            Assert.True(EngineHost.FramesUntil(() => m.materialTabs[0].SelectedId == product, 2000));
+            Catalog.Settle();
+            foreach (int pattern in Catalog.Visible(m.patternTab))
+            {
+                Catalog.Tap(m.patternTab, pattern);
+                Assert.True(Catalog.WaitFloor(m));
+                Assert.Equal(pattern, ground.curSelection.patternId);
+                Assert.NotNull(ground.m_Material.GetTexture("_TexArray01"));
+                if (ground.curSelection.materialCount == 2)
+                    Assert.NotNull(ground.m_Material.GetTexture("_TexArray02"));
+                laid.Add(ground.curSelection.pattern.ToString());
+            }
+        }
+        Assert.Equal(16, laid.Count);
+        Assert.Contains("Hexagon", m.infoBox.infoText.text);
+
+        var ids = ground.m_Material.GetFloatArray("_ArrayTextureID").ToArray();
+        Catalog.Find<de.garneno.EB.Mobile.TranformManipulation.AngleInput>("LayingDirectionJoystick").HardSetNeedle(90f);
+        m.shaderUpToDate = false;
+        Assert.True(Catalog.WaitFloor(m));
+        Assert.Equal(90f, ground.globalShaderRotation);
+        Assert.Equal(ids, ground.m_Material.GetFloatArray("_ArrayTextureID"));
+
+        var slider = Object.FindObjectOfType<JointSlider>();
+        slider.slider.value += 1;
+        Assert.True(Catalog.WaitFloor(m));
+        Assert.Equal(slider.JointWidth, ground.jointWidth, 4);
+        var colour = Catalog.Visible(m.jointTab).Last();
+        Catalog.Tap(m.jointTab, colour);
+        Assert.True(Catalog.WaitFloor(m));
+        Assert.Equal(Catalog.Tile(m.jointTab, colour).transform.Find("ProductMask/Image").GetComponent<Image>().color, ground.jointColor);
+    }
 }

@@ -215,7 +215,7 @@ namespace de.garneno.Network
 		/// </summary>
 		public void QueueDownloadFile(string url, string filePath, bool prioHigh = false)
 		{
-			if (!queuedDownloads.ContainsKey(url) && !activeDownloadRoutines.ContainsKey(filePath))
+			if (!queuedDownloads.ContainsKey(url) && !activeDownloadRoutines.ContainsKey(url))
 			{
 				UnityEngine.Debug.Log("Queued Download: " + url + " to " + filePath);
 

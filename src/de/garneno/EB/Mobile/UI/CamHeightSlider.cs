@@ -27,8 +27,8 @@ namespace de.garneno.EB.Mobile.UI
 
         Slider slider;
 
-        // Start is called before the first frame update
-        void Start()
+        // Awake, so Height can be read by PhotoTabManager.Start when it loads saved photos.
+        void Awake()
         {
             slider = GetComponent<Slider>();
         }

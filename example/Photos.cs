@@ -1,0 +1,121 @@
+using System;
+using System.IO;
+using System.Linq;
+using de.garneno.EB.Mobile.EARGLE;
+using de.garneno.EB.Mobile.UI;
+using de.garneno.EB.Universal.UI;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Object = UnityEngine.Object;
+
+namespace Example
+{
+    /// <summary>The photo jobs of scene 1, played as a user would: take, process, view, delete, restart.</summary>
+    public static class Photos
+    {
+        public static PhotoTabManager Gallery => Object.FindObjectOfType<PhotoTabManager>();
+
+        public static ScreenshotWorker[] Workers(PhotoTabManager g) =>
+            g.tilePreviewParent.GetComponentsInChildren<ScreenshotWorker>(true);
+
+        /// <summary>A camera frame: a sky-blue top half over a grey floor.</summary>
+        public static void SetCameraImage(int w = 640, int h = 480)
+        {
+            var rows = new Color32[w * h];
+            for (int i = 0; i < rows.Length; i++)
+                rows[i] = i / w < h / 2 ? new Color32(120, 170, 230, 255) : new Color32(110, 100, 90, 255);
+            Vuforia.CameraDevice.Instance.SetCameraImage(w, h, rows);
+        }
+
+        /// <summary>Presses the app's photo button and waits until the new photo is READY or stopped.</summary>
+        public static ScreenshotWorker TakePhoto(PhotoTabManager g)
+        {
+            var before = Workers(g);
+            g.CreateWorker();
+            var worker = Workers(g).First(w => !before.Contains(w));
+            EngineHost.FramesUntil(() => worker.Status == PhotoTabManager.Status.READY || worker.StoppedByError, 3000);
+            EngineHost.Frames(3);
+            return worker;
+        }
+
+        public static string Describe(ScreenshotWorker w) =>
+            w.name + ": " + w.Status + (w.StoppedByError ? " (stopped by error)" : "") + ", image " + Size(w.screenshot) +
+            ", mask " + (w.pictureMask == null ? "none" : Size(w.pictureMask.texture)) + ", floor rotation " + w.floorRotation +
+            ", progress " + w.progressSquare.Progress + ", height " + w.camHeight + ", saved " + (w.savePath != null && File.Exists(w.savePath));
+
+        static string Size(Texture2D t) => t == null ? "none" : t.width + "x" + t.height;
+
+        public static LongPressEventTrigger Press(ScreenshotWorker w) =>
+            w.transform.Find("SquareMask/Image/Button").GetComponent<LongPressEventTrigger>();
+
+        /// <summary>Taps a READY tile: the gallery opens on its photo.</summary>
+        public static EARGLECam OpenGallery(PhotoTabManager g, ScreenshotWorker w)
+        {
+            Press(w).onClick.Invoke();
+            var cam = w.eargleCam;
+            EngineHost.FramesUntil(() => cam.Activated, 2000);
+            EngineHost.Frames(5);
+            return cam;
+        }
+
+        public static void Run()
+        {
+            var g = Gallery;
+            var m = Catalog.Manager;
+            MobileApp.Step("Photos: take a photo");
+            SetCameraImage();
+            var w = TakePhoto(g);
+            Console.WriteLine(Describe(w));
+            Console.WriteLine("tiles: " + g.TileCount + ", photo available: " + g.PhotoAvailable);
+
+            MobileApp.Step("Gallery");
+            var cam = OpenGallery(g, w);
+            Console.WriteLine("selected: " + g.SelectedId + ", gallery mode: " + g.GalleryModeActivated + ", AR system active: " + cam.Activated +
+                              ", ground is current: " + (m.curShaderManager == cam.dummyGround) + ", AR camera on: " + g.arCamera.enabled);
+            Console.WriteLine("mask shown: " + g.galleryForground.enabled + " " + (g.galleryForground.material?.GetTexture("_MainTex") == w.pictureMask?.texture) +
+                              ", photo behind: " + (g.galleryBackground.sprite == w.picture && g.galleryBackground.enabled));
+            Console.WriteLine("floor laid: " + Catalog.WaitFloor(m) + ", " + Catalog.Describe(m.curShaderManager));
+
+            MobileApp.Step("Camera height");
+            var slider = g.heightSlider.GetComponent<Slider>();
+            // A drag: the first change only wires the slider's callbacks, the next ones move the cameras.
+            for (int i = 1; i <= 5; i++) { slider.value = w.camHeight + 0.1f * i; EngineHost.Frames(1); }
+            EngineHost.Frames(3);
+            Console.WriteLine("slider " + slider.value + ": worker height " + w.camHeight + ", label " + g.heightSlider.heightIndicator.text +
+                              ", floor camera y " + cam.floorCam.transform.localPosition.y.ToString("F2"));
+
+            MobileApp.Step("Back to photo mode");
+            Object.FindObjectOfType<GalleryTabButton>().ActivatePhotoManipulation(false);
+            EngineHost.Frames(5);
+            Console.WriteLine("gallery mode: " + g.GalleryModeActivated + ", selected: " + g.SelectedId + ", gallery image shown: " + g.galleryForground.enabled +
+                              ", AR camera on: " + g.arCamera.enabled + ", vuforia on: " + Object.FindObjectOfType<Vuforia.VuforiaBehaviour>().enabled);
+
+            MobileApp.Step("Long press and delete");
+            string file = w.savePath;
+            Press(w).onLongPress.Invoke();
+            var delete = w.transform.Find("Delete");
+            Console.WriteLine("delete button shown: " + delete.GetComponent<CanvasGroup>().alpha);
+            delete.GetComponent<Button>().onClick.Invoke();
+            EngineHost.Frames(3);
+            Console.WriteLine("tiles: " + g.TileCount + ", file left: " + File.Exists(file) + ", AR systems: " + g.arSystemParent.childCount);
+
+            MobileApp.Step("Restart");
+            var kept = TakePhoto(g);
+            Console.WriteLine("before restart: " + Describe(kept));
+            Restart(Application.persistentDataPath);
+            g = Gallery;
+            EngineHost.FramesUntil(() => Workers(g).Any(x => x.Status == PhotoTabManager.Status.READY), 2000);
+            foreach (var x in Workers(g)) Console.WriteLine("reloaded " + Describe(x));
+        }
+
+        /// <summary>Starts the app again on the same device; the disclaimer is stored, so scene 1 loads by itself.</summary>
+        public static void Restart(string device)
+        {
+            MobileApp.Prepare(device);
+            SceneManager.LoadSceneAsync(0);
+            Catalog.WaitStarted();
+            EngineHost.Frames(10);
+        }
+    }
+}
