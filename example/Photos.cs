@@ -80,7 +80,8 @@ namespace Example
             MobileApp.Step("Camera height");
             var slider = g.heightSlider.GetComponent<Slider>();
             // A drag: the first change only wires the slider's callbacks, the next ones move the cameras.
-            for (int i = 1; i <= 5; i++) { slider.value = w.camHeight + 0.1f * i; EngineHost.Frames(1); }
+            float h0 = w.camHeight;
+            for (int i = 1; i <= 5; i++) { slider.value = h0 + 0.3f * i; EngineHost.Frames(1); }
             EngineHost.Frames(3);
             Console.WriteLine("slider " + slider.value + ": worker height " + w.camHeight + ", label " + g.heightSlider.heightIndicator.text +
                               ", floor camera y " + cam.floorCam.transform.localPosition.y.ToString("F2"));
@@ -91,17 +92,25 @@ namespace Example
             Console.WriteLine("gallery mode: " + g.GalleryModeActivated + ", selected: " + g.SelectedId + ", gallery image shown: " + g.galleryForground.enabled +
                               ", AR camera on: " + g.arCamera.enabled + ", vuforia on: " + Object.FindObjectOfType<Vuforia.VuforiaBehaviour>().enabled);
 
-            MobileApp.Step("Long press and delete");
+            MobileApp.Step("Second photo, long press and delete in the gallery");
+            var kept = TakePhoto(g);
+            Console.WriteLine(Describe(kept));
+            OpenGallery(g, w);
+            Console.WriteLine("gallery on " + g.SelectedId + ": " + g.GalleryModeActivated);
             string file = w.savePath;
             Press(w).onLongPress.Invoke();
             var delete = w.transform.Find("Delete");
             Console.WriteLine("delete button shown: " + delete.GetComponent<CanvasGroup>().alpha);
             delete.GetComponent<Button>().onClick.Invoke();
-            EngineHost.Frames(3);
-            Console.WriteLine("tiles: " + g.TileCount + ", file left: " + File.Exists(file) + ", AR systems: " + g.arSystemParent.childCount);
+            EngineHost.FramesUntil(() => kept.eargleCam.Activated, 2000);
+            EngineHost.Frames(5);
+            Console.WriteLine("tiles: " + g.TileCount + ", file left: " + File.Exists(file) + ", AR systems: " + g.arSystemParent.childCount +
+                              ", selected: " + g.SelectedId + " (" + (g.SelectedId > 0 && g.SelectedWorker == kept) + "), gallery mode: " + g.GalleryModeActivated +
+                              ", ground is current: " + (m.curShaderManager == kept.eargleCam.dummyGround));
+            Object.FindObjectOfType<GalleryTabButton>().ActivatePhotoManipulation(false);
+            EngineHost.Frames(5);
 
             MobileApp.Step("Restart");
-            var kept = TakePhoto(g);
             Console.WriteLine("before restart: " + Describe(kept));
             Restart(Application.persistentDataPath);
             g = Gallery;

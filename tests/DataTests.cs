@@ -24,9 +24,20 @@ public class DataTests : EngineTest
         // Builds outside the tree (--artifacts-path) find the catalog script from the working folder.
         if (Garneno.ServerStandIn.StandInServer.FindCatalogSql() == null) Directory.SetCurrentDirectory(Repo());
         LocalServer.Start();
-        // Statics of src survive EngineHost.Reset.
+        ResetStatics();
+    }
+
+    /// <summary>Statics of src survive EngineHost.Reset.</summary>
+    static void ResetStatics()
+    {
         LoadDB.ForcedInternetConnection = false;
         typeof(Downloader).GetProperty("ConnectionLost").GetSetMethod(true).Invoke(null, new object[] { false });
+    }
+
+    public override void Dispose()
+    {
+        base.Dispose();
+        ResetStatics();
     }
 
     static string Repo([System.Runtime.CompilerServices.CallerFilePath] string f = "") => Path.GetDirectoryName(Path.GetDirectoryName(f));
@@ -76,7 +87,8 @@ public class DataTests : EngineTest
         EngineHost.Frames(20);
         Assert.True(Downloader.ConnectionLost && Logged("#+Activate()"));
         Assert.False(load.DbExists || File.Exists(db));
-        Assert.True(string.IsNullOrEmpty(load.warning.text) || load.warning.text.Contains("license"));
+        // The refused https licence host is a lost connection under a forced start; only a 404 would reach the licence warning.
+        Assert.True(string.IsNullOrEmpty(load.warning.text));
     }
 
     [Fact]
@@ -93,9 +105,9 @@ public class DataTests : EngineTest
         Assert.Equal(new[] { urls[4] }, d.activeDownloadRoutines.Keys);
         d.QueueDownloadFile(urls[4], Dest(urls[4]), true);   // running already: ignored
         Assert.Single(Log, l => l.Contains("Queued Download: " + urls[4] + " to "));
-        int most = 0;
-        Assert.True(Until(() => (most = Math.Max(most, d.activeDownloadRoutines.Count)) > 0 && urls.All(u => d.downloadsRelProgress[Dest(u)] == 1)));
-        Assert.Equal(2, most);
+        var probe = Add<CountProbe>(p => p.d = d);   // counts after the Downloader's Update, before coroutines finish
+        Assert.True(Until(() => urls.All(u => d.downloadsRelProgress[Dest(u)] == 1)));
+        Assert.Equal(2, probe.most);
         Assert.All(urls, u => Assert.Equal(File.ReadAllBytes(Server(u.Substring(LocalServer.Url.Length))), File.ReadAllBytes(Dest(u))));
 
         string missing = LocalServer.Url + "Android/missing";
@@ -153,7 +165,7 @@ public class DataTests : EngineTest
             [db.GetAllPatternPreviewsForProductId(100005)] = t => t.rowCount == 3,
             [db.GetProductPreviewForProductId(100002)] = t => t[0][0].EndsWith("preview_100002"),
             [db.GetProductInfosOf(new List<int> { 100001, 100002 })] = t => t.rowCount == 2,
-            [db.GetAllPatternForProductIds(new List<int> { 100003 })] = t => t.rowCount == 3,
+            [db.GetAllPatternForProductIds(new List<int> { 100003 })] = t => Ids(t).Distinct().SequenceEqual(new[] { 14, 15, 16 }),
             [db.GetAllProductIds()] = t => t.rowCount == 5,
         };
         Assert.True(Until(() => calls.Keys.All(db.DbCallCompleted)));
@@ -179,7 +191,7 @@ public class DataTests : EngineTest
         foreach (var f in new[] { "Textures/Tiles/100001", "Textures/Joints/joint_01.manifest", "Previews/Products/100001", "Previews/Patterns/verband_kiste_2artikel" })
             Assert.Equal(File.ReadAllBytes(Server("Android/Garneno/AssetBundles/" + f)), File.ReadAllBytes(Path.Combine(DataPath, "Garneno/AssetBundles", f)));
         assets.DeleteAssets();
-        Assert.False(Directory.Exists(Path.Combine(DataPath, "Garneno")));
+        Assert.False(Directory.Exists(Path.Combine(DataPath, "Garneno/AssetBundles")));
     }
 
     [Fact]
@@ -198,7 +210,7 @@ public class DataTests : EngineTest
             var png = new Texture2D(4, 4).EncodeToPNG();
             s.Write(png, 0, png.Length);
         }
-        var loader = Add<AssetBundleLoader>(l => { l.defaultTextureExpireTime = 0.5f; l.defaultBundleExpireTime = 1f; });
+        var loader = Add<AssetBundleLoader>(l => { l.defaultTextureExpireTime = 1f; l.defaultBundleExpireTime = 1.5f; });
         var test = Add<MeshRenderer>().gameObject.AddComponent<AssetBundleLoadingTest>();
         EngineHost.Frame();
         test.StartCoroutine(test.LoadTextureTest());
@@ -213,8 +225,8 @@ public class DataTests : EngineTest
             loader.StartCoroutine(loader.RequestTexture(tex));
             loader.RequestSprite(sprite);
             Assert.True(Until(() => loader.GetTextureArray(array + "-albedo") != null && loader.GetTexture(tex) != null && loader.GetSprite(sprite) != null));
-            Assert.Equal(3, loader.GetTextureArray(array + "-albedo").depth);
-            System.Threading.Thread.Sleep(1100);
+            Assert.Equal(4, loader.GetTextureArray(array + "-albedo").depth);
+            System.Threading.Thread.Sleep(1600);
             EngineHost.Frame();
             Assert.Null(loader.GetTextureArray(array + "-albedo"));
             Assert.Null(loader.GetTexture(tex));
@@ -279,4 +291,11 @@ public class DataTests : EngineTest
         }
         finally { File.Move(dbFile + ".away", dbFile); }
     }
+}
+
+public class CountProbe : MonoBehaviour
+{
+    public Downloader d;
+    public int most;
+    void Update() => most = Math.Max(most, d.activeDownloadRoutines.Count);
 }

@@ -298,7 +298,7 @@ namespace de.garneno.ABL
             }
             foreach (string path in expiredBundles)
             {
-                loadedBundles.Remove(path);
+                loadedTextureArrays.Remove(path); loadedTextures.Remove(path);
             }
 
             expiredBundles = new List<string>();

@@ -32,7 +32,7 @@ namespace de.garneno.ABL
             string path = System.IO.Path.Combine(Application.persistentDataPath, texturePath);
             Debug.Log("LoadTextureTest(" + path + ")");
             StartCoroutine(loader.RequestTextureArray(path, "test"));
-            while ((testTexture = loader.GetTextureArray(path)) == null)
+            while ((testTexture = loader.GetTextureArray(path + "-test")) == null)
             {
                 yield return null;
             }

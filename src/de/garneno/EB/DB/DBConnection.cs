@@ -151,11 +151,11 @@ namespace de.garneno.EB.DB
         }
 
         /// <summary>
-        /// Calls Disconnect() when being destroyed.
+        /// Calls Disconnect() when being destroyed, unless it was disconnected already.
         /// </summary>
         ~DBConnection()
         {
-            Disconnect();
+            if (_dbr != null && !_dbr.IsClosed) Disconnect();
         }
     }
 }

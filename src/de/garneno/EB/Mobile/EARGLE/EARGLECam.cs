@@ -105,7 +105,7 @@ namespace de.garneno.EB.Mobile.EARGLE
                 {
                     yield return null;
                 }
-                while (activate && !materialTabMgr.SelectedProductReadyLoaded())
+                while (activate && materialTabMgr.Active && !materialTabMgr.SelectedProductReadyLoaded())
                 {
                     yield return null;
                 }

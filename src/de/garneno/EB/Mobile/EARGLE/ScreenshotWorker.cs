@@ -383,8 +383,6 @@ namespace de.garneno.EB.Mobile.EARGLE
                 
                 screenshot = vuforiaCamManager.latestImage;
                 Debug.Log("Screenshot: on " + name + ": " + screenshot);
-                // Without Vuforia, screenFixedScreenshot stays as set here, which is the same
-                // texture as screenshot.
                 screenFixedScreenshot = screenshot;
                 width = screenshot.width;
                 height = screenshot.height;
@@ -393,14 +391,14 @@ namespace de.garneno.EB.Mobile.EARGLE
             {
                 yield return null;
                 // The default path hides all UI and renderers and waits for the end of the frame,
-                // so ReadPixels captures the camera image without overlays. Nothing here turns
-                // them back on.
+                // so ReadPixels captures the camera image without overlays, then turns them back on.
                 foreach (Canvas canv in uiCanvases)
                 {
                     canv.enabled = false;
                 }
 
-                foreach (Renderer renderer in FindObjectsOfType<Renderer>())
+                Renderer[] hidden = Array.FindAll(FindObjectsOfType<Renderer>(), r => r.enabled);
+                foreach (Renderer renderer in hidden)
                 {
                     renderer.enabled = false;
                 }
@@ -413,6 +411,9 @@ namespace de.garneno.EB.Mobile.EARGLE
                 screenshot = new Texture2D(width, height, TextureFormat.RGB24, false);
                 screenshot.ReadPixels(new Rect(0, 0, width, height), 0, 0);
                 screenshot.Apply();
+                screenFixedScreenshot = screenshot;
+                foreach (Canvas canv in uiCanvases) canv.enabled = true;
+                foreach (Renderer renderer in hidden) renderer.enabled = true;
             }
 
             float ratio = (float) width / height;
