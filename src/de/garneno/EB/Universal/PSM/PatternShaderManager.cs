@@ -846,46 +846,11 @@ namespace de.garneno.EB.Universal.PSM {
         public void CreatePattern_HEXAGON_2ARTIKEL() {
             Debug.Log( "CreatePattern_HEXAGON_2ARTIKEL()" );
 
-            SetUsedTilesCount( 2 );
-
-            // The hexagon lattice of CreatePattern_HEXAGON, with the second row of each repeat of
-            // the second material, so the rows alternate between the two articles.
-            ArrayTextureID[0] = 1;
+            // The hexagon lattice of CreatePattern_HEXAGON, sized by the first material, with the
+            // second row of each repeat of the second material, so the rows alternate between the
+            // two articles.
+            CreatePattern_HEXAGON();
             ArrayTextureID[1] = 2;
-
-            ArrayMask[0] = 2; // Hexagon Front is 2
-            ArrayMask[1] = 2; // Hexagon Front is 2
-
-            for ( int i = 0; ( ArrayTextureID[i] > 0 ) && ( i < ArrayTextureID.Length ); i++ ) {
-                ArrayTileHeight[i] = ArrayTexHeight[(int)ArrayTextureID[i] - 1];
-                ArrayTileWidth[i] = ArrayTexWidth[(int)ArrayTextureID[i] - 1];
-            }
-
-            // The first material sets the hexagon size, corrected as in CreatePattern_HEXAGON.
-            if ( ArrayTileHeight[0] < ArrayTileWidth[0] / ( 0.5f * (float)Math.Sqrt( 3.0 ) ) ) {
-                ArrayTileWidth[0] = ArrayTileHeight[0] * 0.5f * (float)Math.Sqrt( 3.0 );
-            } else {
-                ArrayTileHeight[0] = ArrayTileWidth[0] / ( 0.5f * (float)Math.Sqrt( 3.0 ) );
-            }
-            ArrayTileHeight[1] = ArrayTileHeight[0];
-            ArrayTileWidth[1] = ArrayTileWidth[0];
-
-            ArrayTexXrepeat[0] = ArrayTileWidth[0] + jointWidth;
-            ArrayTexYrepeat[0] = 1.5f * ArrayTileHeight[0] + 2f * (float)Math.Sin( Math.PI / 3 ) * jointWidth;
-            ArrayTexXcenter[0] = 0f;
-            ArrayTexYcenter[0] = 0f;
-            ArrayTexXoffset[0] = 0f;
-            ArrayTexYoffset[0] = 0f;
-            ArrayTexRotation[0] = 0f;
-            ArrayRandomOffset[0] = 0;
-
-            ArrayTexXrepeat[1] = ArrayTileWidth[0] + jointWidth;
-            ArrayTexYrepeat[1] = 1.5f * ArrayTileHeight[0] + 2f * (float)Math.Sin( Math.PI / 3 ) * jointWidth;
-            ArrayTexXcenter[1] = .5f * ArrayTileWidth[0] + .5f * jointWidth;
-            ArrayTexYcenter[1] = .75f * ArrayTileHeight[0] + (float)Math.Sin( Math.PI / 3 ) * jointWidth;
-            ArrayTexXoffset[1] = 0f;
-            ArrayTexYoffset[1] = 0f;
-            ArrayTexRotation[1] = 0f;
             ArrayRandomOffset[1] = 0;
         }
 
