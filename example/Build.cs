@@ -28,10 +28,11 @@ namespace Example
         /// <summary>A blank sprite standing in for missing art.</summary>
         public static Sprite Blank() => Sprite.Create(new Texture2D(4, 4), new Rect(0, 0, 4, 4), new Vector2(0.5f, 0.5f));
 
-        public static Button Button(string name, Transform parent, Action onClick = null)
+        /// <summary>A button whose click calls onClick on the component it names, as a scene's persistent listener does (Instantiate points it at the copy).</summary>
+        public static Button Button(string name, Transform parent, UnityEngine.Events.UnityAction onClick = null)
         {
             var b = Add<Button>(name, parent);
-            if (onClick != null) b.onClick.AddListener(() => onClick());
+            if (onClick != null) b.onClick.AddListener(onClick);
             return b;
         }
 

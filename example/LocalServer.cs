@@ -16,10 +16,14 @@ namespace Example
         public static void Start()
         {
             if (Server != null) return;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            // A server started again keeps the port, as the proxy setting is read once.
+            if (Port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
             string data = Path.Combine(Path.GetTempPath(), "server-" + Port);
             string sql = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "catalog.sql");
             Server = new StandInServer(Port, data, File.Exists(sql) ? sql : StandInServer.FindCatalogSql());
@@ -27,6 +31,13 @@ namespace Example
             // The built-in worker hosts are reached through the stand-in as a proxy.
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + Port);
             Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+        }
+
+        /// <summary>Stops the server stand-in, as when the product's servers can't be reached; the next Start makes a new one.</summary>
+        public static void Stop()
+        {
+            Server?.Stop();
+            Server = null;
         }
 
         /// <summary>Places the catalog database on the device, as a former download would have.</summary>

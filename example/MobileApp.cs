@@ -28,9 +28,12 @@ namespace Example
         public const string DbName = "catalog.sqlite";
         public const string Company = "demo";
 
+        static bool forcedConnection;
+
         /// <summary>Resets the engine on the device folder, places the catalog database there and registers both scenes.</summary>
-        public static void Prepare(string device)
+        public static void Prepare(string device, bool forcedInternetConnection = false)
         {
+            forcedConnection = forcedInternetConnection;
             EngineHost.Reset(device);
             LocalServer.PlaceDatabase(device, DbName);
             EngineHost.RegisterScene(0, "Disclaimer", BuildDisclaimer);
@@ -60,7 +63,7 @@ namespace Example
             var loadDb = app.AddComponent<LoadDB>();
             loadDb.dbName = DbName;
             loadDb.company = Company;
-            loadDb.forcedInternetConnection = false;
+            loadDb.forcedInternetConnection = forcedConnection;
             loadDb.workerAdressFile = "workeraddress.txt";
             loadDb.warning = Label("Warning", ui);
             var dbCalls = app.AddComponent<DBCalls>();
@@ -165,7 +168,8 @@ namespace Example
             galleryButton.photoManipulationCanvas = Add<CanvasGroup>("PhotoManipulation", ui);
             galleryButton.blendOutCanvas = Add<CanvasGroup>("BlendOut", ui);
             galleryButton.photoTakingCanvas = Add<CanvasGroup>("PhotoTaking", ui);
-            galleryButton.tabAnimator = galleryButton.gameObject.AddComponent<Animator>();
+            galleryButton.gameObject.AddComponent<Animator>();
+            galleryButton.tabAnimator = Ui("GalleryTabs", ui).AddComponent<Animator>();
 
             var toggle = Ui("UIToggle", ui).AddComponent<ToggleCanvas>();
             toggle.cgs = new[] { galleryButton.photoTakingCanvas, gallery.backButton };

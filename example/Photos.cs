@@ -19,6 +19,10 @@ namespace Example
         public static ScreenshotWorker[] Workers(PhotoTabManager g) =>
             g.tilePreviewParent.GetComponentsInChildren<ScreenshotWorker>(true);
 
+        /// <summary>The photos uploading, being processed or downloading their mask.</summary>
+        public static int Processing(PhotoTabManager g) =>
+            Workers(g).Count(w => w.Status >= PhotoTabManager.Status.UPLOADING && w.Status <= PhotoTabManager.Status.DOWNLOADING && !w.StoppedByError);
+
         /// <summary>A camera frame: a sky-blue top half over a grey floor.</summary>
         public static void SetCameraImage(int w = 640, int h = 480)
         {

@@ -14,7 +14,7 @@ namespace Example
             {
                 LocalServer.Start();
                 MobileApp.Run(device);
-                LocalServer.Server.Stop();
+                LocalServer.Stop();
             }
             if (which != "mobile")
                 VrApp.Run(device + "-vr");

@@ -24,20 +24,6 @@ public class DataTests : EngineTest
         // Builds outside the tree (--artifacts-path) find the catalog script from the working folder.
         if (Garneno.ServerStandIn.StandInServer.FindCatalogSql() == null) Directory.SetCurrentDirectory(Repo());
         LocalServer.Start();
-        ResetStatics();
-    }
-
-    /// <summary>Statics of src survive EngineHost.Reset.</summary>
-    static void ResetStatics()
-    {
-        LoadDB.ForcedInternetConnection = false;
-        typeof(Downloader).GetProperty("ConnectionLost").GetSetMethod(true).Invoke(null, new object[] { false });
-    }
-
-    public override void Dispose()
-    {
-        base.Dispose();
-        ResetStatics();
     }
 
     static string Repo([System.Runtime.CompilerServices.CallerFilePath] string f = "") => Path.GetDirectoryName(Path.GetDirectoryName(f));

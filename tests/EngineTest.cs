@@ -12,7 +12,15 @@ public abstract class EngineTest : IDisposable
     protected EngineTest()
     {
         EngineHost.Reset(DataPath);
+        ResetStatics();
         Application.logMessageReceivedThreaded += (text, stack, type) => { lock (Log) Log.Add(type + ": " + text); };
+    }
+
+    /// <summary>Statics of src survive EngineHost.Reset: no forced connection, and the connection not lost.</summary>
+    protected static void ResetStatics()
+    {
+        de.garneno.EB.DB.LoadDB.ForcedInternetConnection = false;
+        typeof(de.garneno.Network.Downloader).GetProperty("ConnectionLost").GetSetMethod(true).Invoke(null, new object[] { false });
     }
 
     protected bool Logged(string part)
@@ -25,6 +33,7 @@ public abstract class EngineTest : IDisposable
     public virtual void Dispose()
     {
         EngineHost.Reset(Path.Combine(Path.GetTempPath(), "fv-test-idle"));
+        ResetStatics();
         try { Directory.Delete(DataPath, true); } catch (IOException) { }
     }
 }

@@ -1,8 +1,10 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using de.garneno.EB.Mobile.EARGLE;
 using de.garneno.EB.Mobile.UI;
 using de.garneno.EB.Universal.UI;
+using de.garneno.Network;
 using de.garneno.VuforiaExt;
 using Example;
 using UnityEngine;
@@ -19,14 +21,15 @@ public class PhotoTests : EngineTest
         Application.StandInVersion = "1.0";
     }
 
-    CatalogManager StartCatalog()
+    CatalogManager StartCatalog(bool forcedInternetConnection = false)
     {
-        MobileApp.Prepare(DataPath);
+        MobileApp.Prepare(DataPath, forcedInternetConnection);
         // Prepare resets the engine, so the log is listened to again.
         Application.logMessageReceivedThreaded += (text, stack, type) => { lock (Log) Log.Add(type + ": " + text); };
         SceneManager.LoadSceneAsync(0);
         EngineHost.Frames(3);
         GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
+        if (forcedInternetConnection) return null;
         Assert.True(Catalog.WaitStarted());
         Catalog.Settle();
         return Catalog.Manager;
@@ -98,5 +101,119 @@ public class PhotoTests : EngineTest
         Assert.Equal(file, w.savePath);
         Assert.NotNull(w.pictureMask);
         Assert.True(g.PhotoAvailable);
+    }
+
+    [Fact]
+    public void ForcedConnectionTakesTheWorkerAddressFromTheCdnAndPhotosWaitWhileTheConnectionIsLost()
+    {
+        StartCatalog(forcedInternetConnection: true);
+        string host = "http://127.0.0.1";
+        Assert.True(Until(() => Logged("Loaded Upload Adress: " + host + ":" + LocalServer.Port)));
+        Assert.True(Logged("Loaded Segmentation Adress: " + host + ":" + LocalServer.Port));
+        // The licence host refuses a forced start, so the connection counts as lost and new photos wait.
+        Assert.True(Until(() => Downloader.ConnectionLost));
+        Photos.SetCameraImage();
+        var g = Photos.Gallery;
+        g.CreateWorker();
+        var w = Photos.Workers(g).Single();
+        EngineHost.FramesUntil(() => false, 100);
+        Assert.Equal(PhotoTabManager.Status.IDLE, w.Status);
+    }
+
+    [Fact]
+    public void FailingUploadStopsTheWorkerAndReloadRetriesOnlyWhenTheConnectionIsBack()
+    {
+        StartCatalog();
+        Photos.SetCameraImage();
+        var g = Photos.Gallery;
+        LocalServer.Stop();
+        var w = Photos.TakePhoto(g);
+        Assert.True(w.StoppedByError);
+        Assert.Equal(PhotoTabManager.Status.UPLOADING, w.Status);
+        Assert.True(Logged("NetworkException on Uploading Picture"));
+        Assert.Equal(-1f, w.progressSquare.Progress);
+        var reload = w.prevManager.reloadButton;
+        Assert.True(Until(() => reload.gameObject.activeSelf && reload.interactable));
+
+        // The probe after the failure can't reach its host: the connection counts as lost, and reload only highlights.
+        Assert.True(Downloader.ConnectionLost);
+        var tile = w.prevManager.highlightGraphic;
+        Color before = tile.color;
+        reload.onClick.Invoke();
+        Assert.True(Until(() => tile.color != before, 100));
+        Assert.True(w.StoppedByError);
+        Assert.Equal(PhotoTabManager.Status.UPLOADING, w.Status);
+
+        // Once the connection is back (the probe's host can't answer here), reload puts the photo back in the queue.
+        ResetStatics();
+        reload.onClick.Invoke();
+        Assert.Equal(PhotoTabManager.Status.IDLE, w.Status);
+        Assert.True(Until(() => !w.StoppedByError && w.Status == PhotoTabManager.Status.UPLOADING, 10));
+        Assert.True(Until(() => !reload.gameObject.activeSelf));
+    }
+
+    [Fact]
+    public void AtMostMaxWorkerCountPhotosAreProcessedAndTheGalleryTabFollowsTheirCounts()
+    {
+        StartCatalog();
+        Photos.SetCameraImage();
+        var g = Photos.Gallery;
+        var tab = Object.FindObjectOfType<GalleryTabButton>().GetComponent<Animator>();
+        for (int i = 0; i < 3; i++) g.CreateWorker();
+        var states = new List<int>();
+        int most = 0;
+        Assert.True(Until(() =>
+        {
+            most = System.Math.Max(most, Photos.Processing(g));
+            if (states.LastOrDefault() != tab.GetInteger("state")) states.Add(tab.GetInteger("state"));
+            return Photos.Workers(g).All(x => x.Status == PhotoTabManager.Status.READY);
+        }, 3000));
+        Assert.Equal(g.maxWorkerCount, most);
+        // Only working photos, then working and ready ones, then only ready ones.
+        Assert.Equal(new[] { 1, 3, 2 }, states);
+    }
+
+    [Fact]
+    public void HeightSliderMovesTheGalleryCamerasAndDeletingTheLastPhotoReturnsToPhotoMode()
+    {
+        StartCatalog();
+        Photos.SetCameraImage();
+        var g = Photos.Gallery;
+        var w = Photos.TakePhoto(g);
+        var cam = Photos.OpenGallery(g, w);
+        Assert.True(Logged("CVP: are equal: True"));
+        var slider = g.heightSlider.GetComponent<Slider>();
+        float y0 = cam.floorCam.transform.localPosition.y;
+        // A drag: the first change wires the slider's callbacks, the next ones move the cameras.
+        for (int i = 1; i <= 3; i++) { slider.value = 0.2f * i; EngineHost.Frames(2); }
+        Assert.Equal(slider.value, w.camHeight, 3);
+        Assert.NotEqual(y0, cam.floorCam.transform.localPosition.y);
+
+        string file = w.savePath;
+        Photos.Press(w).onLongPress.Invoke();
+        Assert.Equal(1f, w.transform.Find("Delete").GetComponent<CanvasGroup>().alpha);
+        w.transform.Find("Delete").GetComponent<Button>().onClick.Invoke();
+        EngineHost.Frames(5);
+        Assert.Equal(0, g.TileCount);
+        Assert.False(File.Exists(file));
+        Assert.Equal(0, g.arSystemParent.childCount);
+        Assert.True(g.SelectedId < 0);
+        Assert.False(g.GalleryModeActivated);
+        Assert.Equal(1f, Object.FindObjectOfType<GalleryTabButton>().photoTakingCanvas.alpha);
+        Assert.Equal(0, Object.FindObjectOfType<GalleryTabButton>().GetComponent<Animator>().GetInteger("state"));
+        Assert.False(Logged("Exception"));
+    }
+
+    [Fact]
+    public void RestApiCreatesWorkersUpToMaxWorker()
+    {
+        StartCatalog();
+        var api = new GameObject("RestAPI").AddComponent<RestAPI>();
+        api.workerPrefab = Photos.Gallery.tilePreviewPrefab;
+        api.workerParent = new GameObject("Workers").transform;
+        api.maxWorker = 2;
+        EngineHost.Frames(1);
+        for (int i = 0; i < 3; i++) api.CreateWorker();
+        Assert.Equal(2, api.workerParent.GetComponentsInChildren<ScreenshotWorker>().Length);
     }
 }

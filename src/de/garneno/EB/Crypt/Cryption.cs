@@ -24,13 +24,14 @@ namespace de.garneno.EB.Crypt
         }
 
         /// <summary>
-        /// Replaces the session key used by EncryptTexture2D and DecryptWWW, so call it before
-        /// either, and only after publicKeyLoaded is true. Key and IV are packed key first, 32 + 16
-        /// = 48 bytes by default, then RSA-encrypted with PKCS#1 v1.5 padding.
+        /// Makes the session key used by EncryptTexture2D and DecryptWWW on the first call and keeps
+        /// it, so the replies of photos processed at the same time can all be decrypted. Call it
+        /// before either, and only after publicKeyLoaded is true. Key and IV are packed key first,
+        /// 32 + 16 = 48 bytes by default, then RSA-encrypted with PKCS#1 v1.5 padding.
         /// </summary>
         public byte[] CreateEncryptedAES()
         {
-            aesKey = AES.CreateKey();
+            if (aesKey == null) aesKey = AES.CreateKey();
 
             byte[] encodedAESkey = new byte[aesKey.Key.Length + aesKey.IV.Length];
             System.Buffer.BlockCopy(aesKey.Key, 0, encodedAESkey, 0, aesKey.Key.Length);
