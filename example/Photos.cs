@@ -1,9 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using de.garneno.EB.Mobile.EARGLE;
 using de.garneno.EB.Mobile.UI;
 using de.garneno.EB.Universal.UI;
+using de.garneno.Network;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -102,10 +104,7 @@ namespace Example
             OpenGallery(g, w);
             Console.WriteLine("gallery on " + g.SelectedId + ": " + g.GalleryModeActivated);
             string file = w.savePath;
-            Press(w).onLongPress.Invoke();
-            var delete = w.transform.Find("Delete");
-            Console.WriteLine("delete button shown: " + delete.GetComponent<CanvasGroup>().alpha);
-            delete.GetComponent<Button>().onClick.Invoke();
+            Console.WriteLine("delete button shown: " + Delete(w));
             EngineHost.FramesUntil(() => kept.eargleCam.Activated, 2000);
             EngineHost.Frames(5);
             Console.WriteLine("tiles: " + g.TileCount + ", file left: " + File.Exists(file) + ", AR systems: " + g.arSystemParent.childCount +
@@ -114,13 +113,93 @@ namespace Example
             Object.FindObjectOfType<GalleryTabButton>().ActivatePhotoManipulation(false);
             EngineHost.Frames(5);
 
+            MobileApp.Step("Three photos at once");
+            var states = new List<int>();
+            int most = TakeAtOnce(g, 3, states);
+            Console.WriteLine("at most " + most + " processed at once (maxWorkerCount " + g.maxWorkerCount + "), gallery tab states: " + string.Join(" ", states));
+
+            MobileApp.Step("Failing upload: the servers can't be reached");
+            LocalServer.Stop();
+            var failed = TakePhoto(g);
+            Console.WriteLine(Describe(failed));
+            var reload = failed.prevManager.reloadButton;
+            EngineHost.FramesUntil(() => reload.gameObject.activeSelf, 500);
+            Console.WriteLine("reload shown: " + reload.gameObject.activeSelf + ", connection lost: " + Downloader.ConnectionLost);
+            reload.onClick.Invoke();
+            Console.WriteLine("reload while the connection is lost: " + failed.Status + ", stopped: " + failed.StoppedByError);
+            ConnectionBack();
+            reload.onClick.Invoke();
+            Console.WriteLine("reload with the connection back: " + failed.Status + ", reload shown: " + reload.gameObject.activeSelf);
+            EngineHost.FramesUntil(() => failed.Status != PhotoTabManager.Status.IDLE && failed.StoppedByError, 500);
+            Console.WriteLine("the servers still down: " + Describe(failed));
+            LocalServer.Start();
+            ConnectionBack();
+
             MobileApp.Step("Restart");
             Console.WriteLine("before restart: " + Describe(kept));
             Restart(Application.persistentDataPath);
             g = Gallery;
-            EngineHost.FramesUntil(() => Workers(g).Any(x => x.Status == PhotoTabManager.Status.READY), 2000);
+            EngineHost.FramesUntil(() => Workers(g).Length > 0 && Workers(g).All(x => x.Status == PhotoTabManager.Status.READY), 3000);
             foreach (var x in Workers(g)) Console.WriteLine("reloaded " + Describe(x));
+
+            MobileApp.Step("Delete every photo in the gallery");
+            OpenGallery(g, Workers(g)[0]);
+            foreach (var x in Workers(g)) Delete(x);
+            Console.WriteLine("tiles: " + g.TileCount + ", photo files: " + Directory.GetFiles(ScreenshotWorker.userImagesDir).Length + ", gallery mode: " + g.GalleryModeActivated +
+                              ", selected: " + g.SelectedId + ", photo taking shown: " + Object.FindObjectOfType<GalleryTabButton>().photoTakingCanvas.alpha +
+                              ", gallery tab state: " + Object.FindObjectOfType<GalleryTabButton>().GetComponent<Animator>().GetInteger("state"));
+
+            MobileApp.Step("RestAPI");
+            var api = new GameObject("RestAPI").AddComponent<RestAPI>();
+            api.workerPrefab = g.tilePreviewPrefab;
+            api.workerParent = new GameObject("RestWorkers").transform;
+            EngineHost.Frames(1);
+            for (int i = 0; i <= api.maxWorker; i++) api.CreateWorker();
+            Console.WriteLine((api.maxWorker + 1) + " calls made " + api.workerParent.childCount + " workers (maxWorker " + api.maxWorker + ")");
+
+            MobileApp.Step("Forced connection: the worker address from the CDN");
+            MobileApp.Prepare(Application.persistentDataPath, true);
+            SceneManager.LoadSceneAsync(0);
+            EngineHost.FramesUntil(() => Gallery != null && Downloader.ConnectionLost, 2000);
+            g = Gallery;
+            g.CreateWorker();
+            EngineHost.Frames(100);
+            Console.WriteLine("connection lost (licence refused): " + Downloader.ConnectionLost + ", new photo waits: " + Workers(g)[0].Status);
         }
+
+        /// <summary>Presses the photo button n times in one frame and runs until all are done; gives the most processed at once and the gallery tab's animator states.</summary>
+        public static int TakeAtOnce(PhotoTabManager g, int n, List<int> tabStates)
+        {
+            var tab = Object.FindObjectOfType<GalleryTabButton>().GetComponent<Animator>();
+            var before = Workers(g);
+            for (int i = 0; i < n; i++) g.CreateWorker();
+            var fresh = Workers(g).Except(before).ToArray();
+            int most = 0;
+            EngineHost.FramesUntil(() =>
+            {
+                most = Math.Max(most, Processing(g));
+                int state = tab.GetInteger("state");
+                if (tabStates.Count == 0 || tabStates[tabStates.Count - 1] != state) tabStates.Add(state);
+                return fresh.All(w => w.Status == PhotoTabManager.Status.READY || w.StoppedByError);
+            }, 3000);
+            EngineHost.Frames(3);
+            return most;
+        }
+
+        /// <summary>Long-presses a tile and presses the delete button it shows; gives that button's alpha.</summary>
+        public static float Delete(ScreenshotWorker w)
+        {
+            Press(w).onLongPress.Invoke();
+            var delete = w.transform.Find("Delete");
+            float shown = delete.GetComponent<CanvasGroup>().alpha;
+            delete.GetComponent<Button>().onClick.Invoke();
+            EngineHost.Frames(5);
+            return shown;
+        }
+
+        /// <summary>The connection probe's host can't answer here: this plays its answer once the network is back.</summary>
+        public static void ConnectionBack() =>
+            typeof(Downloader).GetProperty("ConnectionLost").GetSetMethod(true).Invoke(null, new object[] { false });
 
         /// <summary>Starts the app again on the same device; the disclaimer is stored, so scene 1 loads by itself.</summary>
         public static void Restart(string device)

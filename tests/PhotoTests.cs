@@ -121,7 +121,7 @@ public class PhotoTests : EngineTest
     }
 
     [Fact]
-    public void FailingUploadStopsTheWorkerAndReloadRetriesOnlyWhenTheConnectionIsBack()
+    public void FailingUploadStopsTheWorkerReloadRetriesOnlyWithTheConnectionBackAndARestartProcessesItAgain()
     {
         StartCatalog();
         Photos.SetCameraImage();
@@ -150,6 +150,13 @@ public class PhotoTests : EngineTest
         Assert.Equal(PhotoTabManager.Status.IDLE, w.Status);
         Assert.True(Until(() => !w.StoppedByError && w.Status == PhotoTabManager.Status.UPLOADING, 10));
         Assert.True(Until(() => !reload.gameObject.activeSelf));
+
+        // With the servers back, a restart loads the unfinished photo and processes it again.
+        LocalServer.Start();
+        ResetStatics();
+        Photos.Restart(DataPath);
+        Assert.True(Until(() => Photos.Workers(Photos.Gallery).Any(x => x.Status == PhotoTabManager.Status.READY)));
+        AssertReady(Photos.Workers(Photos.Gallery).Single());
     }
 
     [Fact]
@@ -158,16 +165,9 @@ public class PhotoTests : EngineTest
         StartCatalog();
         Photos.SetCameraImage();
         var g = Photos.Gallery;
-        var tab = Object.FindObjectOfType<GalleryTabButton>().GetComponent<Animator>();
-        for (int i = 0; i < 3; i++) g.CreateWorker();
         var states = new List<int>();
-        int most = 0;
-        Assert.True(Until(() =>
-        {
-            most = System.Math.Max(most, Photos.Processing(g));
-            if (states.LastOrDefault() != tab.GetInteger("state")) states.Add(tab.GetInteger("state"));
-            return Photos.Workers(g).All(x => x.Status == PhotoTabManager.Status.READY);
-        }, 3000));
+        int most = Photos.TakeAtOnce(g, 3, states);
+        Assert.All(Photos.Workers(g), AssertReady);
         Assert.Equal(g.maxWorkerCount, most);
         // Only working photos, then working and ready ones, then only ready ones.
         Assert.Equal(new[] { 1, 3, 2 }, states);
@@ -190,10 +190,7 @@ public class PhotoTests : EngineTest
         Assert.NotEqual(y0, cam.floorCam.transform.localPosition.y);
 
         string file = w.savePath;
-        Photos.Press(w).onLongPress.Invoke();
-        Assert.Equal(1f, w.transform.Find("Delete").GetComponent<CanvasGroup>().alpha);
-        w.transform.Find("Delete").GetComponent<Button>().onClick.Invoke();
-        EngineHost.Frames(5);
+        Assert.Equal(1f, Photos.Delete(w));
         Assert.Equal(0, g.TileCount);
         Assert.False(File.Exists(file));
         Assert.Equal(0, g.arSystemParent.childCount);

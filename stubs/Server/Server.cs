@@ -89,10 +89,14 @@ namespace Garneno.ServerStandIn
             var clock = System.Diagnostics.Stopwatch.StartNew();
             Directory.CreateDirectory(dataFolder);
             // The key pair is made while the catalog and bundles are built (it takes seconds on Mono).
+            // It is kept beside the data folder, out of what is served, so a server started again
+            // on the same folder answers the key that apps have stored.
+            string keyFile = dataFolder + ".key.xml";
             var keys = System.Threading.Tasks.Task.Run(() =>
             {
                 var k = new RSACryptoServiceProvider(2048) { PersistKeyInCsp = false };
-                k.ExportParameters(false);
+                if (File.Exists(keyFile)) k.FromXmlString(File.ReadAllText(keyFile));
+                else File.WriteAllText(keyFile, k.ToXmlString(true));
                 return k;
             });
             BuildDatabase(sqlPath, DatabasePath);
