@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using de.garneno.EB.Mobile.EARGLE;
+using de.garneno.EB.Mobile.Quality;
 using de.garneno.EB.Mobile.UI;
 using de.garneno.EB.Universal.UI;
 using de.garneno.Network;
@@ -135,15 +136,23 @@ namespace Example
             LocalServer.Start();
             ConnectionBack();
 
-            MobileApp.Step("Restart");
+            MobileApp.Step("Restart in low-quality mode");
             Console.WriteLine("before restart: " + Describe(kept));
+            QualityMode.mode = QualityMode.Mode.lowQuality;
             Restart(Application.persistentDataPath);
             g = Gallery;
             EngineHost.FramesUntil(() => Workers(g).Length > 0 && Workers(g).All(x => x.Status == PhotoTabManager.Status.READY), 3000);
             foreach (var x in Workers(g)) Console.WriteLine("reloaded " + Describe(x));
 
-            MobileApp.Step("Delete every photo in the gallery");
-            OpenGallery(g, Workers(g)[0]);
+            MobileApp.Step("Gallery in low-quality mode, then delete every photo");
+            var spinner = Object.FindObjectOfType<SimpleLoadingRotation>().GetComponent<CanvasGroup>();
+            Press(Workers(g)[0]).onClick.Invoke();
+            Console.WriteLine("spinner while the floor loads: " + EngineHost.FramesUntil(() => spinner.alpha == 1, 200));
+            cam = Workers(g)[0].eargleCam;
+            EngineHost.FramesUntil(() => cam.Activated, 2000);
+            var floorTex = g.galleryForground.material.GetTexture("_FloorTex");
+            Console.WriteLine("floor laid: " + Catalog.WaitFloor(m = Catalog.Manager) + ", spinner: " + spinner.alpha + ", floor copied into the gallery material: " +
+                              (floorTex == null ? "none" : floorTex.width + "x" + floorTex.height));
             foreach (var x in Workers(g)) Delete(x);
             Console.WriteLine("tiles: " + g.TileCount + ", photo files: " + Directory.GetFiles(ScreenshotWorker.userImagesDir).Length + ", gallery mode: " + g.GalleryModeActivated +
                               ", selected: " + g.SelectedId + ", photo taking shown: " + Object.FindObjectOfType<GalleryTabButton>().photoTakingCanvas.alpha +
@@ -164,6 +173,7 @@ namespace Example
             g = Gallery;
             g.CreateWorker();
             EngineHost.Frames(100);
+            QualityMode.mode = QualityMode.Mode.AR_Enabled;
             Console.WriteLine("connection lost (licence refused): " + Downloader.ConnectionLost + ", new photo waits: " + Workers(g)[0].Status);
         }
 

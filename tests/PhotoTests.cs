@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using de.garneno.EB.Mobile.EARGLE;
+using de.garneno.EB.Mobile.Quality;
 using de.garneno.EB.Mobile.UI;
 using de.garneno.EB.Universal.UI;
 using de.garneno.Network;
@@ -174,12 +175,14 @@ public class PhotoTests : EngineTest
     }
 
     [Fact]
-    public void HeightSliderMovesTheGalleryCamerasAndDeletingTheLastPhotoReturnsToPhotoMode()
+    public void HeightSliderMovesTheGalleryCamerasAndDeletingMovesToAnotherPhotoThenBackToPhotoMode()
     {
-        StartCatalog();
+        var m = StartCatalog();
         Photos.SetCameraImage();
         var g = Photos.Gallery;
-        var w = Photos.TakePhoto(g);
+        Photos.TakeAtOnce(g, 2, new List<int>());
+        var w = Photos.Workers(g)[0];
+        var other = Photos.Workers(g)[1];
         var cam = Photos.OpenGallery(g, w);
         Assert.True(Logged("CVP: are equal: True"));
         var slider = g.heightSlider.GetComponent<Slider>();
@@ -189,10 +192,19 @@ public class PhotoTests : EngineTest
         Assert.Equal(slider.value, w.camHeight, 3);
         Assert.NotEqual(y0, cam.floorCam.transform.localPosition.y);
 
+        // Deleting the photo on view moves the gallery to the other READY photo.
         string file = w.savePath;
         Assert.Equal(1f, Photos.Delete(w));
-        Assert.Equal(0, g.TileCount);
+        Assert.True(Until(() => other.eargleCam.Activated));
+        Assert.Same(other, g.SelectedWorker);
+        Assert.True(g.GalleryModeActivated);
+        Assert.Same(other.eargleCam.dummyGround, m.curShaderManager);
         Assert.False(File.Exists(file));
+        Assert.Equal(1, g.arSystemParent.childCount);
+
+        Photos.Delete(other);
+        Assert.Equal(0, g.TileCount);
+        Assert.Empty(Directory.GetFiles(ScreenshotWorker.userImagesDir));
         Assert.Equal(0, g.arSystemParent.childCount);
         Assert.True(g.SelectedId < 0);
         Assert.False(g.GalleryModeActivated);
@@ -212,5 +224,28 @@ public class PhotoTests : EngineTest
         EngineHost.Frames(1);
         for (int i = 0; i < 3; i++) api.CreateWorker();
         Assert.Equal(2, api.workerParent.GetComponentsInChildren<ScreenshotWorker>().Length);
+    }
+
+    [Fact]
+    public void LowQualityModeShowsTheSpinnerWhileTheFloorLoadsAndCopiesTheFloorIntoTheGalleryMaterial()
+    {
+        QualityMode.mode = QualityMode.Mode.lowQuality;
+        try
+        {
+            var m = StartCatalog();
+            Photos.SetCameraImage();
+            var g = Photos.Gallery;
+            var w = Photos.TakePhoto(g);
+            var sign = Object.FindObjectOfType<SimpleLoadingRotation>().GetComponent<CanvasGroup>();
+            Photos.Press(w).onClick.Invoke();
+            Assert.True(Until(() => sign.alpha == 1, 200));
+            Assert.True(Until(() => w.eargleCam.Activated && Catalog.WaitFloor(m)));
+            Assert.Equal(0f, sign.alpha);
+            var floor = g.galleryForground.material.GetTexture("_FloorTex");
+            Assert.NotNull(floor);
+            Assert.Equal(Screen.width, floor.width);
+            Assert.True(Logged("Rendered ARSystem"));
+        }
+        finally { QualityMode.mode = QualityMode.Mode.AR_Enabled; }
     }
 }
