@@ -151,7 +151,8 @@ namespace Example
             cam = Workers(g)[0].eargleCam;
             EngineHost.FramesUntil(() => cam.Activated, 2000);
             var floorTex = g.galleryForground.material.GetTexture("_FloorTex");
-            Console.WriteLine("floor laid: " + Catalog.WaitFloor(m = Catalog.Manager) + ", spinner: " + spinner.alpha + ", floor copied into the gallery material: " +
+            m = Catalog.Manager;
+            Console.WriteLine("floor laid: " + Catalog.WaitFloor(m) + ", spinner: " + spinner.alpha + ", floor copied into the gallery material: " +
                               (floorTex == null ? "none" : floorTex.width + "x" + floorTex.height));
             foreach (var x in Workers(g)) Delete(x);
             Console.WriteLine("tiles: " + g.TileCount + ", photo files: " + Directory.GetFiles(ScreenshotWorker.userImagesDir).Length + ", gallery mode: " + g.GalleryModeActivated +

@@ -20,7 +20,7 @@ public abstract class EngineTest : IDisposable
     protected static void ResetStatics()
     {
         de.garneno.EB.DB.LoadDB.ForcedInternetConnection = false;
-        typeof(de.garneno.Network.Downloader).GetProperty("ConnectionLost").GetSetMethod(true).Invoke(null, new object[] { false });
+        Example.Photos.ConnectionBack();
     }
 
     protected bool Logged(string part)

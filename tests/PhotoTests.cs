@@ -117,7 +117,7 @@ public class PhotoTests : EngineTest
         var g = Photos.Gallery;
         g.CreateWorker();
         var w = Photos.Workers(g).Single();
-        EngineHost.FramesUntil(() => false, 100);
+        EngineHost.Frames(100);
         Assert.Equal(PhotoTabManager.Status.IDLE, w.Status);
     }
 

@@ -92,7 +92,7 @@ public class VrTests : EngineTest
             during?.Invoke();
             Until(() => S.Touch.clickedSince >= hold);
             S.TipTo(0.45f); S.TipTo(0.3f);
-            EngineHost.FramesUntil(() => false, 30);
+            EngineHost.Frames(30);
             return before;
         }
         Assert.NotEqual(Click(0), img.color);
