@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using de.garneno.ABL;
+using de.garneno.EB.Android.UI;
+using de.garneno.EB.ASD;
 using de.garneno.EB.Crypt;
 using de.garneno.EB.DB;
 using de.garneno.EB.Enums;
@@ -21,7 +23,8 @@ namespace Example
 {
     /// <summary>
     /// The mobile app's two scenes as Unity holds them: scene 0 the disclaimer, scene 1 the catalog,
-    /// the photos and the gallery. Run plays the user through them.
+    /// the photos and the gallery; scene 2 is the example's own device and AR scene (Devices). Run plays
+    /// the user through them.
     /// </summary>
     public static class MobileApp
     {
@@ -30,7 +33,7 @@ namespace Example
 
         static bool forcedConnection;
 
-        /// <summary>Resets the engine on the device folder, places the catalog database there and registers both scenes.</summary>
+        /// <summary>Resets the engine on the device folder, places the catalog database there and registers the scenes.</summary>
         public static void Prepare(string device, bool forcedInternetConnection = false)
         {
             forcedConnection = forcedInternetConnection;
@@ -38,6 +41,7 @@ namespace Example
             LocalServer.PlaceDatabase(device, DbName);
             EngineHost.RegisterScene(0, "Disclaimer", BuildDisclaimer);
             EngineHost.RegisterScene(1, "Catalog", BuildCatalog);
+            EngineHost.RegisterScene(2, "Devices", Devices.Build);
         }
 
         static void BuildDisclaimer()
@@ -122,6 +126,7 @@ namespace Example
             jointSlider.AddComponent<JointSlider>().widthLabel = Label("Width", jointSlider.transform);
 
             BuildPhotos(catalog, ui);
+            BuildParts(catalog, ui);
         }
 
         static void BuildPhotos(CatalogManager catalog, Transform ui)
@@ -174,6 +179,50 @@ namespace Example
             var toggle = Ui("UIToggle", ui).AddComponent<ToggleCanvas>();
             toggle.cgs = new[] { galleryButton.photoTakingCanvas, gallery.backButton };
             toggle.photoTabManager = gallery;
+        }
+
+        /// <summary>The catalog scene's smaller parts: the settings a five-finger hold shows (with the debug console and
+        /// a toggle that colours its background), the side menu, the info, photo and imprint buttons, the UI toggle's button.</summary>
+        static void BuildParts(CatalogManager catalog, Transform ui)
+        {
+            GameObject.Find("EventSystem").AddComponent<DragThresholdUtil>();
+            var settings = Add<CanvasGroup>("DBSettings", ui);
+            var settingsButton = Add<DBSettingsButton>("DBSettingsButton", ui);
+            settingsButton.settingsCg = settings;
+            settingsButton.gameObject.AddComponent<Button>().onClick.AddListener(settingsButton.ToggleSettings);
+            Label("Console", Add<ScrollRect>("DebugConsole", settings.transform).transform).gameObject.AddComponent<AndroidDebugger>();
+            var back = Add<ToggleButtonBackColor>("Toggle", settings.transform);
+            back.background = Add<Image>("Background", back.transform);
+            back.selectedColor = Color.green;
+            back.unselectedColor = Color.gray;
+            back.gameObject.AddComponent<Toggle>().onValueChanged.AddListener(on => back.UpdateBackColor());
+
+            // The side menu: its area anchored at the bottom, the menu sliding out of its right edge.
+            var area = Add<SetAnchor>("SideMenuArea", ui);
+            area.anchorMin = area.anchorMax = new Vector2(0.5f, 0);
+            area.rectPosY = 150;
+            ((RectTransform)area.transform).sizeDelta = new Vector2(1080, 300);
+            var menu = (RectTransform)Ui("SideMenu", area.transform).transform;
+            menu.anchorMin = Vector2.zero;
+            menu.anchorMax = Vector2.one;
+            menu.offsetMin = new Vector2(680, 0);
+            menu.offsetMax = Vector2.zero;
+            var hide = (RectTransform)Button("HideExpand", menu).transform;
+            hide.sizeDelta = new Vector2(80, 80);
+            menu.gameObject.AddComponent<HideExpandUI>().btnRect = hide;
+
+            var info = Add<ProductInfoButton>("ProductInfoButton", ui);
+            info.infoCG = catalog.infoBox.gameObject.AddComponent<CanvasGroup>();
+            info.infoCG.alpha = 0;
+            info.infoCG.interactable = info.infoCG.blocksRaycasts = false;
+            info.gameObject.AddComponent<Button>().onClick.AddListener(info.BtnClick);
+            var photo = Add<PhotoController>("PhotoView", ui);
+            photo.eargleCam = catalog.eargleController;
+            photo.photoBtn = Button("PhotoButton", ui, () => photo.ActivatePhotoMode(false));
+            var link = Add<OpenURL>("Imprint", ui);
+            link.gameObject.AddComponent<Button>().onClick.AddListener(() => link.OpenURLFromString("https://example.org/imprint"));
+            var toggle = ui.Find("UIToggle").GetComponent<ToggleCanvas>();
+            toggle.gameObject.AddComponent<Button>().onClick.AddListener(toggle.ToggleCGs);
         }
 
         /// <summary>A tile of the material, pattern and joint lists: ProductMask/Image with a Button child.</summary>
@@ -296,6 +345,7 @@ namespace Example
             GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
             Catalog.Run();
             Photos.Run();
+            Devices.Run();
         }
 
         public static void Step(string what) => Console.WriteLine("\n=== " + what + " ===");

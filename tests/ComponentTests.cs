@@ -381,7 +381,7 @@ public class ComponentTests : EngineTest
     }
 
     [Fact]
-    public void ArPlanesKeepTheirIdsAndASelectedPlaneHidesTheOthers()
+    public void ArPlanesKeepTheirIdsAndATouchedPlaneHidesTheOthers()
     {
         Add<ARSession>("AR Session");
         var origin = Add<ARSessionOrigin>("AR Session Origin", null, typeof(ARPointCloudManager), typeof(ArPlaneManagerExt), typeof(Selector));
@@ -407,8 +407,8 @@ public class ComponentTests : EngineTest
         bool Visible(ARPlane p) => p.GetComponent<Renderer>().enabled && p.GetComponent<Collider>().enabled && p.GetComponent<ArPlaneSmoothMeshVisualizer>().enabled;
 
         Assert.False(selector.Select(new Vector2(0, 0)));
-        Assert.True(selector.Select(new Vector2(Screen.width / 2f, Screen.height / 2f)));
-        Assert.Same(floor, selector.Selected);
+        Input.SetTouches(new Touch { phase = TouchPhase.Began, position = new Vector2(Screen.width / 2f, Screen.height / 2f) }); Frame(); Input.SetTouches();
+        Assert.Same(floor, selector.Selected); // the touch selected the plane under it
         Assert.True(Visible(floor) && !Visible(far));
         Assert.Null(manager.AddPlane(Vector3.zero, Quaternion.identity, square)); // plane updates stopped
         Assert.False(particles.isPlaying || origin.GetComponent<ARPointCloudManager>().enabled);

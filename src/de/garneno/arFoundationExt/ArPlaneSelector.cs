@@ -15,7 +15,8 @@ namespace de.garneno.arFoundationExt
         }
         private void Update()
         {
-
+            if (selectedPlane == null && Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Began)
+                SelectPlaneAt(Input.GetTouch(0).position);
         }
 
         /// <summary>
