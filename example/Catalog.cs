@@ -6,6 +6,7 @@ using de.garneno.EB.Mobile.TranformManipulation;
 using de.garneno.EB.Universal.PSM;
 using de.garneno.EB.Universal.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -47,7 +48,7 @@ namespace Example
             var tab = m.materialTabs[0];
             int withSprite = tab.tilePreviewParent.GetComponentsInChildren<PrevManager>()
                 .Count(p => p.transform.Find("ProductMask/Image").GetComponent<Image>().sprite != null);
-            Console.WriteLine("started: " + started + ", scene 0 loaded: " + SceneLoaded(0));
+            Console.WriteLine("started: " + started + ", scene 0 loaded: " + SceneLoaded(0) + ", network warning shown: " + Object.FindObjectOfType<NetworkConnectionWarning>().GetComponent<CanvasGroup>().alpha);
             Console.WriteLine("material tiles: " + Ids(tab) + " (" + withSprite + " with a sprite), pattern tiles: " + m.patternTab.TileCount);
             foreach (var filter in m.dropDownFilter)
                 Console.WriteLine(filter.name + " options: " + string.Join(", ", filter.GetComponent<Dropdown>().options.Select(o => o.text)));
@@ -58,9 +59,6 @@ namespace Example
 
             MobileApp.Step("Choosing");
             Choose(m, 100003);
-
-            MobileApp.Step("Floor");
-            Floor(m);
         }
 
         public static void Filters(CatalogManager m)
@@ -118,21 +116,12 @@ namespace Example
             }
         }
 
-        /// <summary>The ground the floor is laid on: the one the gallery makes current, here handed over directly.</summary>
-        public static PatternShaderManager Ground(CatalogManager m)
-        {
-            if (m.curShaderManager == null)
-                m.curShaderManager = m.eargleController.dummyGround;
-            return m.curShaderManager;
-        }
-
         public static bool WaitFloor(CatalogManager m) => EngineHost.FramesUntil(() => m.shaderUpToDate && m.curShaderManager.floorReadyLoaded, 2000);
 
+        /// <summary>Lays every pattern, a laying direction and joint changes on the ground the gallery made current.</summary>
         public static void Floor(CatalogManager m)
         {
-            var ground = Ground(m);
-            m.shaderUpToDate = false;
-            Console.WriteLine("floor laid: " + WaitFloor(m) + " " + Describe(ground));
+            var ground = m.curShaderManager;
             var laid = new System.Collections.Generic.HashSet<int>();
             foreach (int product in Visible(m.materialTabs[0]))
             {
@@ -150,9 +139,8 @@ namespace Example
             EngineHost.FramesUntil(() => m.materialTabs[0].SelectedId == 100003, 2000);
             Console.WriteLine("product 100003 again: laid " + WaitFloor(m) + ", " + Describe(ground));
             var compass = Find<AngleInput>("LayingDirectionJoystick");
-            compass.HardSetNeedle(90f);
-            m.shaderUpToDate = false;
-            Console.WriteLine("laying direction 90: laid " + WaitFloor(m) + ", " + Describe(ground));
+            Turn(compass);
+            Console.WriteLine("laying direction " + compass.CurRotation + ": laid " + WaitFloor(m) + ", " + Describe(ground));
             var slider = Object.FindObjectOfType<JointSlider>();
             slider.slider.value += 1;
             Console.WriteLine("joint width " + slider.JointWidth + ": laid " + WaitFloor(m) + ", " + Describe(ground));
@@ -160,6 +148,14 @@ namespace Example
             Tap(m.jointTab, colour);
             Console.WriteLine("joint colour " + colour + ": laid " + WaitFloor(m) + ", " + Describe(ground));
             Console.WriteLine("info box: " + m.infoBox.infoText.text.Replace("\n", " | "));
+        }
+
+        /// <summary>Turns the laying-direction joystick to 90 degrees as a finger does: pressed and let go right of its centre.</summary>
+        public static void Turn(AngleInput compass)
+        {
+            var finger = new PointerEventData(EventSystem.current) { position = (Vector2)compass.transform.position + 100 * Vector2.right };
+            compass.OnPointerDown(finger);
+            compass.OnPointerUp(finger);
         }
 
         public static string Describe(PatternShaderManager g)

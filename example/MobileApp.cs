@@ -81,7 +81,9 @@ namespace Example
             catalog.assetLoader = assetLoader;
             catalog.assetDownloader = assets;
 
-            Add<CanvasGroup>("NetworkWarning", ui).gameObject.AddComponent<NetworkConnectionWarning>();
+            var networkWarning = Add<CanvasGroup>("NetworkWarning", ui);
+            networkWarning.alpha = 0;
+            networkWarning.gameObject.AddComponent<NetworkConnectionWarning>();
             catalog.previewCircle = Circle("PreviewCircle", ui);
             var info = Add<InfoBox>("InfoBox", ui);
             info.infoText = Label("Text", info.transform);
@@ -148,9 +150,6 @@ namespace Example
             gallery.tilePreviewPrefab = PhotoTile();
             gallery.arSystemPrefab = ArSystem(foreground, background, arCamera.GetComponent<Camera>());
             gallery.arSystemParent = Obj("ARSystems").transform;
-            // The live view's AR system, whose ground shows the floor outside the gallery.
-            catalog.eargleController = UnityEngine.Object.Instantiate(gallery.arSystemPrefab).GetComponent<EARGLECam>();
-            catalog.eargleController.name = "LiveARSystem";
             gallery.exampleMask = Blank();
             gallery.placeHolderCG = Add<CanvasGroup>("PlaceHolder", ui);
             gallery.backButton = Add<CanvasGroup>("BackButton", ui);
@@ -158,7 +157,10 @@ namespace Example
             gallery.tabButton = TabButtonOf<TabButton>("PhotoTabButton", ui, gallery.transform);
 
             var height = Ui("CamHeightSlider", ui);
-            height.AddComponent<Slider>();
+            var heightRange = height.AddComponent<Slider>();
+            heightRange.minValue = 0.5f;
+            heightRange.maxValue = 2.5f;
+            heightRange.value = 1.5f;
             var heightSlider = height.AddComponent<CamHeightSlider>();
             heightSlider.heightIndicator = Label("Height", height.transform);
             heightSlider.photoTabManager = gallery;
@@ -202,7 +204,9 @@ namespace Example
             image.gameObject.AddComponent<AspectRatioFitter>();
             Add<LongPressEventTrigger>("Button", image.transform).longPressProgressSlider = Ui("LongPressProgress", tile.transform).AddComponent<Slider>();
             var delete = Button("Delete", tile.transform);
-            delete.gameObject.AddComponent<CanvasGroup>();
+            var deleteGroup = delete.gameObject.AddComponent<CanvasGroup>();
+            deleteGroup.alpha = 0;
+            deleteGroup.interactable = deleteGroup.blocksRaycasts = false;
             delete.gameObject.AddComponent<DisableCGOnClick>();
             Label("HeightIndicator", tile.transform);
             prev.reloadButton = Button("Reload", tile.transform, worker.RetryDownload);
@@ -286,7 +290,7 @@ namespace Example
             return circle;
         }
 
-        /// <summary>The start: disclaimer, catalog, filters, choosing and the floor, then the photos.</summary>
+        /// <summary>The start: disclaimer, catalog, filters and choosing, then the photos and the floor laid on one in the gallery.</summary>
         public static void Run(string device)
         {
             Prepare(device);

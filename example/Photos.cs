@@ -26,12 +26,20 @@ namespace Example
         public static int Processing(PhotoTabManager g) =>
             Workers(g).Count(w => w.Status >= PhotoTabManager.Status.UPLOADING && w.Status <= PhotoTabManager.Status.DOWNLOADING && !w.StoppedByError);
 
-        /// <summary>A camera frame: a sky-blue top half over a grey floor.</summary>
+        /// <summary>
+        /// A camera frame of a room, held upright: a grey floor whose sides run to a vanishing point left of
+        /// centre, up to the back wall a little below the horizon, light walls around it. The sensor lies on
+        /// its side: the room's bottom is the frame's right edge, its right side the frame's top row.
+        /// </summary>
         public static void SetCameraImage(int w = 640, int h = 480)
         {
             var rows = new Color32[w * h];
             for (int i = 0; i < rows.Length; i++)
-                rows[i] = i / w < h / 2 ? new Color32(120, 170, 230, 255) : new Color32(110, 100, 90, 255);
+            {
+                float down = (i % w + 0.5f) / w, right = 1 - (i / w + 0.5f) / h, near = 1 - down;
+                bool floor = down > 0.65f && right > 0.5f * near - 0.05f && right < 1.1f - 1.8f * near;
+                rows[i] = floor ? new Color32(110, 100, 90, 255) : new Color32(200, 190, 170, 255);
+            }
             Vuforia.CameraDevice.Instance.SetCameraImage(w, h, rows);
         }
 
@@ -84,11 +92,14 @@ namespace Example
                               ", photo behind: " + (g.galleryBackground.sprite == w.picture && g.galleryBackground.enabled));
             Console.WriteLine("floor laid: " + Catalog.WaitFloor(m) + ", " + Catalog.Describe(m.curShaderManager));
 
+            MobileApp.Step("Floor on the photo");
+            Catalog.Floor(m);
+
             MobileApp.Step("Camera height");
             var slider = g.heightSlider.GetComponent<Slider>();
             // A drag: the first change only wires the slider's callbacks, the next ones move the cameras.
             float h0 = w.camHeight;
-            for (int i = 1; i <= 5; i++) { slider.value = h0 + 0.3f * i; EngineHost.Frames(1); }
+            for (int i = 1; i <= 5; i++) { slider.value = h0 + 0.2f * i; EngineHost.Frames(1); }
             EngineHost.Frames(3);
             Console.WriteLine("slider " + slider.value + ": worker height " + w.camHeight + ", label " + g.heightSlider.heightIndicator.text +
                               ", floor camera y " + cam.floorCam.transform.localPosition.y.ToString("F2"));

@@ -58,6 +58,7 @@ public class MobileCatalogTests : EngineTest
     {
         var m = StartCatalog();
         Assert.False(Catalog.SceneLoaded(0));
+        Assert.Equal(0f, Object.FindObjectOfType<NetworkConnectionWarning>().GetComponent<CanvasGroup>().alpha);
         Assert.Equal(new[] { 100001, 100002, 100003, 100004, 100005 }, Catalog.Visible(m.materialTabs[0]));
         Assert.All(m.materialTabs[0].tilePreviewParent.GetComponentsInChildren<Image>().Where(i => i.name == "Image"), i => Assert.NotNull(i.sprite));
         Assert.Equal(16, m.patternTab.TileCount);
@@ -118,7 +119,10 @@ public class MobileCatalogTests : EngineTest
     public void FloorGetsEveryPatternAndAppliesRotationAndJointChanges()
     {
         var m = StartCatalog();
-        var ground = Catalog.Ground(m);
+        // The gallery makes a photo's ground current when the photo is opened.
+        Photos.SetCameraImage();
+        var ground = Photos.OpenGallery(Photos.Gallery, Photos.TakePhoto(Photos.Gallery)).dummyGround;
+        Assert.Same(ground, m.curShaderManager);
         var laid = new System.Collections.Generic.HashSet<string>();
         foreach (int product in new[] { 100001, 100003 })
         {
@@ -140,8 +144,7 @@ public class MobileCatalogTests : EngineTest
         Assert.Contains("Hexagon", m.infoBox.infoText.text);
 
         var ids = ground.m_Material.GetFloatArray("_ArrayTextureID").ToArray();
-        Catalog.Find<de.garneno.EB.Mobile.TranformManipulation.AngleInput>("LayingDirectionJoystick").HardSetNeedle(90f);
-        m.shaderUpToDate = false;
+        Catalog.Turn(Catalog.Find<de.garneno.EB.Mobile.TranformManipulation.AngleInput>("LayingDirectionJoystick"));
         Assert.True(Catalog.WaitFloor(m));
         Assert.Equal(90f, ground.globalShaderRotation);
         Assert.Equal(ids, ground.m_Material.GetFloatArray("_ArrayTextureID"));

@@ -71,6 +71,11 @@ public class PhotoTests : EngineTest
         Photos.SetCameraImage();
         var w = Photos.TakePhoto(g);
         AssertReady(w);
+        // The portrait upload's mask is the floor outline, not the walls beside and behind it below the horizon;
+        // its mean x, left of centre, turns the floor.
+        var mask = w.pictureMask.texture;
+        Assert.Equal(new[] { 1f, 0f, 0f, 0f }, new[] { mask.GetPixel(100, 20), mask.GetPixel(20, 200), mask.GetPixel(460, 200), mask.GetPixel(125, 256) }.Select(c => c.a));
+        Assert.InRange(w.floorRotation, -4f, -2f);
         var cam = Photos.OpenGallery(g, w);
         Assert.True(cam.Activated);
         Assert.True(g.GalleryModeActivated);
@@ -186,9 +191,9 @@ public class PhotoTests : EngineTest
         var cam = Photos.OpenGallery(g, w);
         Assert.True(Logged("CVP: are equal: True"));
         var slider = g.heightSlider.GetComponent<Slider>();
-        float y0 = cam.floorCam.transform.localPosition.y;
+        float y0 = cam.floorCam.transform.localPosition.y, h0 = slider.value;
         // A drag: the first change wires the slider's callbacks, the next ones move the cameras.
-        for (int i = 1; i <= 3; i++) { slider.value = 0.2f * i; EngineHost.Frames(2); }
+        for (int i = 1; i <= 3; i++) { slider.value = h0 + 0.2f * i; EngineHost.Frames(2); }
         Assert.Equal(slider.value, w.camHeight, 3);
         Assert.NotEqual(y0, cam.floorCam.transform.localPosition.y);
 
