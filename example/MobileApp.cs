@@ -219,7 +219,6 @@ namespace Example
             info.infoCG.interactable = info.infoCG.blocksRaycasts = false;
             info.gameObject.AddComponent<Button>().onClick.AddListener(info.BtnClick);
             var photo = Add<PhotoController>("PhotoView", ui);
-            photo.eargleCam = catalog.eargleController;
             photo.photoBtn = Button("PhotoButton", ui, () => photo.ActivatePhotoMode(false));
             var link = Add<OpenURL>("Imprint", ui);
             link.gameObject.AddComponent<Button>().onClick.AddListener(() => link.OpenURLFromString("https://example.org/imprint"));
