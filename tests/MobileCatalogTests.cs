@@ -72,6 +72,8 @@ public class MobileCatalogTests : EngineTest
         var m = StartCatalog();
         var tab = m.materialTabs[0];
         var all = new[] { 100001, 100002, 100003, 100004, 100005 };
+        Catalog.Choose("TypeFilter", 1);
+        Assert.Equal(new[] { 100001, 100002 }, Catalog.Visible(tab));
         var tile = Catalog.Find<TypeButton>("TileButton");
         Catalog.Click(tile);
         Assert.Equal(new[] { 100003, 100004 }, Catalog.Visible(tab));

@@ -128,6 +128,8 @@ namespace de.garneno.EB.Universal.UI
                     filter.ValueChanged -= CollectionFilter_ValueChanged;
                 if (filter is PatternDDFilter)
                     filter.ValueChanged -= PatternFilter_ValueChanged;
+                if (filter is TypeDDFilter)
+                    filter.ValueChanged -= TypeFilter_StateChanged;
             }
         }
 
@@ -263,6 +265,8 @@ namespace de.garneno.EB.Universal.UI
                     filter.ValueChanged += CollectionFilter_ValueChanged;
                 if (filter is PatternDDFilter)
                     filter.ValueChanged += PatternFilter_ValueChanged;
+                if (filter is TypeDDFilter)
+                    filter.ValueChanged += TypeFilter_StateChanged;
             }
 
 
