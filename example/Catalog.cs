@@ -126,7 +126,18 @@ namespace Example
             return m.curShaderManager;
         }
 
-        public static bool WaitFloor(CatalogManager m) => EngineHost.FramesUntil(() => m.shaderUpToDate && m.curShaderManager.floorReadyLoaded, 2000);
+        public static bool WaitFloor(CatalogManager m) => EngineHost.FramesUntil(() => m.shaderUpToDate && m.curShaderManager.floorReadyLoaded && Laid(m), 2000);
+
+        /// <summary>The floor's own selection is what the tabs, the compass and the joint menu show.</summary>
+        static bool Laid(CatalogManager m)
+        {
+            var g = m.curShaderManager;
+            var s = g.curSelection;
+            var slider = Object.FindObjectOfType<JointSlider>();
+            return s != null && s.patternId == m.patternTab.SelectedId && s.rotation == Find<AngleInput>("LayingDirectionJoystick").CurRotation &&
+                   s.tileData.Select(t => t.id).SequenceEqual(m.materialTabs.Take(s.materialCount).Select(t => t.SelectedId)) &&
+                   g.jointWidth == (slider.Active ? slider.JointWidth : 0) && g.jointColor == (m.jointTab.Active ? m.jointTab.GetSelectedColor() : Color.white);
+        }
 
         public static void Floor(CatalogManager m)
         {

@@ -156,5 +156,15 @@ public class MobileCatalogTests : EngineTest
         Catalog.Tap(m.jointTab, colour);
         Assert.True(Catalog.WaitFloor(m));
         Assert.Equal(Catalog.Tile(m.jointTab, colour).transform.Find("ProductMask/Image").GetComponent<Image>().color, ground.jointColor);
+
+        // A second product chosen while the first one's selection loads is laid as well.
+        foreach (int gap in new[] { 3, 4, 5 })
+        {
+            Catalog.Tap(m.materialTabs[0], 100001);
+            EngineHost.Frames(gap);
+            Catalog.Tap(m.materialTabs[0], 100003);
+            Assert.True(Catalog.WaitFloor(m));
+            Assert.Equal(100003, ground.curSelection.tileData[0].id);
+        }
     }
 }

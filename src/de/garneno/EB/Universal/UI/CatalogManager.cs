@@ -829,6 +829,8 @@ namespace de.garneno.EB.Universal.UI
                 // then shaderUpToDate stays false and every frame re-checks.
                 if (!shaderUpToDate && patternTab.SelectedId >= 0)
                 {
+                    // Marked at the start, so a change made while this update loads runs again.
+                    shaderUpToDate = true;
                     Debug.Log("Pattern was selected: " + patternTab.SelectedId);
                     var callId = tableCall.GetMaterialCountOfPattern(patternTab.SelectedId);
 
@@ -871,11 +873,10 @@ namespace de.garneno.EB.Universal.UI
                             infoBox.StartInfoBoxUpdate(userSelection.tileData[0].id, userSelection.patternName.ToString());
                             StartCoroutine(UpdateStaticMobileFloor());
                         }
-                        // The shader is marked up to date even if the manager became null in
-                        // between, so that selection is not applied later.
-                        shaderUpToDate = true;
                         userSelectionChanged = false;
                     }
+                    else
+                        shaderUpToDate = false;
 
                 }
                 shaderControlRunning = false;
