@@ -157,6 +157,15 @@ public class MobileCatalogTests : EngineTest
         Assert.True(Catalog.WaitFloor(m));
         Assert.Equal(Catalog.Tile(m.jointTab, colour).transform.Find("ProductMask/Image").GetComponent<Image>().color, ground.jointColor);
 
+        // A product whose joint palette lacks the chosen colour gets its palette's first colour; so does the tile again.
+        foreach (var (product, first) in new[] { (100005, 5), (100003, 1) })
+        {
+            Catalog.Tap(m.materialTabs[0], product);
+            Assert.True(Catalog.WaitFloor(m));
+            Assert.Equal(first, m.jointTab.SelectedId);
+            Assert.Equal(Catalog.Tile(m.jointTab, first).transform.Find("ProductMask/Image").GetComponent<Image>().color, ground.jointColor);
+        }
+
         // A second product chosen while the first one's selection loads is laid as well.
         foreach (int gap in new[] { 3, 4, 5 })
         {

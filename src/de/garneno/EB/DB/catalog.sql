@@ -145,21 +145,27 @@ INSERT INTO `color` VALUES
   (1, 245, 245, 240, 'Weiss'),
   (2, 128, 128, 128, 'Grau'),
   (3, 64, 64, 64, 'Anthrazit'),
-  (4, 194, 178, 128, 'Sand');
+  (4, 194, 178, 128, 'Sand'),
+  (5, 120, 90, 60, 'Nussbraun'),
+  (6, 30, 30, 30, 'Schwarz');
 
 INSERT INTO `colorpalette` VALUES
-  (1, 'Fugenfarben');
+  (1, 'Fugenfarben'),
+  (2, 'Laminatfugen');
 
 INSERT INTO `_x_colorpalette_color` VALUES
-  (1, 1), (1, 2), (1, 3), (1, 4);
+  (1, 1), (1, 2), (1, 3), (1, 4),
+  (2, 5), (2, 6);
 
+-- The tile joint and the laminate joint have palettes of their own; parquet's joint size is fixed (no joint menu).
 INSERT INTO `_x_joint_colorpalette` VALUES
-  (2, 1);
+  (2, 1),
+  (1, 2);
 
 INSERT INTO `producttype` VALUES
   (1, 'Parquet', 1),
   (2, 'Tile', 2),
-  (3, 'Laminate', 1),
+  (3, 'Laminate', 2),
   (4, 'Vinyl', 1);
 
 INSERT INTO `_x_producttype_joint` VALUES

@@ -37,6 +37,9 @@ namespace de.garneno.EB.Universal.UI
                     previewTiles[id].GetComponent<PrevManager>().Select(true, true);
                 }
             }
+            // A selection the new palette has no tile for is cleared, so its first colour is chosen.
+            if (!previewTiles.ContainsKey(SelectedId))
+                SelectedId = -1;
         }
 
         /// <summary>
