@@ -6,6 +6,8 @@ using de.garneno.ABL;
 using de.garneno.EB.Crypt;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using de.garneno.EB.DB;
 using de.garneno.EB.Universal.UI;
 using de.garneno.Network;
@@ -101,6 +103,18 @@ public class DataTests : EngineTest
         Assert.True(Until(() => d.downloadsRelProgress[Dest(missing)] == -1 && d.downloadExceptions.ContainsKey(missing)));
         Assert.IsType<URLNotFoundException>(d.downloadExceptions[missing]);
         Assert.False(Downloader.ConnectionLost);
+
+        // A server that stops sending after 2,000 of 100,000 bytes: the download fails after the timeout and frees its slot.
+        var stall = new TcpListener(IPAddress.Loopback, 0);
+        stall.Start();
+        Socket client = null;
+        stall.BeginAcceptSocket(r => { client = stall.EndAcceptSocket(r); client.Receive(new byte[4096]); client.Send(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\n").Concat(new byte[2000]).ToArray()); }, null);
+        string stalled = "http://127.0.0.1:" + ((IPEndPoint)stall.LocalEndpoint).Port + "/stall";
+        d.QueueDownloadFile(stalled, Path.Combine(DataPath, "stall"));
+        bool ended = Until(() => d.downloadsRelProgress[Path.Combine(DataPath, "stall")] == -1 && !d.activeDownloadRoutines.ContainsKey(stalled), 600);
+        client?.Close();
+        stall.Stop();
+        Assert.True(ended);
 
         // With a forced connection a failing host is a lost connection; the probe host can't answer here.
         LoadDB.ForcedInternetConnection = true;

@@ -262,6 +262,7 @@ namespace de.garneno.Network
 					if (lastProgress != www.progress)
 					{
 						lastDownloadProgressTime = Time.realtimeSinceStartup;
+						lastProgress = www.progress;
 					}
 					var passedTime = Time.realtimeSinceStartup - lastDownloadProgressTime;
 
@@ -418,6 +419,7 @@ namespace de.garneno.Network
 				if (lastProgress != www.progress)
 				{
 					lastDownloadProgressTime = Time.realtimeSinceStartup;
+					lastProgress = www.progress;
 				}
 				var passedTime = Time.realtimeSinceStartup - lastDownloadProgressTime;
 				if (passedTime >= DownloadParameter.timeout)
@@ -502,6 +504,7 @@ namespace de.garneno.Network
 						if (lastProgress != www.progress)
 						{
 							lastDownloadProgressTime = Time.realtimeSinceStartup;
+							lastProgress = www.progress;
 						}
 						var passedTime = Time.realtimeSinceStartup - lastDownloadProgressTime;
 						if (passedTime >= DownloadParameter.timeout)
