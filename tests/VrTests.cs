@@ -144,6 +144,7 @@ public class VrTests : EngineTest
         Assert.Same(S.Tablet, S.Canvas.transform.parent);
         Assert.Equal((RenderMode.WorldSpace, 0), (S.Canvas.renderMode, S.Canvas.targetDisplay));
         Assert.Equal(Vector3.one * 0.001f, S.Canvas.transform.localScale);
+        Assert.Equal(S.Switch.vrPosition, S.Canvas.transform.localPosition);
         Assert.True(S.Canvas.GetComponent<VRTK_UICanvas>().enabled && S.Handle.interactable);
 
         XRSettings.showDeviceView = true;

@@ -168,7 +168,8 @@ namespace UnityEngine
             set { var o = value - offsetMax; sizeDelta = m_sizeDelta + o; anchoredPosition = m_anchoredPosition + Vector2.Scale(o, m_pivot); }
         }
 
-        // A root RectTransform carrying a non-world-space Canvas is driven to the screen size.
+        // A root RectTransform carrying a non-world-space Canvas is driven to the screen size when read;
+        // a position written to it is kept, as Unity keeps it until the canvas drives it.
         bool IsScreenCanvasRoot
         {
             get
@@ -206,7 +207,7 @@ namespace UnityEngine
         internal override void StandInSetLocalPosition(Vector3 v)
         {
             m_localPosition.z = v.z;
-            if (!IsScreenCanvasRoot) m_anchoredPosition = (Vector2)v - AnchorReference;
+            m_anchoredPosition = (Vector2)v - AnchorReference;
         }
         internal override void StandInCopyTo(Transform d)
         {
