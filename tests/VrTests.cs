@@ -65,6 +65,7 @@ public class VrTests : EngineTest
         S.TipTo(0.5f);
         Assert.True(S.RightEvents.triggerClicked && S.RightEvents.triggerPressed && S.Touch.isClicked);
         S.TipTo(0.54f);
+        Assert.Equal(0.49f, S.Cursor.position.z, 3); // the click face, hit from FingerRoot inside the hover collider
         S.TipTo(0.45f);
         Assert.False(S.RightEvents.triggerClicked || S.Touch.isClicked);
         S.TipTo(0.3f, 3);

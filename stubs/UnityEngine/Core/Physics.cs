@@ -78,8 +78,9 @@ namespace UnityEngine
                 if (t1 > tmin) { tmin = t1; axis = i; sign = s; }
                 if (t2 < tmax) tmax = t2;
             }
-            if (tmin > tmax || tmax < 0) return false;
-            float d = Mathf.Max(0f, tmin);
+            // A collider holding the ray's origin is not reported, as in Unity.
+            if (tmin > tmax || tmin < 0) return false;
+            float d = tmin;
             if (d > max) return false;
             var ln = Vector3.zero; ln[axis] = sign;
             hit = new RaycastHit { point = ray.GetPoint(d), distance = d, normal = m.MultiplyVector(ln).normalized, collider = this };
@@ -100,8 +101,8 @@ namespace UnityEngine
             var c = WorldCenter; float r = WorldRadius; var oc = ray.origin - c;
             float b = Vector3.Dot(oc, ray.direction), cc = oc.sqrMagnitude - r * r, disc = b * b - cc;
             if (disc < 0) return false;
-            float sq = Mathf.Sqrt(disc), t = -b - sq; if (t < 0) t = cc <= 0 ? 0 : -b + sq;
-            if (t < 0 || t > max) return false;
+            float sq = Mathf.Sqrt(disc), t = -b - sq;
+            if (t < 0 || t > max) return false; // t < 0: behind the origin, or around it (not reported, as in Unity)
             var p = ray.GetPoint(t);
             hit = new RaycastHit { point = p, distance = t, normal = (p - c).normalized, collider = this };
             return true;
