@@ -73,6 +73,8 @@ public class MobileCatalogTests : EngineTest
         var m = StartCatalog();
         var tab = m.materialTabs[0];
         var all = new[] { 100001, 100002, 100003, 100004, 100005 };
+        Catalog.Choose("TypeFilter", 1);
+        Assert.Equal(new[] { 100001, 100002 }, Catalog.Visible(tab));
         var tile = Catalog.Find<TypeButton>("TileButton");
         Catalog.Click(tile);
         Assert.Equal(new[] { 100003, 100004 }, Catalog.Visible(tab));
@@ -157,5 +159,24 @@ public class MobileCatalogTests : EngineTest
         Catalog.Tap(m.jointTab, colour);
         Assert.True(Catalog.WaitFloor(m));
         Assert.Equal(Catalog.Tile(m.jointTab, colour).transform.Find("ProductMask/Image").GetComponent<Image>().color, ground.jointColor);
+
+        // A product whose joint palette lacks the chosen colour gets its palette's first colour; so does the tile again.
+        foreach (var (product, first) in new[] { (100005, 5), (100003, 1) })
+        {
+            Catalog.Tap(m.materialTabs[0], product);
+            Assert.True(Catalog.WaitFloor(m));
+            Assert.Equal(first, m.jointTab.SelectedId);
+            Assert.Equal(Catalog.Tile(m.jointTab, first).transform.Find("ProductMask/Image").GetComponent<Image>().color, ground.jointColor);
+        }
+
+        // A second product chosen while the first one's selection loads is laid as well.
+        foreach (int gap in new[] { 3, 4, 5 })
+        {
+            Catalog.Tap(m.materialTabs[0], 100001);
+            EngineHost.Frames(gap);
+            Catalog.Tap(m.materialTabs[0], 100003);
+            Assert.True(Catalog.WaitFloor(m));
+            Assert.Equal(100003, ground.curSelection.tileData[0].id);
+        }
     }
 }

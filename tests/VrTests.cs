@@ -65,6 +65,7 @@ public class VrTests : EngineTest
         S.TipTo(0.5f);
         Assert.True(S.RightEvents.triggerClicked && S.RightEvents.triggerPressed && S.Touch.isClicked);
         S.TipTo(0.54f);
+        Assert.Equal(0.49f, S.Cursor.position.z, 3); // the click face, hit from FingerRoot inside the hover collider
         S.TipTo(0.45f);
         Assert.False(S.RightEvents.triggerClicked || S.Touch.isClicked);
         S.TipTo(0.3f, 3);
@@ -144,6 +145,7 @@ public class VrTests : EngineTest
         Assert.Same(S.Tablet, S.Canvas.transform.parent);
         Assert.Equal((RenderMode.WorldSpace, 0), (S.Canvas.renderMode, S.Canvas.targetDisplay));
         Assert.Equal(Vector3.one * 0.001f, S.Canvas.transform.localScale);
+        Assert.Equal(S.Switch.vrPosition, S.Canvas.transform.localPosition);
         Assert.True(S.Canvas.GetComponent<VRTK_UICanvas>().enabled && S.Handle.interactable);
 
         XRSettings.showDeviceView = true;
