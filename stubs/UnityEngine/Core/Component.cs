@@ -20,35 +20,15 @@ namespace UnityEngine
         internal override string StandInGetName() => m_gameObject != null ? m_gameObject.name : base.StandInGetName();
         internal override void StandInSetName(string v) { if (m_gameObject != null) m_gameObject.name = v; else base.StandInSetName(v); }
         public string tag { get => gameObject.tag; set => gameObject.tag = value; }
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
         // Whether the lifecycle treats this component as enabled (Behaviour.enabled, Collider.enabled, ...).
         internal virtual bool StandInEnabled => true;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
-        public Component GetComponent(string type) => gameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => gameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => gameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => gameObject.GetComponents(results);
-        public Component[] GetComponents(Type type) => gameObject.GetComponents(type);
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T GetComponentInChildren<T>(bool includeInactive) => gameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type t) => gameObject.GetComponentInChildren(t);
-        public Component GetComponentInChildren(Type t, bool includeInactive) => gameObject.GetComponentInChildren(t, includeInactive);
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => gameObject.GetComponentsInChildren<T>(includeInactive);
-        public void GetComponentsInChildren<T>(List<T> results) => gameObject.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type t, bool includeInactive = false) => gameObject.GetComponentsInChildren(t, includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
-        public T GetComponentInParent<T>(bool includeInactive) => gameObject.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type t) => gameObject.GetComponentInParent(t);
-        public T[] GetComponentsInParent<T>() => gameObject.GetComponentsInParent<T>();
-        public T[] GetComponentsInParent<T>(bool includeInactive) => gameObject.GetComponentsInParent<T>(includeInactive);
-        public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
-        public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
-        public void SendMessage(string methodName, object value, SendMessageOptions options) => gameObject.SendMessage(methodName, value, options);
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) => gameObject.BroadcastMessage(methodName, value, options);
     }
 
     public partial class Behaviour : Component
@@ -65,7 +45,6 @@ namespace UnityEngine
 
     public partial class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; } = true;
         public static void print(object message) => Debug.Log(message);
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -84,23 +63,16 @@ namespace UnityEngine
         public void StopCoroutine(IEnumerator routine) { if (routine != null) Coroutines.Stop(this, c => c.m_root == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
         public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.m_methodName == methodName);
-        public void StopAllCoroutines() => Coroutines.Stop(this, c => true);
 
-        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Invokes.Add(this, methodName, time, repeatRate);
-        public void CancelInvoke() => Invokes.Cancel(this, null);
-        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
-        public bool IsInvoking() => Invokes.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Invokes.IsInvoking(this, methodName);
+        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
     }
 
     internal static class Invokes
     {
-        internal class Entry { public MonoBehaviour owner; public string method; public float due, repeat; public bool dead; }
+        internal class Entry { public MonoBehaviour owner; public string method; public float due; public bool dead; }
         internal static readonly List<Entry> s_list = new List<Entry>();
-        internal static void Add(MonoBehaviour mb, string m, float t, float rep) => s_list.Add(new Entry { owner = mb, method = m, due = Time.time + Math.Max(0, t), repeat = rep });
-        internal static void Cancel(MonoBehaviour mb, string m) { foreach (var e in s_list) if (e.owner == (object)mb && (m == null || e.method == m)) e.dead = true; s_list.RemoveAll(e => e.dead); }
-        internal static bool IsInvoking(MonoBehaviour mb, string m) { foreach (var e in s_list) if (!e.dead && e.owner == (object)mb && (m == null || e.method == m)) return true; return false; }
+        internal static void Add(MonoBehaviour mb, string m, float t) => s_list.Add(new Entry { owner = mb, method = m, due = Time.time + Math.Max(0, t) });
+        internal static void Cancel(MonoBehaviour mb) { foreach (var e in s_list) if (e.owner == (object)mb) e.dead = true; s_list.RemoveAll(e => e.dead); }
         internal static void Run()
         {
             foreach (var e in s_list.ToArray())
@@ -108,8 +80,8 @@ namespace UnityEngine
                 if (e.dead) continue;
                 if (Object.IsNull(e.owner)) { e.dead = true; continue; }
                 if (Time.time < e.due || !e.owner.gameObject.activeInHierarchy) continue;
-                if (e.repeat > 0) e.due += e.repeat; else e.dead = true;
-                EngineHost.SendMessageTo(e.owner, e.method, null, false);
+                e.dead = true;
+                EngineHost.SendMessageTo(e.owner, e.method);
             }
             s_list.RemoveAll(e => e.dead);
         }

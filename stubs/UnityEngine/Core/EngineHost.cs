@@ -98,13 +98,6 @@ namespace UnityEngine
             }
         }
 
-        internal static int RootIndex(Transform t)
-        {
-            int i = 0; int h = t.gameObject.m_sceneHandle;
-            foreach (var go in s_gameObjects) { if (go == (object)t.gameObject) return i; if (!go.m_destroyed && go.transform.m_parent == null && go.m_sceneHandle == h) i++; }
-            return i;
-        }
-
         internal static void RefreshActivation(GameObject go)
         {
             if (s_deferActivation > 0 || go.m_destroyed) return;
@@ -191,7 +184,7 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour mb)) return;
             foreach (var co in Coroutines.s_running) if ((object)co.m_owner == mb) Coroutines.Finish(co);
-            Invokes.Cancel(mb, null);
+            Invokes.Cancel(mb);
         }
 
         static void DestroyGameObject(GameObject root)
@@ -234,16 +227,14 @@ namespace UnityEngine
             return null;
         }
 
-        // SendMessage/Invoke: method with the value as its one argument, or with none.
-        internal static bool SendMessageTo(Component c, string method, object value, bool allowArg)
+        // Invoke: the method with no argument.
+        internal static bool SendMessageTo(Component c, string method)
         {
-            MethodInfo mi = null; bool arg = false;
-            if (allowArg && value != null) { mi = FindMethod(c.GetType(), method, 1); arg = mi != null; }
-            if (mi == null) mi = FindMethod(c.GetType(), method, 0);
+            MethodInfo mi = FindMethod(c.GetType(), method, 0);
             if (mi == null) return false;
             try
             {
-                var r = mi.Invoke(c, arg ? new[] { value } : null);
+                var r = mi.Invoke(c, null);
                 if (r is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, c); }

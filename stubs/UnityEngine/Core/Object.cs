@@ -19,7 +19,6 @@ namespace UnityEngine
         public string name { get => StandInGetName(); set => StandInSetName(value); }
         internal virtual string StandInGetName() => m_name ?? "";
         internal virtual void StandInSetName(string v) { m_name = v; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => m_instanceId;
         public override string ToString() => IsNull(this) ? "null" : name + " (" + GetType().FullName + ")";
 
@@ -251,7 +250,4 @@ namespace UnityEngine
         }
     }
 
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-    public enum Space { World, Self }
 }

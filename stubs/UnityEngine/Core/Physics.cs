@@ -6,18 +6,14 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
-    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezePosition = 14, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezeRotation = 112, FreezeAll = 126 }
 
     public partial struct RaycastHit
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Vector2 textureCoord { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;
-        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
     }
 
     public partial class Collider : Component
@@ -27,23 +23,10 @@ namespace UnityEngine
         internal override bool StandInEnabled => m_enabled;
         public bool isTrigger { get; set; }
         public Rigidbody attachedRigidbody => gameObject.GetComponentInParent<Rigidbody>(true);
-        public PhysicMaterial sharedMaterial { get; set; }
-        public PhysicMaterial material { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public Bounds bounds => StandInWorldBounds();
         internal bool StandInLive => !m_destroyed && m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy;
         internal virtual Bounds StandInWorldBounds() => new Bounds(transform.position, Vector3.zero);
         internal virtual bool StandInRaycast(Ray ray, float max, out RaycastHit hit) { hit = default; return false; }
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance) => StandInRaycast(ray, maxDistance, out hitInfo) || false;
-        public Vector3 ClosestPoint(Vector3 p) => bounds.ClosestPoint(p);
-        public Vector3 ClosestPointOnBounds(Vector3 p) => bounds.ClosestPoint(p);
-    }
-
-    public partial class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
     }
 
     public partial class BoxCollider : Collider
@@ -111,7 +94,6 @@ namespace UnityEngine
     public partial class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
         internal override Bounds StandInWorldBounds()
         {
             if (sharedMesh == null) return base.StandInWorldBounds();
@@ -149,32 +131,13 @@ namespace UnityEngine
 
     public partial class Rigidbody : Component
     {
-        public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
-        public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
-        public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public Vector3 position { get => transform.position; set => transform.position = value; }
-        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
-        public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force) { }
-        public void AddTorque(Vector3 t, ForceMode mode = ForceMode.Force) { }
-        public void Sleep() { }
-        public void WakeUp() { }
     }
 
     public static partial class Physics
     {
         public const int IgnoreRaycastLayer = 4;
         public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
         public static bool queriesHitTriggers { get; set; } = true;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
 
         static readonly HashSet<(Collider, Collider)> s_pairs = new HashSet<(Collider, Collider)>();
         internal static void ResetState() { s_pairs.Clear(); queriesHitTriggers = true; }
