@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: lifecycle state, GetComponent forwarding,
-// coroutines and Invoke (run by EngineHost each frame).
+// coroutines (run by EngineHost each frame).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -50,40 +50,9 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
-            return Coroutines.Start(this, routine, null);
-        }
-        public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
-        public Coroutine StartCoroutine(string methodName, object value)
-        {
-            var mi = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (mi == null) { Debug.LogError($"Coroutine '{methodName}' couldn't be started!"); return null; }
-            var r = mi.Invoke(this, value == null ? null : new[] { value }) as IEnumerator;
-            return r == null ? null : Coroutines.Start(this, r, methodName);
+            return Coroutines.Start(this, routine);
         }
         public void StopCoroutine(IEnumerator routine) { if (routine != null) Coroutines.Stop(this, c => c.m_root == routine); }
         public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.Stop(this, c => c == routine); }
-        public void StopCoroutine(string methodName) => Coroutines.Stop(this, c => c.m_methodName == methodName);
-
-        public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
-    }
-
-    internal static class Invokes
-    {
-        internal class Entry { public MonoBehaviour owner; public string method; public float due; public bool dead; }
-        internal static readonly List<Entry> s_list = new List<Entry>();
-        internal static void Add(MonoBehaviour mb, string m, float t) => s_list.Add(new Entry { owner = mb, method = m, due = Time.time + Math.Max(0, t) });
-        internal static void Cancel(MonoBehaviour mb) { foreach (var e in s_list) if (e.owner == (object)mb) e.dead = true; s_list.RemoveAll(e => e.dead); }
-        internal static void Run()
-        {
-            foreach (var e in s_list.ToArray())
-            {
-                if (e.dead) continue;
-                if (Object.IsNull(e.owner)) { e.dead = true; continue; }
-                if (Time.time < e.due || !e.owner.gameObject.activeInHierarchy) continue;
-                e.dead = true;
-                EngineHost.SendMessageTo(e.owner, e.method);
-            }
-            s_list.RemoveAll(e => e.dead);
-        }
     }
 }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame, WaitForFixedUpdate,
-// CustomYieldInstruction, WaitUntil, WaitWhile, WaitForSecondsRealtime, AsyncOperation, plus the coroutine runner.
+// Stand-in for UnityEngine.YieldInstruction, Coroutine, WaitForSeconds, WaitForEndOfFrame,
+// CustomYieldInstruction, AsyncOperation, plus the coroutine runner.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,7 +12,6 @@ namespace UnityEngine
     {
         internal MonoBehaviour m_owner;
         internal IEnumerator m_root;
-        internal string m_methodName;
         internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
         internal bool m_done;
         internal object m_wait;
@@ -28,7 +27,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed partial class WaitForEndOfFrame : YieldInstruction { }
-    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract partial class CustomYieldInstruction : IEnumerator
     {
@@ -37,75 +35,35 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
-    public sealed partial class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_pred;
-        public WaitUntil(Func<bool> predicate) { m_pred = predicate; }
-        public override bool keepWaiting => !m_pred();
-    }
-    public sealed partial class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_pred;
-        public WaitWhile(Func<bool> predicate) { m_pred = predicate; }
-        public override bool keepWaiting => m_pred();
-    }
-    public partial class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        float m_until = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_until < 0f) m_until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_until) return true;
-                m_until = -1f; return false;
-            }
-        }
-    }
 
-    // Finished when isDone turns true (setting isDone true raises `completed` once).
+    // Finished when isDone turns true.
     public partial class AsyncOperation : YieldInstruction
     {
         bool m_isDone;
-        Action<AsyncOperation> m_completed;
         public bool isDone
         {
             get => m_isDone;
             internal set
             {
                 bool was = m_isDone; m_isDone = value;
-                if (value && !was)
-                {
-                    if (progress < 1f) progress = 1f;
-                    var c = m_completed; m_completed = null;
-                    if (c != null) try { c(this); } catch (Exception e) { Debug.LogException(e); }
-                }
+                if (value && !was && progress < 1f) progress = 1f;
             }
         }
         public float progress { get; internal set; }
-        public bool allowSceneActivation { get; set; } = true;
-        public int priority { get; set; }
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_isDone) value(this); else m_completed += value; }
-            remove { m_completed -= value; }
-        }
     }
 
     internal static class Coroutines
     {
         internal static readonly List<Coroutine> s_running = new List<Coroutine>();
 
-        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine, string method)
+        internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             if (Object.IsNull(owner) || !owner.gameObject.activeInHierarchy)
             {
                 Debug.LogError($"Coroutine couldn't be started because the the game object '{(owner == null ? "null" : owner.name)}' is inactive!");
                 return null;
             }
-            var co = new Coroutine { m_owner = owner, m_root = routine, m_methodName = method };
+            var co = new Coroutine { m_owner = owner, m_root = routine };
             co.m_stack.Push(routine);
             s_running.Add(co);
             Step(co);

@@ -3,7 +3,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Threading;
 using UnityEngine.SceneManagement;
@@ -27,7 +26,7 @@ namespace UnityEngine
             foreach (var go in s_gameObjects.ToArray())
                 if (!go.m_destroyed && go.transform.m_parent == null) { try { DestroyNow(go); } catch (Exception e) { Console.WriteLine("[Reset] " + e); } }
             s_gameObjects.Clear(); s_destroyQueue.Clear(); s_delayedDestroy.Clear();
-            Coroutines.s_running.Clear(); Invokes.s_list.Clear();
+            Coroutines.s_running.Clear();
             s_scenes.Clear(); s_sceneOps.Clear(); s_loaded.Clear(); s_activeScene = 0; s_buildingScene = 0;
             s_messageCache.Clear();
             Time.ResetState(); Input.ResetState(); Screen.ResetState(); Display.ResetState(); Physics.ResetState(); Random.ResetState();
@@ -70,7 +69,6 @@ namespace UnityEngine
             RunStarts();
             Physics.StepTriggers();
             RunMessage("Update");
-            Invokes.Run();
             Coroutines.Run(false);
             RunMessage("LateUpdate");
             Coroutines.Run(true);
@@ -184,7 +182,6 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour mb)) return;
             foreach (var co in Coroutines.s_running) if ((object)co.m_owner == mb) Coroutines.Finish(co);
-            Invokes.Cancel(mb);
         }
 
         static void DestroyGameObject(GameObject root)
@@ -227,20 +224,6 @@ namespace UnityEngine
             return null;
         }
 
-        // Invoke: the method with no argument.
-        internal static bool SendMessageTo(Component c, string method)
-        {
-            MethodInfo mi = FindMethod(c.GetType(), method, 0);
-            if (mi == null) return false;
-            try
-            {
-                var r = mi.Invoke(c, null);
-                if (r is IEnumerator e && c is MonoBehaviour mb) mb.StartCoroutine(e);
-            }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e, c); }
-            return true;
-        }
-
         // ---- logs from other threads reach logMessageReceived on the main thread at the next frame ----
         internal static readonly List<object[]> s_threadLogs = new List<object[]>();
         static void DeliverThreadLogs()
@@ -251,18 +234,17 @@ namespace UnityEngine
 
         // ---------------- scenes ----------------
         internal class SceneDef { public int buildIndex; public string name; public Action build; }
-        internal class SceneRecord { public int handle; public int buildIndex; public string name; public bool loaded; }
+        internal class SceneRecord { public int handle; public int buildIndex; public bool loaded; }
         internal class SceneOp { public bool load; public SceneDef def; public LoadSceneMode mode; public int handle; public AsyncOperation op; }
         internal const int DontDestroyOnLoadHandle = -1;
         static readonly Dictionary<int, SceneDef> s_scenes = new Dictionary<int, SceneDef>();
         static readonly List<SceneOp> s_sceneOps = new List<SceneOp>();
         internal static readonly List<SceneRecord> s_loaded = new List<SceneRecord>();
-        static readonly SceneRecord s_ddolRecord = new SceneRecord { handle = DontDestroyOnLoadHandle, buildIndex = -1, name = "DontDestroyOnLoad", loaded = true };
+        static readonly SceneRecord s_ddolRecord = new SceneRecord { handle = DontDestroyOnLoadHandle, buildIndex = -1, loaded = true };
         internal static int s_activeScene, s_buildingScene;
         static int s_nextSceneHandle = 1;
 
         internal static int CurrentSceneHandle => s_buildingScene != 0 ? s_buildingScene : s_activeScene;
-        internal static int SceneDefCount => s_scenes.Count;
 
         internal static SceneRecord Record(int handle)
         {
@@ -271,11 +253,6 @@ namespace UnityEngine
             return null;
         }
         internal static SceneDef FindDef(int buildIndex) => s_scenes.TryGetValue(buildIndex, out var d) ? d : null;
-        internal static SceneDef FindDef(string name)
-        {
-            foreach (var d in s_scenes.Values) if (d.name == name || Path.GetFileNameWithoutExtension(d.name) == name) return d;
-            return null;
-        }
 
         internal static AsyncOperation QueueLoad(SceneDef def, LoadSceneMode mode)
         {
@@ -295,7 +272,6 @@ namespace UnityEngine
             while (s_sceneOps.Count > 0)
             {
                 var so = s_sceneOps[0];
-                if (so.load && !so.op.allowSceneActivation) { so.op.progress = 0.9f; return; }
                 s_sceneOps.RemoveAt(0);
                 if (so.load) LoadNow(so); else UnloadNow(so.handle, so.op);
             }
@@ -307,10 +283,10 @@ namespace UnityEngine
             {
                 foreach (var go in s_gameObjects.ToArray())
                     if (!go.m_destroyed && go.transform.m_parent == null && !go.m_isPrefab && go.m_sceneHandle != DontDestroyOnLoadHandle) DestroyNow(go);
-                foreach (var r in s_loaded.ToArray()) { r.loaded = false; SceneManager.RaiseUnloaded(new Scene(r.handle)); }
+                foreach (var r in s_loaded.ToArray()) { r.loaded = false; }
                 s_loaded.Clear();
             }
-            var rec = new SceneRecord { handle = s_nextSceneHandle++, buildIndex = so.def.buildIndex, name = so.def.name, loaded = true };
+            var rec = new SceneRecord { handle = s_nextSceneHandle++, buildIndex = so.def.buildIndex, loaded = true };
             s_loaded.Add(rec);
             if (so.mode == LoadSceneMode.Single || s_activeScene == 0 || Record(s_activeScene) == null) s_activeScene = rec.handle;
             int prevBuilding = s_buildingScene;
@@ -320,7 +296,6 @@ namespace UnityEngine
             finally { s_deferActivation--; s_buildingScene = prevBuilding; }
             foreach (var go in s_gameObjects.ToArray())
                 if (!go.m_destroyed && go.transform.m_parent == null) RefreshActivation(go);
-            SceneManager.RaiseLoaded(new Scene(rec.handle), so.mode);
             so.op.isDone = true;
         }
 
@@ -333,7 +308,6 @@ namespace UnityEngine
                     if (!go.m_destroyed && go.transform.m_parent == null && go.m_sceneHandle == handle) DestroyNow(go);
                 rec.loaded = false; s_loaded.Remove(rec);
                 if (s_activeScene == handle) s_activeScene = s_loaded.Count > 0 ? s_loaded[0].handle : 0;
-                SceneManager.RaiseUnloaded(new Scene(handle));
             }
             op.isDone = true;
         }

@@ -7,8 +7,6 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public partial class PlayerPrefsException : Exception { public PlayerPrefsException(string error) : base(error) { } }
-
     public partial class PlayerPrefs
     {
         static readonly Dictionary<string, object> s_values = new Dictionary<string, object>();
@@ -59,12 +57,7 @@ namespace UnityEngine
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key) => Get(key, 0);
         public static int GetInt(string key, int defaultValue) => Get(key, defaultValue);
-        public static float GetFloat(string key) => Get(key, 0f);
         public static float GetFloat(string key, float defaultValue) => Get(key, defaultValue);
-        public static string GetString(string key) => Get(key, "");
         public static string GetString(string key, string defaultValue) => Get(key, defaultValue);
-        public static bool HasKey(string key) { lock (s_lock) return s_values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (s_lock) s_values.Remove(key); Save(); }
-        public static void DeleteAll() { lock (s_lock) s_values.Clear(); Save(); }
     }
 }
