@@ -17,13 +17,12 @@ namespace UnityEngine
         readonly int timeoutSeconds;
         volatile WebRequest request;
         volatile bool done, aborted, responded;
-        long received, contentLength = -1, uploaded;
+        long received, contentLength = -1;
 
         // Written by the worker before `done` turns true, read only after.
         internal byte[] data;
         internal long responseCode;
         internal string statusDescription = "", httpVersion = "1.1", networkError, contentType;
-        internal Dictionary<string, string> responseHeaders = new Dictionary<string, string>();
 
         internal HttpTransfer(string url, string method, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)
         {
@@ -48,15 +47,6 @@ namespace UnityEngine
                 long len = Interlocked.Read(ref contentLength);
                 if (len <= 0) return 0.5f;
                 return Math.Min(0.99f, Math.Max(0.01f, (float)Received / len));
-            }
-        }
-
-        internal float UploadProgress
-        {
-            get
-            {
-                if (done || responded || body == null || body.Length == 0) return (done || responded) ? 1f : 0f;
-                return (float)Interlocked.Read(ref uploaded) / body.Length;
             }
         }
 
@@ -95,7 +85,6 @@ namespace UnityEngine
                         {
                             int n = Math.Min(16384, body.Length - off);
                             s.Write(body, off, n);
-                            Interlocked.Add(ref uploaded, n);
                         }
                 }
                 WebResponse resp;
@@ -111,7 +100,6 @@ namespace UnityEngine
                         httpVersion = hr.ProtocolVersion.ToString();
                     }
                     else responseCode = 200;  // file:// and other non-HTTP schemes
-                    foreach (string k in resp.Headers.AllKeys) responseHeaders[k] = resp.Headers[k];
                     contentType = resp.ContentType;
                     Interlocked.Exchange(ref contentLength, resp.ContentLength);
                     responded = true;

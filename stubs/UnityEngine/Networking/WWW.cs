@@ -10,7 +10,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, (byte[])null, null) { }
         public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
@@ -19,10 +18,8 @@ namespace UnityEngine
         }
 
         public override bool keepWaiting { get { return !t.IsDone; } }
-        public string url { get { return t.url; } }
         public bool isDone { get { return t.IsDone; } }
         public float progress { get { return t.DownloadProgress; } }
-        public float uploadProgress { get { return t.UploadProgress; } }
         public int bytesDownloaded { get { return (int)t.Received; } }
 
         /// <summary>Null while running and on success; Unity's transport texts, or "&lt;code&gt; &lt;reason&gt;" for HTTP codes from 400.</summary>
@@ -39,29 +36,6 @@ namespace UnityEngine
 
         public byte[] bytes { get { return Ready() && t.data != null ? t.data : new byte[0]; } }
         public string text { get { return Ready() && !t.IsNetworkError ? t.Text() : ""; } }
-
-        public Texture2D texture
-        {
-            get
-            {
-                var tex = new Texture2D(2, 2);
-                if (Ready() && t.data != null) tex.LoadImage(t.data);
-                return tex;
-            }
-        }
-
-        /// <summary>Upper-case header names plus "STATUS" with the status line, as Unity's WWW gives them.</summary>
-        public Dictionary<string, string> responseHeaders
-        {
-            get
-            {
-                var d = new Dictionary<string, string>();
-                if (!t.IsDone || t.IsNetworkError) return d;
-                d["STATUS"] = "HTTP/" + t.httpVersion + " " + t.responseCode + " " + t.ReasonPhrase;
-                foreach (var h in t.responseHeaders) d[h.Key.ToUpperInvariant()] = h.Value;
-                return d;
-            }
-        }
 
         public void Dispose() { t.Abort(); }
 

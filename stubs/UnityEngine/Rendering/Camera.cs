@@ -1,11 +1,9 @@
-// Stand-in for UnityEngine.Camera, Graphics and GL: cameras keep their settings and do Unity's projection maths; nothing is drawn.
+// Stand-in for UnityEngine.Camera: cameras keep their settings and do Unity's projection maths; nothing is drawn.
 using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-
     public partial class Camera : Behaviour
     {
         float m_FieldOfView = 60f;
@@ -15,33 +13,22 @@ namespace UnityEngine
         float m_OrthographicSize = 5f;
         Rect m_Rect = new Rect(0, 0, 1, 1);
         float m_Depth;
-        Color m_BackgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        CameraClearFlags m_ClearFlags = CameraClearFlags.Skybox;
-        int m_CullingMask = -1;
         RenderTexture m_TargetTexture;
-        int m_TargetDisplay;
         float m_StereoSeparation = 0.022f;
         float m_StereoConvergence = 10f;
         float? customAspect;
         Matrix4x4? customProjection;
 
         public float fieldOfView { get { return m_FieldOfView; } set { m_FieldOfView = value; } }
-        public float nearClipPlane { get { return m_NearClipPlane; } set { m_NearClipPlane = value; } }
-        public float farClipPlane { get { return m_FarClipPlane; } set { m_FarClipPlane = value; } }
         public bool orthographic { get { return m_Orthographic; } set { m_Orthographic = value; } }
         public float orthographicSize { get { return m_OrthographicSize; } set { m_OrthographicSize = value; } }
         public Rect rect { get { return m_Rect; } set { m_Rect = value; } }
         public float depth { get { return m_Depth; } set { m_Depth = value; } }
-        public Color backgroundColor { get { return m_BackgroundColor; } set { m_BackgroundColor = value; } }
-        public CameraClearFlags clearFlags { get { return m_ClearFlags; } set { m_ClearFlags = value; } }
-        public int cullingMask { get { return m_CullingMask; } set { m_CullingMask = value; } }
         public RenderTexture targetTexture { get { return m_TargetTexture; } set { m_TargetTexture = value; } }
-        public int targetDisplay { get { return m_TargetDisplay; } set { m_TargetDisplay = value; } }
         public float stereoSeparation { get { return m_StereoSeparation; } set { m_StereoSeparation = value; } }
         public float stereoConvergence { get { return m_StereoConvergence; } set { m_StereoConvergence = value; } }
 
         public float aspect { get { return customAspect ?? (pixelHeight > 0 ? (float)pixelWidth / pixelHeight : 1f); } set { customAspect = value; } }
-        public void ResetAspect() { customAspect = null; }
 
         // The target size: the target texture's, else the screen's.
         int TargetWidth { get { return m_TargetTexture != null ? m_TargetTexture.width : Screen.width; } }
@@ -54,12 +41,9 @@ namespace UnityEngine
                 float x1 = Mathf.Clamp01(m_Rect.x + m_Rect.width), y1 = Mathf.Clamp01(m_Rect.y + m_Rect.height);
                 return new Rect(x0 * TargetWidth, y0 * TargetHeight, (x1 - x0) * TargetWidth, (y1 - y0) * TargetHeight);
             }
-            set { rect = new Rect(value.x / TargetWidth, value.y / TargetHeight, value.width / TargetWidth, value.height / TargetHeight); }
         }
         public int pixelWidth { get { return (int)Math.Round(pixelRect.width); } }
         public int pixelHeight { get { return (int)Math.Round(pixelRect.height); } }
-        public int scaledPixelWidth { get { return pixelWidth; } }
-        public int scaledPixelHeight { get { return pixelHeight; } }
 
         public Matrix4x4 projectionMatrix
         {
@@ -82,7 +66,6 @@ namespace UnityEngine
             }
             set { customProjection = value; }
         }
-        public void ResetProjectionMatrix() { customProjection = null; }
 
         // Unity's view space: right-handed, the camera looking down -z; the camera transform's scale is ignored.
         public Matrix4x4 worldToCameraMatrix
@@ -140,12 +123,6 @@ namespace UnityEngine
             Rect r = pixelRect;
             return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
         }
-        public Vector3 ViewportToScreenPoint(Vector3 position)
-        {
-            Rect r = pixelRect;
-            return new Vector3(r.x + position.x * r.width, r.y + position.y * r.height, position.z);
-        }
-        public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, m_NearClipPlane));
@@ -164,7 +141,6 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current { get { return null; } }
         public static Camera[] allCameras
         {
             get
@@ -174,61 +150,5 @@ namespace UnityEngine
                 return list.ToArray();
             }
         }
-        public static int allCamerasCount { get { return allCameras.Length; } }
-    }
-
-    public static partial class Graphics
-    {
-        // Copies pixels where both sides hold them; other cases (shaders, GPU-only textures) draw nothing.
-        public static void Blit(Texture source, RenderTexture dest)
-        {
-            Color32[] src = Pixels(source, out int sw, out int sh);
-            if (src == null) return;
-            Color32[] dst; int dw, dh;
-            if (dest != null) { dst = dest.Pixels; dw = dest.width; dh = dest.height; }
-            else return;
-            if (sw == dw && sh == dh) { Array.Copy(src, dst, dst.Length); return; }
-            for (int y = 0; y < dh; y++)
-                for (int x = 0; x < dw; x++) dst[y * dw + x] = src[(y * sh / dh) * sw + x * sw / dw];
-        }
-        public static void Blit(Texture source, RenderTexture dest, Material mat) { Blit(source, dest); }
-
-        public static void CopyTexture(Texture src, Texture dst)
-        {
-            Color32[] s = Pixels(src, out int sw, out int sh);
-            if (s == null) return;
-            if (dst is Texture2D t) t.SetPixels32(s);
-            else if (dst is RenderTexture rt) rt.SetHostPixels(s);
-        }
-        public static void CopyTexture(Texture src, int srcElement, int srcMip, Texture dst, int dstElement, int dstMip)
-        {
-            Color32[] s = src is Texture2DArray sa ? sa.GetPixels32(srcElement) : Pixels(src, out int sw, out int sh);
-            if (s == null) return;
-            if (dst is Texture2DArray da) da.SetPixels32(s, dstElement);
-            else if (dst is Texture2D t) t.SetPixels32(s);
-        }
-
-        static Color32[] Pixels(Texture t, out int w, out int h)
-        {
-            w = t != null ? t.width : 0; h = t != null ? t.height : 0;
-            if (t is Texture2D t2) return t2.pixels;
-            if (t is RenderTexture rt) return rt.Pixels;
-            return null;
-        }
-    }
-
-    public static partial class GL
-    {
-        // Clears the active render texture (or the screen stand-in) to the colour.
-        public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor)
-        {
-            if (!clearColor) return;
-            RenderTexture rt = RenderTexture.active;
-            Color32 c = backgroundColor;
-            if (rt != null) { Color32[] p = rt.Pixels; for (int i = 0; i < p.Length; i++) p[i] = c; }
-        }
-        public static void PushMatrix() { }
-        public static void PopMatrix() { }
-        public static void Flush() { }
     }
 }

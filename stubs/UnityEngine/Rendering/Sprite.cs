@@ -1,16 +1,12 @@
-// Stand-in for UnityEngine.Sprite and SpriteRenderer: a sprite keeps its texture, rect, pivot and pixels per unit.
+// Stand-in for UnityEngine.Sprite: a sprite keeps its texture, rect, pivot and pixels per unit.
 namespace UnityEngine
 {
-    public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-
     public partial class Sprite : Object
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Rect textureRect { get { return rect; } }
         public Vector2 pivot { get; private set; } // in pixels from the rect's bottom-left, as Unity gives it
         public float pixelsPerUnit { get; private set; }
-        public Vector4 border { get; private set; }
 
         // Local bounds: centred on the pivot, size in units (pixels / pixelsPerUnit), depth 0.
         public Bounds bounds
@@ -24,29 +20,16 @@ namespace UnityEngine
         }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) { return Create(texture, rect, pivot, 100f); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) { return Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) { return Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, new Vector4(0, 0, 0, 0)); }
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
         {
             if (texture == null) { Debug.LogError("Sprite.Create: texture is null"); return null; }
             if (rect.x < 0 || rect.y < 0 || rect.x + rect.width > texture.width || rect.y + rect.height > texture.height)
                 throw new System.ArgumentException("Could not create sprite (" + rect.x + ", " + rect.y + ", " + rect.width + ", " + rect.height + ") from a " + texture.width + "x" + texture.height + " texture.");
             return new Sprite
             {
-                name = texture.name, texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit, border = border,
+                name = texture.name, texture = texture, rect = rect, pixelsPerUnit = pixelsPerUnit,
                 pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height)
             };
         }
-    }
-
-    public partial class SpriteRenderer : Renderer
-    {
-        Sprite m_Sprite;
-        Color m_Color = Color.white;
-        public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
-        public Color color { get { return m_Color; } set { m_Color = value; } }
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for UnityEngine.Texture, Texture2D, Texture2DArray, RenderTexture, ImageConversion and the texture enums: CPU-side Color32 pixels (row 0 at the bottom), PNG/JPG through System.Drawing.
+// Stand-in for UnityEngine.Texture, Texture2D, Texture2DArray, RenderTexture and the texture enums: CPU-side Color32 pixels (row 0 at the bottom), PNG/JPG through System.Drawing.
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -24,7 +23,6 @@ namespace UnityEngine
         public virtual int height { get { return 0; } set { } }
         public TextureWrapMode wrapMode { get; set; }
         public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public int anisoLevel { get; set; } = 1;
         public virtual int mipmapCount { get { return 1; } }
 
         internal static int MipCount(int w, int h) { int n = 1; while (w > 1 || h > 1) { w = Math.Max(1, w / 2); h = Math.Max(1, h / 2); n++; } return n; }
@@ -65,50 +63,12 @@ namespace UnityEngine
         public override int height { get { return h; } set { throw new NotSupportedException("Texture2D.height cannot be set"); } }
         public TextureFormat format { get; private set; }
         public override int mipmapCount { get { return mipChain ? MipCount(w, h) : 1; } }
-        public bool isReadable { get; private set; } = true;
 
-        public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.Fill(new Color32(255, 255, 255, 255)); return t; } }
-        public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.Fill(new Color32(0, 0, 0, 255)); return t; } }
-
-        void Fill(Color32 c) { for (int i = 0; i < pixels.Length; i++) pixels[i] = c; }
         void ForceOpaque() { if (format != TextureFormat.RGB24 && format != TextureFormat.RGB565) return; for (int i = 0; i < pixels.Length; i++) pixels[i].a = 255; }
-        void CheckReadable() { if (!isReadable) throw new InvalidOperationException("Texture '" + name + "' is not readable"); }
 
-        int Wrap(int v, int size)
-        {
-            if (wrapMode == TextureWrapMode.Repeat) { v %= size; return v < 0 ? v + size : v; }
-            return v < 0 ? 0 : v >= size ? size - 1 : v;
-        }
-
-        public Color GetPixel(int x, int y) { CheckReadable(); return pixels[Wrap(y, h) * w + Wrap(x, w)]; }
-        public Color GetPixelBilinear(float u, float v)
-        {
-            float fx = u * w - 0.5f, fy = v * h - 0.5f;
-            int x0 = (int)Math.Floor(fx), y0 = (int)Math.Floor(fy);
-            float tx = fx - x0, ty = fy - y0;
-            Color a = Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), tx);
-            Color b = Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), tx);
-            return Color.Lerp(a, b, ty);
-        }
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x < 0 || y < 0 || x >= w || y >= h) return;
-            pixels[y * w + x] = color; ForceOpaque();
-        }
-
-        public Color[] GetPixels() { return GetPixels(0); }
-        public Color[] GetPixels(int miplevel) { CheckReadable(); return ToColor(Mip(miplevel)); }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) { return GetPixels(x, y, blockWidth, blockHeight, 0); }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight, int miplevel)
-        {
-            CheckReadable();
-            if (x < 0 || y < 0 || x + blockWidth > w || y + blockHeight > h) throw new ArgumentException("Texture rectangle is out of bounds");
-            var block = new Color32[blockWidth * blockHeight];
-            Blit(pixels, w, h, x, y, blockWidth, blockHeight, block, blockWidth, blockHeight, 0, 0);
-            return ToColor(block);
-        }
+        public Color[] GetPixels(int miplevel) { return ToColor(Mip(miplevel)); }
         public Color32[] GetPixels32() { return GetPixels32(0); }
-        public Color32[] GetPixels32(int miplevel) { CheckReadable(); return (Color32[])Mip(miplevel).Clone(); }
+        public Color32[] GetPixels32(int miplevel) { return (Color32[])Mip(miplevel).Clone(); }
 
         // Level 0 is the stored image; smaller levels are box-filtered from it on request.
         Color32[] Mip(int level)
@@ -137,15 +97,6 @@ namespace UnityEngine
             return src;
         }
 
-        public void SetPixels(Color[] colors) { SetPixels(colors, 0); }
-        public void SetPixels(Color[] colors, int miplevel) { if (miplevel != 0) return; SetPixels32(ToColor32(colors)); }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors) { SetPixels(x, y, blockWidth, blockHeight, colors, 0); }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors, int miplevel)
-        {
-            if (miplevel != 0) return;
-            if (colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
-            Blit(ToColor32(colors), blockWidth, blockHeight, 0, 0, blockWidth, blockHeight, pixels, w, h, x, y); ForceOpaque();
-        }
         public void SetPixels32(Color32[] colors) { SetPixels32(colors, 0); }
         public void SetPixels32(Color32[] colors, int miplevel)
         {
@@ -154,23 +105,17 @@ namespace UnityEngine
             Array.Copy(colors, pixels, pixels.Length); ForceOpaque();
         }
 
-        public void Apply() { Apply(true, false); }
-        public void Apply(bool updateMipmaps) { Apply(updateMipmaps, false); }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
+        public void Apply() { }
 
-        public bool Resize(int width, int height) { return Reinitialize(width, height); }
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { return Reinitialize(width, height, format, hasMipMap); }
-        public bool Reinitialize(int width, int height) { return Reinitialize(width, height, format, mipChain); }
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
+        public bool Resize(int width, int height)
         {
-            w = width; h = height; this.format = format; mipChain = hasMipMap;
+            w = width; h = height;
             pixels = new Color32[w * h];
             return true;
         }
 
         // Reads from RenderTexture.active, or from the screen stand-in when none is active.
-        public void ReadPixels(Rect source, int destX, int destY) { ReadPixels(source, destX, destY, true); }
-        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
+        public void ReadPixels(Rect source, int destX, int destY)
         {
             RenderTexture rt = RenderTexture.active;
             Color32[] src; int sw, sh;
@@ -181,12 +126,9 @@ namespace UnityEngine
         }
 
         public byte[] EncodeToPNG() { return Encode(ImageFormat.Png); }
-        public byte[] EncodeToJPG() { return Encode(ImageFormat.Jpeg); }
-        public byte[] EncodeToJPG(int quality) { return Encode(ImageFormat.Jpeg); }
 
         byte[] Encode(ImageFormat fmt)
         {
-            CheckReadable();
             using (var bmp = new Bitmap(w, h, PixelFormat.Format32bppArgb))
             {
                 var data = bmp.LockBits(new System.Drawing.Rectangle(0, 0, w, h), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
@@ -206,8 +148,7 @@ namespace UnityEngine
             }
         }
 
-        public bool LoadImage(byte[] data) { return LoadImage(data, false); }
-        public bool LoadImage(byte[] data, bool markNonReadable)
+        public bool LoadImage(byte[] data)
         {
             if (data == null || data.Length == 0) return false;
             try
@@ -232,21 +173,11 @@ namespace UnityEngine
                     w = nw; h = nh; pixels = px;
                     format = png ? TextureFormat.RGBA32 : TextureFormat.RGB24;
                     ForceOpaque();
-                    if (markNonReadable) isReadable = false;
                     return true;
                 }
             }
             catch (Exception) { return false; }
         }
-    }
-
-    public static partial class ImageConversion
-    {
-        public static byte[] EncodeToPNG(this Texture2D tex) { return tex.EncodeToPNG(); }
-        public static byte[] EncodeToJPG(this Texture2D tex) { return tex.EncodeToJPG(); }
-        public static byte[] EncodeToJPG(this Texture2D tex, int quality) { return tex.EncodeToJPG(quality); }
-        public static bool LoadImage(this Texture2D tex, byte[] data) { return tex.LoadImage(data); }
-        public static bool LoadImage(this Texture2D tex, byte[] data, bool markNonReadable) { return tex.LoadImage(data, markNonReadable); }
     }
 
     public partial class Texture2DArray : Texture
@@ -255,7 +186,6 @@ namespace UnityEngine
         readonly Color32[][] slices;
         readonly bool mipChain;
 
-        public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain) : this(width, height, depth, textureFormat, mipChain, false) { }
         public Texture2DArray(int width, int height, int depth, TextureFormat textureFormat, bool mipChain, bool linear)
         {
             w = width; h = height; format = textureFormat; this.mipChain = mipChain;
@@ -269,30 +199,21 @@ namespace UnityEngine
         public TextureFormat format { get; private set; }
         public override int mipmapCount { get { return mipChain ? MipCount(w, h) : 1; } }
 
-        public void SetPixels(Color[] colors, int arrayElement) { SetPixels(colors, arrayElement, 0); }
-        public void SetPixels(Color[] colors, int arrayElement, int miplevel) { if (miplevel == 0) SetPixels32(ToColor32(colors), arrayElement, 0); }
-        public void SetPixels32(Color32[] colors, int arrayElement) { SetPixels32(colors, arrayElement, 0); }
+        public void SetPixels(Color[] colors, int arrayElement) { SetPixels32(ToColor32(colors), arrayElement, 0); }
         public void SetPixels32(Color32[] colors, int arrayElement, int miplevel)
         {
             if (miplevel != 0) return;
             if (colors.Length != w * h) throw new ArgumentException("Texture2DArray.SetPixels: array size " + colors.Length + " does not match " + w + "x" + h);
             Array.Copy(colors, slices[arrayElement], colors.Length);
         }
-        public Color[] GetPixels(int arrayElement) { return GetPixels(arrayElement, 0); }
-        public Color[] GetPixels(int arrayElement, int miplevel) { return ToColor(slices[arrayElement]); }
-        public Color32[] GetPixels32(int arrayElement) { return GetPixels32(arrayElement, 0); }
-        public Color32[] GetPixels32(int arrayElement, int miplevel) { return (Color32[])slices[arrayElement].Clone(); }
 
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public partial class RenderTexture : Texture
     {
         int w, h;
         Color32[] pixels;
-        static readonly List<RenderTexture> temporaries = new List<RenderTexture>();
         static Color32[] screenPixels;
 
         public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
@@ -305,31 +226,13 @@ namespace UnityEngine
 
         internal Color32[] Pixels { get { if (pixels == null || pixels.Length != w * h) pixels = Blank(w * h); return pixels; } }
 
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; pixels = null; }
-        public bool IsCreated() { return created; }
-        bool created;
-
-        public static RenderTexture GetTemporary(int width, int height) { return GetTemporary(width, height, 0); }
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
-        {
-            RenderingReset.Hook();
-            var rt = new RenderTexture(width, height, depthBuffer); temporaries.Add(rt); return rt;
-        }
-        public static void ReleaseTemporary(RenderTexture temp) { temporaries.Remove(temp); temp.Release(); }
-
-        // Stand-in only: the host sets what this render texture holds (as if a camera had drawn it).
-        public void SetHostPixels(Color32[] colors)
-        {
-            if (colors.Length != w * h) throw new ArgumentException("expected " + (w * h) + " pixels");
-            pixels = (Color32[])colors.Clone();
-        }
+        public bool Create() { return true; }
 
         // Stand-in only: the host sets the screen's content (Screen.width x Screen.height, row 0 at the bottom);
         // null or a wrong size gives a blank black screen.
         public static void SetScreenPixels(Color32[] colors) { RenderingReset.Hook(); screenPixels = colors == null ? null : (Color32[])colors.Clone(); }
 
-        internal static void ResetState() { s_active = null; screenPixels = null; temporaries.Clear(); }
+        internal static void ResetState() { s_active = null; screenPixels = null; }
 
         internal static Color32[] ScreenPixels(out int sw, out int sh)
         {
