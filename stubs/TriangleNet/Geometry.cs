@@ -1,51 +1,37 @@
-// Stand-in for Triangle.NET's TriangleNet.Geometry (Point, Vertex, Contour, Polygon, ITriangle): plain input geometry.
+// Stand-in for Triangle.NET's TriangleNet.Geometry (Point, Vertex, Contour, Polygon): plain input geometry.
 using System.Collections.Generic;
-using System.Linq;
 
 namespace TriangleNet.Geometry
 {
     public partial class Point
     {
-        internal int id;
-        internal int label;
         internal double x, y;
 
-        public Point() { }
-        public Point(double x, double y, int label = 0) { this.x = x; this.y = y; this.label = label; }
+        public Point(double x, double y) { this.x = x; this.y = y; }
 
-        public int ID { get { return id; } set { id = value; } }
         public double X { get { return x; } set { x = value; } }
         public double Y { get { return y; } set { y = value; } }
-        public int Label { get { return label; } set { label = value; } }
 
         public override string ToString() { return "[" + x + ", " + y + "]"; }
     }
 
     public partial class Vertex : Point
     {
-        public Vertex() { }
-        public Vertex(double x, double y) : base(x, y) { }
-        public Vertex(double x, double y, int mark) : base(x, y, mark) { }
+        public Vertex(double x, double y, int mark) : base(x, y) { }
     }
 
     public partial class Contour
     {
-        public Contour(IEnumerable<Vertex> points, int marker = 0, bool convex = false)
+        public Contour(IEnumerable<Vertex> points)
         {
             Points = new List<Vertex>(points);
-            Marker = marker;
-            Convex = convex;
         }
 
         public List<Vertex> Points { get; private set; }
-        public int Marker { get; set; }
-        public bool Convex { get; set; }
     }
 
     public partial interface IPolygon
     {
-        List<Vertex> Points { get; }
-        List<Point> Holes { get; }
     }
 
     /// <summary>Outer contours and holes, kept as given; Triangulate (ExtensionMethods) meshes them.</summary>
@@ -54,30 +40,17 @@ namespace TriangleNet.Geometry
         internal readonly List<Contour> contours = new List<Contour>();
         internal readonly List<Contour> holeContours = new List<Contour>();
 
-        public List<Vertex> Points { get; } = new List<Vertex>();
-        public List<Point> Holes { get; } = new List<Point>();
-
         public void Add(Contour contour, bool hole = false)
         {
-            Points.AddRange(contour.Points);
             if (hole)
             {
                 holeContours.Add(contour);
-                var c = contour.Points;
-                Holes.Add(new Point(c.Average(p => p.x), c.Average(p => p.y)));
             }
             else
             {
                 contours.Add(contour);
             }
         }
-    }
-
-    public partial interface ITriangle
-    {
-        int ID { get; }
-        Vertex GetVertex(int index);
-        int GetVertexID(int index);
     }
 
     public static partial class ExtensionMethods

@@ -36,16 +36,12 @@ namespace TriangleNet
     {
         private readonly List<Triangle> triangles = new List<Triangle>();
 
-        public int Count { get { return triangles.Count; } }
-
         public Triangle Get()
         {
-            var t = new Triangle { id = triangles.Count };
+            var t = new Triangle();
             triangles.Add(t);
             return t;
         }
-
-        public void Clear() { triangles.Clear(); }
 
         internal List<Triangle> Items { get { return triangles; } }
     }
@@ -90,7 +86,6 @@ namespace TriangleNet
                 if (v == null)
                 {
                     v = p;
-                    v.id = vertices.Count;
                     vertices.Add(v);
                 }
                 if (ring.Count == 0 || ring[ring.Count - 1] != v) ring.Add(v);

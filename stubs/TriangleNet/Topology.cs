@@ -5,14 +5,11 @@ using TriangleNet.Geometry;
 namespace TriangleNet.Topology
 {
     /// <summary>Three vertices in counter-clockwise order.</summary>
-    public partial class Triangle : ITriangle
+    public partial class Triangle
     {
-        internal int id;
         internal readonly Vertex[] vertices = new Vertex[3];
 
-        public int ID { get { return id; } set { id = value; } }
         public Vertex GetVertex(int index) { return vertices[index]; }
-        public int GetVertexID(int index) { return vertices[index].id; }
     }
 }
 

@@ -10,7 +10,6 @@ namespace VRTK
         public VRTK_ControllerReference(GameObject controller) { scriptAlias = controller; }
 
         public GameObject scriptAlias { get; private set; }
-        public GameObject actual { get { return scriptAlias; } }
 
         public static VRTK_ControllerReference GetControllerReference(GameObject controller)
         {
@@ -30,23 +29,11 @@ namespace VRTK
         {
             public GameObject controller;
             public float strength;
-            public int frame;
         }
 
         /// <summary>Stand-in only: the pulses sent to a valid controller, oldest first; the last 1000 are kept
         /// (the host may Clear it).</summary>
         public static readonly List<Pulse> SentPulses = new List<Pulse>();
-
-        /// <summary>Stand-in only: the last pulse with a strength above zero, if any.</summary>
-        public static Pulse? LastFeltPulse
-        {
-            get
-            {
-                for (int i = SentPulses.Count - 1; i >= 0; i--)
-                    if (SentPulses[i].strength > 0) return SentPulses[i];
-                return null;
-            }
-        }
 
         /// <summary>Strength is clamped to 0..1, as VRTK does.</summary>
         public static void TriggerHapticPulse(VRTK_ControllerReference controllerReference, float strength)
@@ -56,8 +43,7 @@ namespace VRTK
             SentPulses.Add(new Pulse
             {
                 controller = controllerReference.scriptAlias,
-                strength = Mathf.Clamp01(strength),
-                frame = Time.frameCount
+                strength = Mathf.Clamp01(strength)
             });
         }
     }

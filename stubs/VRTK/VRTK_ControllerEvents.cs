@@ -7,9 +7,6 @@ namespace VRTK
     public partial struct ControllerInteractionEventArgs
     {
         public VRTK_ControllerReference controllerReference;
-        public float buttonPressure;
-        public Vector2 touchpadAxis;
-        public float touchpadAngle;
     }
 
     public delegate void ControllerInteractionEventHandler(object sender, ControllerInteractionEventArgs e);
@@ -21,19 +18,16 @@ namespace VRTK
         public bool triggerHairlinePressed;
         public bool triggerClicked;
         public bool touchpadPressed;
-        public bool touchpadTouched;
 
         public event ControllerInteractionEventHandler TriggerPressed;
         public event ControllerInteractionEventHandler TriggerReleased;
         public event ControllerInteractionEventHandler TriggerClicked;
-        public event ControllerInteractionEventHandler TriggerUnclicked;
         public event ControllerInteractionEventHandler TouchpadPressed;
         public event ControllerInteractionEventHandler TouchpadReleased;
 
         public virtual void OnTriggerPressed(ControllerInteractionEventArgs e) { TriggerPressed?.Invoke(this, e); }
         public virtual void OnTriggerReleased(ControllerInteractionEventArgs e) { TriggerReleased?.Invoke(this, e); }
         public virtual void OnTriggerClicked(ControllerInteractionEventArgs e) { TriggerClicked?.Invoke(this, e); }
-        public virtual void OnTriggerUnclicked(ControllerInteractionEventArgs e) { TriggerUnclicked?.Invoke(this, e); }
         public virtual void OnTouchpadPressed(ControllerInteractionEventArgs e) { TouchpadPressed?.Invoke(this, e); }
         public virtual void OnTouchpadReleased(ControllerInteractionEventArgs e) { TouchpadReleased?.Invoke(this, e); }
     }

@@ -7,8 +7,6 @@ namespace VRTK
     /// <summary>Marks a world-space canvas as usable by VRTK pointers; the stand-in only keeps enabled.</summary>
     public partial class VRTK_UICanvas : MonoBehaviour
     {
-        public bool clickOnPointerCollision = false;
-        public float autoActivateWithinDistance = 0f;
     }
 
     public static partial class VRTK_ObjectAppearance

@@ -68,8 +68,6 @@ namespace Vuforia
 
     public partial class CameraDevice
     {
-        public enum FocusMode { FOCUS_MODE_NORMAL, FOCUS_MODE_TRIGGERAUTO, FOCUS_MODE_CONTINUOUSAUTO, FOCUS_MODE_INFINITY, FOCUS_MODE_MACRO }
-
         private static readonly CameraDevice s_Instance = new CameraDevice();
         private readonly HashSet<PIXEL_FORMAT> formats = new HashSet<PIXEL_FORMAT>();
         private bool active;
@@ -79,12 +77,8 @@ namespace Vuforia
 
         public static CameraDevice Instance { get { return s_Instance; } }
 
-        /// <summary>Stand-in only: the focus mode last set.</summary>
-        public FocusMode focusMode { get; private set; }
-
         public bool Start() { active = true; return true; }
         public bool Stop() { active = false; return true; }
-        public bool IsActive() { return active; }
 
         public bool SetFrameFormat(PIXEL_FORMAT format, bool enabled)
         {
@@ -93,8 +87,6 @@ namespace Vuforia
             if (enabled) formats.Add(format); else formats.Remove(format);
             return true;
         }
-
-        public bool SetFocusMode(FocusMode mode) { focusMode = mode; return true; }
 
         public Vector2 GetCameraFieldOfViewRads() { return fieldOfViewRads; }
 
@@ -114,9 +106,6 @@ namespace Vuforia
             frameHeight = height;
             frame = (Color32[])pixels.Clone();
         }
-
-        /// <summary>Stand-in only: the camera's horizontal and vertical field of view in radians.</summary>
-        public void SetCameraFieldOfViewRads(Vector2 rads) { fieldOfViewRads = rads; }
     }
 
     /// <summary>A camera frame: Pixels holds the rows top first, as the device delivers them.</summary>
@@ -124,9 +113,8 @@ namespace Vuforia
     {
         internal Image(int width, int height, PIXEL_FORMAT format, Color32[] frame)
         {
-            Width = BufferWidth = width;
-            Height = BufferHeight = height;
-            PixelFormat = format;
+            Width = width;
+            Height = height;
             int bpp = format == PIXEL_FORMAT.RGBA8888 ? 4 : format == PIXEL_FORMAT.RGB888 ? 3 : 1;
             Stride = width * bpp;
             Pixels = new byte[Stride * height];
@@ -141,10 +129,7 @@ namespace Vuforia
 
         public int Width { get; private set; }
         public int Height { get; private set; }
-        public int BufferWidth { get; private set; }
-        public int BufferHeight { get; private set; }
         public int Stride { get; private set; }
-        public PIXEL_FORMAT PixelFormat { get; private set; }
         public byte[] Pixels { get; set; }
 
         public bool IsValid() { return Pixels != null && Width > 0 && Height > 0; }

@@ -33,16 +33,14 @@ namespace UnityEngine.UI
 
         public int value { get => m_Value; set => Set(value); }
 
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-
         // As Unity: nothing happens for the same index or an empty list; otherwise the index is
         // clamped to the list, the caption refreshed and the listeners told.
-        private void Set(int input, bool sendCallback = true)
+        private void Set(int input)
         {
             if (input == m_Value || options.Count == 0) return;
             m_Value = Mathf.Clamp(input, 0, options.Count - 1);
             RefreshShownValue();
-            if (sendCallback) m_OnValueChanged.Invoke(m_Value);
+            m_OnValueChanged.Invoke(m_Value);
         }
 
         public void RefreshShownValue()
@@ -50,21 +48,6 @@ namespace UnityEngine.UI
             if (m_CaptionText == null) return;
             OptionData shown = m_Value >= 0 && m_Value < options.Count ? options[m_Value] : null;
             m_CaptionText.text = shown != null && shown.text != null ? shown.text : "";
-        }
-
-        public void AddOptions(List<OptionData> newOptions) { options.AddRange(newOptions); RefreshShownValue(); }
-
-        public void AddOptions(List<string> newOptions)
-        {
-            foreach (string s in newOptions) options.Add(new OptionData(s));
-            RefreshShownValue();
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            m_Value = 0;
-            RefreshShownValue();
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UI.Graphic and MaskableGraphic (Unity UI package): colour, material and raycast flag holders; nothing is drawn.
+// Stand-in for UnityEngine.UI.Graphic and MaskableGraphic (Unity UI package): colour and material holders; nothing is drawn.
 using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 
         [SerializeField] protected Material m_Material;
         [SerializeField] private Color m_Color = Color.white;
-        [SerializeField] private bool m_RaycastTarget = true;
 
         // The material shared by every Graphic without its own, as Unity's default UI material.
         public static Material defaultGraphicMaterial
@@ -32,8 +31,6 @@ namespace UnityEngine.UI
         }
 
         public virtual Color color { get => m_Color; set => m_Color = value; }
-
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
 
         public RectTransform rectTransform => transform as RectTransform;
     }

@@ -1,12 +1,10 @@
-// Stand-in for UnityEngine.UI.RawImage (Unity UI package): texture and uvRect holder.
+// Stand-in for UnityEngine.UI.RawImage (Unity UI package): texture holder.
 namespace UnityEngine.UI
 {
     public partial class RawImage : MaskableGraphic
     {
         [SerializeField] private Texture m_Texture;
-        [SerializeField] private Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
     }
 }

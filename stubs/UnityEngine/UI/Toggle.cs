@@ -18,9 +18,7 @@ namespace UnityEngine.UI
 
         public ToggleGroup group { get => m_Group; set => SetToggleGroup(value, true); }
 
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
-
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+        public bool isOn { get => m_IsOn; set => Set(value); }
 
         protected override void OnEnable()
         {
@@ -46,7 +44,7 @@ namespace UnityEngine.UI
             }
         }
 
-        private void Set(bool value, bool sendCallback)
+        private void Set(bool value)
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
@@ -57,10 +55,10 @@ namespace UnityEngine.UI
                 if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
                 {
                     m_IsOn = true;
-                    m_Group.NotifyToggleOn(this, sendCallback);
+                    m_Group.NotifyToggleOn(this);
                 }
             }
-            if (sendCallback) onValueChanged.Invoke(m_IsOn);
+            onValueChanged.Invoke(m_IsOn);
         }
     }
 
@@ -75,29 +73,17 @@ namespace UnityEngine.UI
 
         public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
 
-        public void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
+        public void NotifyToggleOn(Toggle toggle)
         {
             foreach (Toggle t in Toggles.ToArray())
             {
                 if (t == toggle) continue;
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
+                t.isOn = false;
             }
         }
 
         public void RegisterToggle(Toggle toggle) { if (!Toggles.Contains(toggle)) Toggles.Add(toggle); }
         public void UnregisterToggle(Toggle toggle) => Toggles.Remove(toggle);
         public bool AnyTogglesOn() => Toggles.Any(t => t.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => Toggles.Where(t => t.isOn);
-
-        public void SetAllTogglesOff(bool sendCallback = true)
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (Toggle t in Toggles.ToArray())
-            {
-                if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false);
-            }
-            m_AllowSwitchOff = old;
-        }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI package): current system, drag threshold, selection; no raycasting.
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI package): current system, drag threshold; no raycasting.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems
@@ -9,7 +9,6 @@ namespace UnityEngine.EventSystems
         private static readonly List<EventSystem> m_EventSystems = new List<EventSystem>();
 
         [SerializeField] private int m_DragThreshold = 10;
-        private GameObject m_CurrentSelected;
 
         public static EventSystem current
         {
@@ -18,18 +17,9 @@ namespace UnityEngine.EventSystems
                 m_EventSystems.RemoveAll(e => e == null); // destroyed ones (e.g. by an engine reset)
                 return m_EventSystems.Count > 0 ? m_EventSystems[0] : null;
             }
-            set
-            {
-                if (m_EventSystems.Remove(value)) m_EventSystems.Insert(0, value);
-            }
         }
 
         public int pixelDragThreshold { get => m_DragThreshold; set => m_DragThreshold = value; }
-
-        public GameObject currentSelectedGameObject => m_CurrentSelected;
-
-        public void SetSelectedGameObject(GameObject selected) => m_CurrentSelected = selected;
-        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer) => m_CurrentSelected = selected;
 
         protected override void OnEnable()
         {
