@@ -164,7 +164,7 @@ namespace Example
         /// <summary>Turns the laying-direction joystick to 90 degrees as a finger does: pressed and let go right of its centre.</summary>
         public static void Turn(AngleInput compass)
         {
-            var finger = new PointerEventData(EventSystem.current) { position = (Vector2)compass.transform.position + 100 * Vector2.right };
+            var finger = new PointerEventData(EventSystem.current) { position = (Vector2)compass.transform.position + new Vector2(100, 0) };
             compass.OnPointerDown(finger);
             compass.OnPointerUp(finger);
         }

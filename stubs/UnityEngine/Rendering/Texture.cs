@@ -66,6 +66,7 @@ namespace UnityEngine
 
         void ForceOpaque() { if (format != TextureFormat.RGB24 && format != TextureFormat.RGB565) return; for (int i = 0; i < pixels.Length; i++) pixels[i].a = 255; }
 
+        public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
         public Color[] GetPixels(int miplevel) { return ToColor(Mip(miplevel)); }
         public Color32[] GetPixels32() { return GetPixels32(0); }
         public Color32[] GetPixels32(int miplevel) { return (Color32[])Mip(miplevel).Clone(); }
