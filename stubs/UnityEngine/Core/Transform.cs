@@ -20,10 +20,9 @@ namespace UnityEngine
         internal virtual void StandInSetLocalPosition(Vector3 v) { m_localPosition = v; }
         internal virtual void StandInCopyTo(Transform d) { d.m_localPosition = m_localPosition; d.m_localRotation = m_localRotation; d.m_localScale = m_localScale; }
 
-        public Vector3 localPosition { get => StandInGetLocalPosition(); set { StandInSetLocalPosition(value); hasChanged = true; } }
-        public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; hasChanged = true; } }
-        public Vector3 localScale { get => m_localScale; set { m_localScale = value; hasChanged = true; } }
-        public bool hasChanged { get; set; }
+        public Vector3 localPosition { get => StandInGetLocalPosition(); set { StandInSetLocalPosition(value); } }
+        public Quaternion localRotation { get => m_localRotation; set { m_localRotation = value; } }
+        public Vector3 localScale { get => m_localScale; set { m_localScale = value; } }
 
         public Vector3 position
         {
@@ -74,7 +73,6 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(ps.x != 0 ? ls.x / ps.x : ls.x, ps.y != 0 ? ls.y / ps.y : ls.y, ps.z != 0 ? ls.z / ps.z : ls.z);
             }
-            hasChanged = true;
             if (gameObject.activeInHierarchy != wasActive) EngineHost.RefreshActivation(gameObject);
         }
         public void SetSiblingIndex(int index)
@@ -106,12 +104,12 @@ namespace UnityEngine
 
         protected RectTransform() { }
 
-        public Vector2 anchorMin { get => m_anchorMin; set { m_anchorMin = value; hasChanged = true; } }
-        public Vector2 anchorMax { get => m_anchorMax; set { m_anchorMax = value; hasChanged = true; } }
-        public Vector2 anchoredPosition { get => m_anchoredPosition; set { m_anchoredPosition = value; hasChanged = true; } }
+        public Vector2 anchorMin { get => m_anchorMin; set { m_anchorMin = value; } }
+        public Vector2 anchorMax { get => m_anchorMax; set { m_anchorMax = value; } }
+        public Vector2 anchoredPosition { get => m_anchoredPosition; set { m_anchoredPosition = value; } }
         public Vector3 anchoredPosition3D { get => new Vector3(m_anchoredPosition.x, m_anchoredPosition.y, m_localPosition.z); set { m_anchoredPosition = value; m_localPosition.z = value.z; } }
-        public Vector2 sizeDelta { get => m_sizeDelta; set { m_sizeDelta = value; hasChanged = true; } }
-        public Vector2 pivot { get => m_pivot; set { m_pivot = value; hasChanged = true; } }
+        public Vector2 sizeDelta { get => m_sizeDelta; set { m_sizeDelta = value; } }
+        public Vector2 pivot { get => m_pivot; set { m_pivot = value; } }
         public Vector2 offsetMin
         {
             get => m_anchoredPosition - Vector2.Scale(m_sizeDelta, m_pivot);

@@ -36,7 +36,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) { floats[name] = value; }
         public float GetFloat(string name) { return Get(floats, name, 0f); }
         public void SetColor(string name, Color value) { colors[name] = value; }
-        public Color GetColor(string name) { return Get(colors, name, new Color(0, 0, 0, 0)); }
         public void SetVector(string name, Vector4 value) { vectors[name] = value; }
         public void SetTexture(string name, Texture value) { textures[name] = value; }
         public Texture GetTexture(string name) { return Get(textures, name, null); }

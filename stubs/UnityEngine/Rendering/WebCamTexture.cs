@@ -15,8 +15,7 @@ namespace UnityEngine
     {
         static WebCamDevice[] hostDevices = new WebCamDevice[0];
         static Color32[] hostFrame;
-        static int hostFrameWidth, hostFrameHeight, hostFrameVersion;
-        int seenVersion = -1;
+        static int hostFrameWidth, hostFrameHeight;
 
         // Stand-in only: the cameras the device has (WebCamTexture.devices); none by default.
         public static void SetDevices(params WebCamDevice[] devices) { RenderingReset.Hook(); hostDevices = devices == null ? new WebCamDevice[0] : (WebCamDevice[])devices.Clone(); }
@@ -25,7 +24,7 @@ namespace UnityEngine
         {
             RenderingReset.Hook();
             if (pixels != null && pixels.Length != width * height) throw new ArgumentException("expected " + (width * height) + " pixels");
-            hostFrame = pixels == null ? null : (Color32[])pixels.Clone(); hostFrameWidth = width; hostFrameHeight = height; hostFrameVersion++;
+            hostFrame = pixels == null ? null : (Color32[])pixels.Clone(); hostFrameWidth = width; hostFrameHeight = height;
         }
         // Stand-in only: what the camera reports about its image.
         public static void SetVideoOrientation(int rotationAngle, bool verticallyMirrored) { RenderingReset.Hook(); hostVideoRotationAngle = rotationAngle; hostVideoVerticallyMirrored = verticallyMirrored; }
@@ -33,25 +32,17 @@ namespace UnityEngine
         static bool hostVideoVerticallyMirrored;
         internal static void ResetState() { hostDevices = new WebCamDevice[0]; hostFrame = null; hostFrameWidth = hostFrameHeight = 0; hostVideoRotationAngle = 0; hostVideoVerticallyMirrored = false; }
 
-        public WebCamTexture() : this("", 0, 0, 0) { }
-        public WebCamTexture(string deviceName) : this(deviceName, 0, 0, 0) { }
-        public WebCamTexture(int requestedWidth, int requestedHeight) : this("", requestedWidth, requestedHeight, 0) { }
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight) : this(deviceName, requestedWidth, requestedHeight, 0) { }
-        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS)
+        public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight)
         {
             if (string.IsNullOrEmpty(deviceName) && hostDevices.Length > 0) deviceName = hostDevices[0].name;
-            this.deviceName = deviceName; this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
+            this.deviceName = deviceName;
         }
 
         public static WebCamDevice[] devices { get { return (WebCamDevice[])hostDevices.Clone(); } }
         public string deviceName { get; set; }
-        public int requestedWidth { get; set; }
-        public int requestedHeight { get; set; }
-        public float requestedFPS { get; set; }
         public bool isPlaying { get; private set; }
         public int videoRotationAngle { get { return hostVideoRotationAngle; } }
         public bool videoVerticallyMirrored { get { return hostVideoVerticallyMirrored; } }
-        public bool didUpdateThisFrame { get { return isPlaying && hostFrame != null && seenVersion != hostFrameVersion; } }
 
         bool HasFrame { get { return isPlaying && hostFrame != null && Array.Exists(hostDevices, d => d.name == deviceName); } }
         // Unity reports 16x16 until the first frame arrives.
@@ -60,17 +51,5 @@ namespace UnityEngine
 
         public void Play() { isPlaying = true; }
         public void Pause() { isPlaying = false; }
-        public void Stop() { isPlaying = false; }
-
-        public Color32[] GetPixels32() { return GetPixels32(null); }
-        public Color32[] GetPixels32(Color32[] colors)
-        {
-            int n = width * height;
-            if (colors == null || colors.Length < n) colors = new Color32[n];
-            if (HasFrame) { Array.Copy(hostFrame, colors, n); seenVersion = hostFrameVersion; }
-            return colors;
-        }
-        public Color[] GetPixels() { return ToColor(GetPixels32()); }
-        public Color GetPixel(int x, int y) { Color32[] p = GetPixels32(); return p[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)]; }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for AR Foundation 1.0 (UnityEngine.XR.ARFoundation): session, session origin, plane and point cloud managers.
-// No device: the host adds, updates, merges and removes planes through ARPlaneManager's stand-in-only methods.
+// No device: the host adds, merges and removes planes through ARPlaneManager's stand-in-only methods.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Experimental.XR;
@@ -32,18 +32,13 @@ namespace UnityEngine.XR.ARFoundation
 
     public partial struct ARRaycastHit
     {
-        public ARRaycastHit(TrackableId trackableId, TrackableType hitType, float distance, Vector3 position)
+        public ARRaycastHit(TrackableId trackableId, float distance)
         {
             this.trackableId = trackableId;
-            this.hitType = hitType;
             this.distance = distance;
-            this.position = position;
         }
         public TrackableId trackableId { get; }
-        public TrackableType hitType { get; }
         public float distance { get; }
-        /// <summary>Stand-in only: the hit point in world space (the real struct gives it as pose.position).</summary>
-        public Vector3 position { get; }
     }
 
     /// <summary>Holds the AR camera; planes are placed under trackablesParent (session space).</summary>
@@ -87,8 +82,7 @@ namespace UnityEngine.XR.ARFoundation
                 if (Mathf.Abs(denom) < 1e-6f) continue;
                 float distance = Vector3.Dot(t.position - ray.origin, normal) / denom;
                 if (distance < 0) continue;
-                Vector3 point = ray.origin + ray.direction * distance;
-                Vector3 local = t.InverseTransformPoint(point);
+                Vector3 local = t.InverseTransformPoint(ray.origin + ray.direction * distance);
                 var flat = new Vector2(local.x, local.z);
                 TrackableType type = TrackableType.None;
                 if ((trackableTypeMask & TrackableType.PlaneWithinPolygon) != 0 && plane.BoundaryContains(flat))
@@ -98,7 +92,7 @@ namespace UnityEngine.XR.ARFoundation
                 else if ((trackableTypeMask & TrackableType.PlaneWithinInfinity) != 0)
                     type = TrackableType.PlaneWithinInfinity;
                 if (type != TrackableType.None)
-                    hitResults.Add(new ARRaycastHit(plane.boundedPlane.Id, type, distance, point));
+                    hitResults.Add(new ARRaycastHit(plane.boundedPlane.Id, distance));
             }
             hitResults.Sort((a, b) => a.distance.CompareTo(b.distance));
             return hitResults.Count > 0;
@@ -192,19 +186,6 @@ namespace UnityEngine.XR.ARFoundation
         public event Action<ARPlaneUpdatedEventArgs> planeUpdated;
         public event Action<ARPlaneRemovedEventArgs> planeRemoved;
 
-        public int planeCount { get { return planes.Count; } }
-
-        public void GetAllPlanes(List<ARPlane> planesOut)
-        {
-            planesOut.Clear();
-            planesOut.AddRange(planes);
-        }
-
-        public ARPlane TryGetPlane(TrackableId planeId)
-        {
-            return planes.Find(p => p.boundedPlane.Id == planeId);
-        }
-
         private bool Detecting { get { return isActiveAndEnabled && ARSubsystemManager.planeSubsystem.running; } }
 
         /// <summary>Stand-in only: the device found a plane. Pose in session space; boundary in the plane's
@@ -223,15 +204,6 @@ namespace UnityEngine.XR.ARFoundation
             SetShape(plane, center, rotation, boundary);
             planeAdded?.Invoke(new ARPlaneAddedEventArgs(plane));
             return plane;
-        }
-
-        /// <summary>Stand-in only: the device refined a plane. False while detection is off.</summary>
-        public bool UpdatePlane(ARPlane plane, Vector3 center, Quaternion rotation, IList<Vector2> boundary)
-        {
-            if (!Detecting || !planes.Contains(plane)) return false;
-            SetShape(plane, center, rotation, boundary);
-            planeUpdated?.Invoke(new ARPlaneUpdatedEventArgs(plane));
-            return true;
         }
 
         /// <summary>Stand-in only: the device merged plane into survivor; plane gets SubsumedById and an
@@ -273,13 +245,6 @@ namespace UnityEngine.XR.ARFoundation
             plane.transform.localRotation = rotation;
             plane.boundary.Clear();
             plane.boundary.AddRange(boundary);
-            Vector2 min = boundary.Count > 0 ? boundary[0] : Vector2.zero, max = min;
-            foreach (Vector2 b in boundary) { min = Vector2.Min(min, b); max = Vector2.Max(max, b); }
-            BoundedPlane bp = plane.boundedPlane;
-            bp.Center = center;
-            bp.Normal = rotation * Vector3.up;
-            bp.Size = max - min;
-            plane.boundedPlane = bp;
             plane.RaiseBoundaryChanged();
         }
     }

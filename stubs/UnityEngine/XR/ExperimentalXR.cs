@@ -10,8 +10,6 @@ namespace UnityEngine.Experimental.XR
         public TrackableId(ulong subId1, ulong subId2) { this.subId1 = subId1; this.subId2 = subId2; }
 
         public static TrackableId InvalidId { get { return new TrackableId(0, 0); } }
-        public ulong SubId1 { get { return subId1; } }
-        public ulong SubId2 { get { return subId2; } }
 
         public override string ToString() { return string.Format("{0:X16}-{1:X16}", subId1, subId2); }
         public override int GetHashCode() { return subId1.GetHashCode() * 486187739 ^ subId2.GetHashCode(); }
@@ -34,16 +32,11 @@ namespace UnityEngine.Experimental.XR
         All = 31
     }
 
-    /// <summary>A tracked plane in session space: Center, Normal and Size (width along the plane's x, height along its z).</summary>
+    /// <summary>A tracked plane's id, and the id of the plane that subsumed it.</summary>
     public partial struct BoundedPlane
     {
         public TrackableId Id { get; internal set; }
         public TrackableId SubsumedById { get; internal set; }
-        public Vector3 Center { get; internal set; }
-        public Vector3 Normal { get; internal set; }
-        public Vector2 Size { get; internal set; }
-        public float Width { get { return Size.x; } }
-        public float Height { get { return Size.y; } }
     }
 
     /// <summary>Plane detection: while stopped, the stand-in ARPlaneManager takes no plane changes from the host.</summary>
