@@ -80,6 +80,8 @@ namespace Example
             Console.WriteLine("and pattern " + Caption("PatternFilter") + ": " + Ids(tab));
             Choose("CollectionFilter", Find<Dropdown>("CollectionFilter").options.FindIndex(o => o.text == DropDownFilter.noneSelectionValueName));
             Console.WriteLine("collection None: " + Ids(tab));
+            Choose("TypeFilter", 1);
+            Console.WriteLine("type dropdown " + Caption("TypeFilter") + ": " + Ids(tab));
             m.ResetFilter();
             Settle();
             Console.WriteLine("reset: " + Ids(tab));
@@ -158,6 +160,8 @@ namespace Example
             int colour = Visible(m.jointTab).Last();
             Tap(m.jointTab, colour);
             Console.WriteLine("joint colour " + colour + ": laid " + WaitFloor(m) + ", " + Describe(ground));
+            Tap(m.materialTabs[0], 100005);
+            Console.WriteLine("product 100005, another joint palette: laid " + WaitFloor(m) + ", joint colours " + Ids(m.jointTab) + ", chosen " + m.jointTab.SelectedId + ", " + Describe(ground));
             Console.WriteLine("info box: " + m.infoBox.infoText.text.Replace("\n", " | "));
         }
 
