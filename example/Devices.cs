@@ -59,7 +59,7 @@ namespace Example
 
         static string Shown(CanvasGroup cg) => cg.alpha == 1 && cg.interactable ? "shown" : "hidden";
 
-        static void Tap(string name) => GameObject.Find(name).GetComponent<Button>().onClick.Invoke();
+        static void Tap(string name) => Catalog.Find<Button>(name).onClick.Invoke();
 
         public static void Run()
         {
@@ -133,7 +133,7 @@ namespace Example
             EngineHost.Frames(1);
             Input.SetKey(KeyCode.Return, false);
             EngineHost.Frames(1);
-            var outline = GameObject.Find("FloorOutline").GetComponent<MeshFilter>().sharedMesh;
+            var outline = Catalog.Find<MeshFilter>("FloorOutline").sharedMesh;
             Console.WriteLine("Return: floor outline in " + outline.triangles.Length / 6 + " triangles (both sides), colour picker " +
                               Object.FindObjectOfType<ColorPicker>().transform.childCount + " slices");
         }
