@@ -73,6 +73,7 @@ namespace Example
             var dbCalls = app.AddComponent<DBCalls>();
             dbCalls.dbLoader = loadDb;
             var downloader = app.AddComponent<Downloader>();
+            downloader.connectionTestUrl = LocalServer.Url + "publicKey.pem";
             var assetLoader = app.AddComponent<AssetBundleLoader>();
             var assets = app.AddComponent<LoadAssetBundlesToDevice>();
             assets.assetBundleSource = LocalServer.Url;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using de.garneno.EB.DB;
 using de.garneno.EB.Mobile.EARGLE;
 using de.garneno.EB.Mobile.Quality;
 using de.garneno.EB.Mobile.UI;
@@ -130,22 +131,26 @@ namespace Example
             int most = TakeAtOnce(g, 3, states);
             Console.WriteLine("at most " + most + " processed at once (maxWorkerCount " + g.maxWorkerCount + "), gallery tab states: " + string.Join(" ", states));
 
-            MobileApp.Step("Failing upload: the servers can't be reached");
+            MobileApp.Step("Failing upload: the servers can't be reached, then are back");
             LocalServer.Stop();
             var failed = TakePhoto(g);
             Console.WriteLine(Describe(failed));
             var reload = failed.prevManager.reloadButton;
+            var warning = Object.FindObjectOfType<NetworkConnectionWarning>().GetComponent<CanvasGroup>();
             EngineHost.FramesUntil(() => reload.gameObject.activeSelf, 500);
-            Console.WriteLine("reload shown: " + reload.gameObject.activeSelf + ", connection lost: " + Downloader.ConnectionLost);
+            Console.WriteLine("reload shown: " + reload.gameObject.activeSelf + ", connection lost: " + Downloader.ConnectionLost + ", network warning: " + warning.alpha);
             reload.onClick.Invoke();
             Console.WriteLine("reload while the connection is lost: " + failed.Status + ", stopped: " + failed.StoppedByError);
-            ConnectionBack();
+            bool regained = false;
+            Object.FindObjectOfType<Downloader>().ReestablishedConnection += sender => regained = true;
+            LocalServer.Start();
+            EngineHost.FramesUntil(() => regained, 500);
+            Console.WriteLine("servers back: the probe regained the connection " + regained + ", connection lost: " + Downloader.ConnectionLost + ", network warning: " + warning.alpha);
             reload.onClick.Invoke();
             Console.WriteLine("reload with the connection back: " + failed.Status + ", reload shown: " + reload.gameObject.activeSelf);
-            EngineHost.FramesUntil(() => failed.Status != PhotoTabManager.Status.IDLE && failed.StoppedByError, 500);
-            Console.WriteLine("the servers still down: " + Describe(failed));
-            LocalServer.Start();
-            ConnectionBack();
+            EngineHost.FramesUntil(() => failed.Status != PhotoTabManager.Status.IDLE && (failed.Status == PhotoTabManager.Status.READY || failed.StoppedByError), 3000);
+            EngineHost.Frames(3);
+            Console.WriteLine(Describe(failed));
 
             MobileApp.Step("Restart in low-quality mode");
             Console.WriteLine("before restart: " + Describe(kept));
@@ -182,11 +187,14 @@ namespace Example
             MobileApp.Prepare(Application.persistentDataPath, true);
             SceneManager.LoadSceneAsync(0);
             EngineHost.FramesUntil(() => Gallery != null && Downloader.ConnectionLost, 2000);
+            int regains = 0;
+            Object.FindObjectOfType<Downloader>().ReestablishedConnection += sender => regains++;
             g = Gallery;
             g.CreateWorker();
             EngineHost.Frames(100);
             QualityMode.mode = QualityMode.Mode.AR_Enabled;
-            Console.WriteLine("connection lost (licence refused): " + Downloader.ConnectionLost + ", new photo waits: " + Workers(g)[0].Status);
+            Console.WriteLine("licence refused: the probe regained the connection " + regains + " times and LoadDB downloaded the database again each time, database on the device: " +
+                              Object.FindObjectOfType<LoadDB>().DbExists + ", photo taken meanwhile: " + Workers(g)[0].Status);
         }
 
         /// <summary>Presses the photo button n times in one frame and runs until all are done; gives the most processed at once and the gallery tab's animator states.</summary>
@@ -219,7 +227,7 @@ namespace Example
             return shown;
         }
 
-        /// <summary>The connection probe's host can't answer here: this plays its answer once the network is back.</summary>
+        /// <summary>A new process starts with the connection not lost: this stands for that when the app starts again in the same process.</summary>
         public static void ConnectionBack() =>
             typeof(Downloader).GetProperty("ConnectionLost").GetSetMethod(true).Invoke(null, new object[] { false });
 

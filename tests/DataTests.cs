@@ -44,7 +44,7 @@ public class DataTests : EngineTest
     Downloader AddDownloader()
     {
         Add<CanvasGroup>().gameObject.AddComponent<NetworkConnectionWarning>();
-        return Add<Downloader>();
+        return Add<Downloader>(d => d.connectionTestUrl = LocalServer.Url + "publicKey.pem");
     }
 
     LoadDB AddLoadDB(bool forced) => Add<LoadDB>(l => { l.dbName = DbName; l.company = "garneno"; l.forcedInternetConnection = forced; l.warning = Add<Text>(); });
@@ -72,8 +72,10 @@ public class DataTests : EngineTest
         downloader.LostConnection += (s, e) => lost = true;
         load = AddLoadDB(true);
         Assert.True(Until(() => lost));
-        EngineHost.Frames(20);
-        Assert.True(Downloader.ConnectionLost && Logged("#+Activate()"));
+        Assert.True(Logged("#+Activate()"));
+        // The probe reaches the stand-in, so the connection comes back and LoadDB downloads again: refused again.
+        Assert.True(Until(() => Log.Count(l => l.Contains("OnLostConnection")) >= 2));
+        Assert.True(Log.Count(l => l.Contains("Download DB: 'garneno/" + DbName + "'")) >= 2);
         Assert.False(load.DbExists || File.Exists(db));
         // The refused https licence host is a lost connection under a forced start; only a 404 would reach the licence warning.
         Assert.True(string.IsNullOrEmpty(load.warning.text));
@@ -116,13 +118,33 @@ public class DataTests : EngineTest
         stall.Stop();
         Assert.True(ended);
 
-        // With a forced connection a failing host is a lost connection; the probe host can't answer here.
+        // With a forced connection a failing host is a lost connection. A probe that gets no answer is tried
+        // again after the timeout; once the probe reaches the stand-in, the connection is back.
+        var silent = new TcpListener(IPAddress.Loopback, 0);
+        silent.Start();
+        string standIn = d.connectionTestUrl, noAnswer = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/probe";
+        d.connectionTestUrl = noAnswer;
         LoadDB.ForcedInternetConnection = true;
-        bool lost = false;
+        bool lost = false, back = false;
         d.LostConnection += (s, e) => lost = true;
+        d.ReestablishedConnection += s => back = true;
         d.QueueDownloadFile("http://127.0.0.1:1/x", Path.Combine(DataPath, "x"));
-        Assert.True(Until(() => lost && Logged("Try to reestablish network connection to 'https://google.de'")));
-        Assert.True(Downloader.ConnectionLost && Logged("#+Activate()"));
+        Assert.True(Until(() => lost && Log.Count(l => l.Contains("Try to reestablish network connection to '" + noAnswer + "'")) >= 2, 2500));
+        Assert.True(Downloader.ConnectionLost && Logged("#+Activate()") && Logged("Download from '" + noAnswer + "' timed out."));
+        d.connectionTestUrl = standIn;
+        Assert.True(Until(() => back, 2500));
+        Assert.False(Downloader.ConnectionLost);
+        Assert.Equal(0, UnityEngine.Object.FindObjectOfType<NetworkConnectionWarning>().GetComponent<CanvasGroup>().alpha);
+
+        // A connection test that gets no answer counts as a lost connection and starts the regain loop.
+        LoadDB.ForcedInternetConnection = false;
+        d.connectionTestUrl = noAnswer;
+        back = false;
+        d.TestInternetConnection();
+        Assert.True(Until(() => Downloader.ConnectionLost, 2500));
+        d.connectionTestUrl = standIn;
+        Assert.True(Until(() => back, 2500));
+        silent.Stop();
     }
 
     DBCalls AddCatalog(out LoadDB load)

@@ -116,7 +116,11 @@ public class PhotoTests : EngineTest
         string host = "http://127.0.0.1";
         Assert.True(Until(() => Logged("Loaded Upload Adress: " + host + ":" + LocalServer.Port)));
         Assert.True(Logged("Loaded Segmentation Adress: " + host + ":" + LocalServer.Port));
-        // The licence host refuses a forced start, so the connection counts as lost and new photos wait.
+        // The licence host refuses a forced start, so the connection counts as lost; with the servers stopped the
+        // probe can't bring it back, and new photos wait.
+        Assert.True(Until(() => Downloader.ConnectionLost));
+        LocalServer.Stop();
+        EngineHost.Frames(20);
         Assert.True(Until(() => Downloader.ConnectionLost));
         Photos.SetCameraImage();
         var g = Photos.Gallery;
@@ -141,7 +145,7 @@ public class PhotoTests : EngineTest
         var reload = w.prevManager.reloadButton;
         Assert.True(Until(() => reload.gameObject.activeSelf && reload.interactable));
 
-        // The probe after the failure can't reach its host: the connection counts as lost, and reload only highlights.
+        // The probe after the failure can't reach the stopped servers: the connection counts as lost, and reload only highlights.
         Assert.True(Downloader.ConnectionLost);
         var tile = w.prevManager.highlightGraphic;
         Color before = tile.color;
@@ -150,19 +154,24 @@ public class PhotoTests : EngineTest
         Assert.True(w.StoppedByError);
         Assert.Equal(PhotoTabManager.Status.UPLOADING, w.Status);
 
-        // Once the connection is back (the probe's host can't answer here), reload puts the photo back in the queue.
-        ResetStatics();
+        // With the servers back the probe regains the connection, and reload processes the photo.
+        LocalServer.Start();
+        Assert.True(Until(() => !Downloader.ConnectionLost));
         reload.onClick.Invoke();
         Assert.Equal(PhotoTabManager.Status.IDLE, w.Status);
-        Assert.True(Until(() => !w.StoppedByError && w.Status == PhotoTabManager.Status.UPLOADING, 10));
-        Assert.True(Until(() => !reload.gameObject.activeSelf));
+        Assert.True(Until(() => w.Status == PhotoTabManager.Status.READY && w.progressSquare.Progress == 1));
+        AssertReady(w);
+        Assert.False(reload.gameObject.activeSelf);
 
-        // With the servers back, a restart loads the unfinished photo and processes it again.
+        // A photo that failed before a restart is processed again by the restarted app.
+        LocalServer.Stop();
+        var unfinished = Photos.TakePhoto(g);
+        Assert.True(unfinished.StoppedByError);
         LocalServer.Start();
-        ResetStatics();
+        Assert.True(Until(() => !Downloader.ConnectionLost));
         Photos.Restart(DataPath);
-        Assert.True(Until(() => Photos.Workers(Photos.Gallery).Any(x => x.Status == PhotoTabManager.Status.READY)));
-        AssertReady(Photos.Workers(Photos.Gallery).Single());
+        Assert.True(Until(() => Photos.Workers(Photos.Gallery).Length == 2 && Photos.Workers(Photos.Gallery).All(x => x.Status == PhotoTabManager.Status.READY)));
+        Assert.All(Photos.Workers(Photos.Gallery), AssertReady);
     }
 
     [Fact]

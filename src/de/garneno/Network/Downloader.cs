@@ -43,6 +43,7 @@ namespace de.garneno.Network
 		public int maxDownloads = 5;
 		public string username;
 		public string password;
+		public string connectionTestUrl = "https://google.de";
 
 		#endregion
 
@@ -408,11 +409,12 @@ namespace de.garneno.Network
 		private IEnumerator _TestInternetConnection()
 		{
 			testingConnection = true;
-			string url = "https://google.de";
+			string url = connectionTestUrl;
 			WWW www = new WWW(url);
 
 			var lastDownloadProgressTime = Time.realtimeSinceStartup;
 			var lastProgress = 0f;
+			var timedOut = false;
 
 			while (!www.isDone)
 			{
@@ -424,7 +426,8 @@ namespace de.garneno.Network
 				var passedTime = Time.realtimeSinceStartup - lastDownloadProgressTime;
 				if (passedTime >= DownloadParameter.timeout)
 				{
-					throw new NetworkTimeoutException("Download from '" + url + "' timed out.");
+					timedOut = true;
+					break;
 				}
 
 				if (www.progress == 1)
@@ -439,10 +442,14 @@ namespace de.garneno.Network
 			{
 				// This path sets ConnectionLost directly, so no LostConnection event fires and no
 				// warning is shown.
-				if (!string.IsNullOrEmpty(www.error))
+				if (timedOut || !string.IsNullOrEmpty(www.error))
 				{
 					ConnectionLost = true;
-					if (www.error == "404 Not Found")
+					if (timedOut)
+					{
+						throw new NetworkTimeoutException("Download from '" + url + "' timed out.");
+					}
+					else if (www.error == "404 Not Found")
 					{
 						throw new URLNotFoundException(www.error + "\nurl: '" + url + "' was not found!");
 					}
@@ -492,12 +499,13 @@ namespace de.garneno.Network
 				regainingConnection = true;
 				while (ConnectionLost)
 				{
-					string url = "https://google.de";
+					string url = connectionTestUrl;
 					Debug.Log("Try to reestablish network connection to '" + url + "'");
 					WWW www = new WWW(url);
 
 					var lastDownloadProgressTime = Time.realtimeSinceStartup;
 					var lastProgress = 0f;
+					var timedOut = false;
 
 					while (!www.isDone)
 					{
@@ -509,7 +517,8 @@ namespace de.garneno.Network
 						var passedTime = Time.realtimeSinceStartup - lastDownloadProgressTime;
 						if (passedTime >= DownloadParameter.timeout)
 						{
-							throw new NetworkTimeoutException("Download from '" + url + "' timed out.");
+							timedOut = true;
+							break;
 						}
 
 						if (www.progress == 1)
@@ -524,14 +533,18 @@ namespace de.garneno.Network
 					{
 						// Any response without an error counts as connectivity, whatever its
 						// content.
-						if (string.IsNullOrEmpty(www.error))
+						if (!timedOut && string.IsNullOrEmpty(www.error))
 						{
 							OnReestablishedConnection();
 							break;
 						}
 						else
 						{
-							if (www.error == "404 Not Found")
+							if (timedOut)
+							{
+								throw new NetworkTimeoutException("Download from '" + url + "' timed out.");
+							}
+							else if (www.error == "404 Not Found")
 							{
 								throw new URLNotFoundException(www.error + "\nurl: '" + url + "' was not found!");
 							}
