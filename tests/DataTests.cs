@@ -107,13 +107,14 @@ public class DataTests : EngineTest
         Assert.False(Downloader.ConnectionLost);
 
         // A server that stops sending after 2,000 of 100,000 bytes: the download fails after the timeout and frees its slot.
+        // The timeout is fixed when first read: 10 s if an earlier test read it under a forced connection, else 1 s.
         var stall = new TcpListener(IPAddress.Loopback, 0);
         stall.Start();
         Socket client = null;
         stall.BeginAcceptSocket(r => { client = stall.EndAcceptSocket(r); client.Receive(new byte[4096]); client.Send(System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\n").Concat(new byte[2000]).ToArray()); }, null);
         string stalled = "http://127.0.0.1:" + ((IPEndPoint)stall.LocalEndpoint).Port + "/stall";
         d.QueueDownloadFile(stalled, Path.Combine(DataPath, "stall"));
-        bool ended = Until(() => d.downloadsRelProgress[Path.Combine(DataPath, "stall")] == -1 && !d.activeDownloadRoutines.ContainsKey(stalled), 600);
+        bool ended = Until(() => d.downloadsRelProgress[Path.Combine(DataPath, "stall")] == -1 && !d.activeDownloadRoutines.ContainsKey(stalled), 1500);
         client?.Close();
         stall.Stop();
         Assert.True(ended);
