@@ -46,9 +46,12 @@ public class PlayerSteamVRTK : MonoBehaviour
         if (!subscribedEvents)
         {
             // Retried each frame until every hand has VRTK_ControllerEvents; a
-            // NullReferenceException means not yet, so try again.
+            // NullReferenceException means not yet, so try again. Nothing is subscribed before
+            // the right hand has them too, so the left hand is not subscribed twice.
             try
             {
+                if (rightHandAlias.GetComponentInChildren<VRTK_ControllerEvents>() == null)
+                    return;
                 leftHandAlias.GetComponentInChildren<VRTK_ControllerEvents>().TouchpadPressed += new ControllerInteractionEventHandler(PlayerSteamVRTK_TouchpadPressedLeft);
                 leftHandAlias.GetComponentInChildren<VRTK_ControllerEvents>().TouchpadReleased += new ControllerInteractionEventHandler(PlayerSteamVRTK_TouchpadReleasedLeft);
                 rightHandAlias.GetComponentInChildren<VRTK_ControllerEvents>().TouchpadPressed += new ControllerInteractionEventHandler(PlayerSteamVRTK_TouchpadPressedRight);

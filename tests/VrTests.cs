@@ -67,7 +67,8 @@ public class VrTests : EngineTest
         S.TipTo(0.54f);
         Assert.Equal(0.49f, S.Cursor.position.z, 3); // the click face, hit from FingerRoot inside the hover collider
         S.TipTo(0.45f);
-        Assert.False(S.RightEvents.triggerClicked || S.Touch.isClicked);
+        Assert.False(S.RightEvents.triggerClicked || S.RightEvents.triggerPressed || S.RightEvents.triggerHairlinePressed
+            || S.RightEvents.triggerTouched || S.Touch.isClicked);
         S.TipTo(0.3f, 3);
         Assert.Equal(new[] { "click", "press", "release" }, ev);
         Assert.Equal(new[] { 1f, 0.05f }, VRTK_ControllerHaptics.SentPulses.Select(q => q.strength));

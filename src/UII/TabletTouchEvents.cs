@@ -160,8 +160,10 @@ namespace UII
         private void OnTabletRelease()
         {
             events.OnTriggerReleased(new ControllerInteractionEventArgs());
-            // Only triggerClicked is cleared; the other trigger flags keep their values.
             events.triggerClicked = false;
+            events.triggerPressed = false;
+            events.triggerHairlinePressed = false;
+            events.triggerTouched = false;
 
             isClicked = false;
         }
