@@ -164,6 +164,7 @@ public class DataTests : EngineTest
         var db = AddCatalog(out _);
         Assert.Equal(-1, db.GetAllTypes());
         Assert.True(Until(() => db.Connected));
+        int missing = db.LoadTableContent("missing");   // throws when it runs; the queries after it still run
         var calls = new Dictionary<int, Func<TableContainer, bool>>
         {
             [db.LoadTableContent("producttype")] = t => t.rowCount == 4,
@@ -193,6 +194,7 @@ public class DataTests : EngineTest
         };
         Assert.True(Until(() => calls.Keys.All(db.DbCallCompleted)));
         foreach (var c in calls) Assert.True(c.Value(db.DbCallResult(c.Key)), "call " + c.Key);
+        Assert.Throws<Exception>(() => db.DbCallCompleted(missing));
 
         Assert.Equal(new[] { 2, 4 }, DBCalls.GetOverlap(new List<int[]> { new[] { 1, 2, 3, 4 }, new[] { 4, 2, 6 }, new[] { 2, 4 } }));
         Assert.Equal(new[] { 1, 3 }, DBCalls.GetDifference(new[] { 1, 2, 3, 4 }, new[] { 4, 2, 6 }));

@@ -490,8 +490,8 @@ namespace de.garneno.EB.DB
         }
 
         /// <summary>
-        /// Throws for ids that are neither pending nor stored. This includes -1 and ids whose
-        /// result was already taken.
+        /// Throws for ids that are neither pending nor stored. This includes -1, ids whose
+        /// result was already taken and ids whose query threw.
         /// </summary>
         public bool DbCallCompleted(int callId)
         {
@@ -570,26 +570,33 @@ namespace de.garneno.EB.DB
             int dbCallCount = 0;
             float determinedDBCallTime = 0;
             List<int> removableCallIds = new List<int>();
-            foreach (KeyValuePair<int, string> dbCall in futureDbCalls)
+            try
             {
-                if (determinedDBCallTime + timePerDBCall < 1 / minFPS)
+                foreach (KeyValuePair<int, string> dbCall in futureDbCalls)
                 {
-                    dbCallResults[dbCall.Key] = conn.ExecuteSQLCommand(dbCall.Value);
-                    removableCallIds.Add(dbCall.Key);
-                    dbCallCount++;
-                    determinedDBCallTime = Time.realtimeSinceStartup - startTime;
-                    timePerDBCall = determinedDBCallTime / dbCallCount;
-                }
-                else
-                {
-                    break;
+                    if (determinedDBCallTime + timePerDBCall < 1 / minFPS)
+                    {
+                        // Marked before it runs, so a query that throws leaves the queue too.
+                        removableCallIds.Add(dbCall.Key);
+                        dbCallResults[dbCall.Key] = conn.ExecuteSQLCommand(dbCall.Value);
+                        dbCallCount++;
+                        determinedDBCallTime = Time.realtimeSinceStartup - startTime;
+                        timePerDBCall = determinedDBCallTime / dbCallCount;
+                    }
+                    else
+                    {
+                        break;
+                    }
                 }
             }
-            // Removal is deferred because a Dictionary can't be modified while it is being
-            // enumerated.
-            foreach (int removableCallId in removableCallIds)
+            finally
             {
-                futureDbCalls.Remove(removableCallId);
+                // Removal is deferred because a Dictionary can't be modified while it is being
+                // enumerated.
+                foreach (int removableCallId in removableCallIds)
+                {
+                    futureDbCalls.Remove(removableCallId);
+                }
             }
         }
 
