@@ -201,6 +201,22 @@ public class DataTests : EngineTest
     }
 
     [Fact]
+    public void DBConnection_WritesRunEachTime_EachColumnKeepsItsValue_DisconnectBeforeAnyCommand()
+    {
+        Directory.CreateDirectory(DataPath);
+        string file = Path.Combine(DataPath, "rows.sqlite");
+        new DBConnection(file).Disconnect();
+        var conn = new DBConnection(file);
+        conn.ExecuteSQLCommand("CREATE TABLE t (ID INTEGER, Name mediumtext, Area REAL, Stamp int(11))");
+        conn.ExecuteSQLCommand("INSERT INTO t VALUES (1, NULL, 0.5, 5000000000)");
+        conn.ExecuteSQLCommand("INSERT INTO t VALUES (1, NULL, 0.5, 5000000000)");
+        var rows = conn.ExecuteSQLCommand("SELECT * FROM t");
+        Assert.Equal(2, rows.rowCount);
+        Assert.Equal(new[] { "1", "", "0.5", "5000000000" }, rows[1]);
+        conn.Disconnect();
+    }
+
+    [Fact]
     public void LoadAssetBundlesToDevice_ProductAndPreviewBundlesLandAndAreDeleted()
     {
         var db = AddCatalog(out _);

@@ -5,9 +5,9 @@ using System.Collections.Generic;
 namespace de.garneno.EB.DB
 {
     /// <summary>
-    /// Wraps one open SQLite connection. With reuse on, results are cached by exact SQL text, so
-    /// repeated identical queries return the same TableContainer instance and never see later
-    /// changes to the data.
+    /// Wraps one open SQLite connection. With reuse on, results of statements that return columns
+    /// are cached by exact SQL text, so repeated identical queries return the same TableContainer
+    /// instance and never see later changes to the data; other statements run each time.
     /// </summary>
     public class DBConnection
     {
@@ -60,9 +60,10 @@ namespace de.garneno.EB.DB
             using (_dbcm = _dbc.CreateCommand())
             {
                 _dbcm.CommandText = cmd;
+                _dbr?.Close();
                 _dbr = _dbcm.ExecuteReader();
                 TableContainer result = ReadResultAsStrings();
-                if (reuseQuerrys)
+                if (reuseQuerrys && _dbr.FieldCount > 0)
                 {
                     lastCmdResults[cmd] = result;
                 }
@@ -86,9 +87,10 @@ namespace de.garneno.EB.DB
                 using (_dbcm = _dbc.CreateCommand())
                 {
                     _dbcm.CommandText = cmd;
+                    _dbr?.Close();
                     _dbr = _dbcm.ExecuteReader();
                     result = ReadResultAsStrings();
-                    if (reuseQuerrys)
+                    if (reuseQuerrys && _dbr.FieldCount > 0)
                     {
                         lastCmdResults[cmd] = result;
                     }
@@ -103,27 +105,35 @@ namespace de.garneno.EB.DB
         private TableContainer ReadResultAsStrings()
         {
             List<List<string>> output = new List<List<string>>();
-            // Every value becomes a string, chosen by the column's declared type name. A column
-            // whose type name contains none of text, int or double adds nothing, which shifts the
-            // later columns in that row.
+            // Every value becomes a string, chosen by the column's declared type name. A NULL
+            // becomes an empty string and a type name that contains none of text, int or double
+            // (upper case too) takes the value as it is, so each column adds exactly one value.
             while (_dbr.Read())
             {
                 output.Add(new List<string>());
                 for (int k = 0; k < _dbr.FieldCount; k++)
                 {
                     string typeString = _dbr.GetDataTypeName(k);
-                    if (typeString.Contains("text"))
+                    if (_dbr.IsDBNull(k))
+                    {
+                        output[output.Count - 1].Add("");
+                    }
+                    else if (typeString.Contains("text"))
                     {
                         output[output.Count - 1].Add(_dbr.GetString(k));
                     }
-                    if (typeString.Contains("int"))
+                    else if (typeString.Contains("int"))
                     {
-                        // Read as Int32, so stored integers outside the int range would not fit.
-                        output[output.Count - 1].Add(_dbr.GetInt32(k) + "");
+                        // Read as Int64, so stored integers outside the int range fit too.
+                        output[output.Count - 1].Add(_dbr.GetInt64(k) + "");
                     }
-                    if (typeString.Contains("double"))
+                    else if (typeString.Contains("double"))
                     {
                         output[output.Count - 1].Add(_dbr.GetDouble(k) + "");
+                    }
+                    else
+                    {
+                        output[output.Count - 1].Add(_dbr.GetValue(k) + "");
                     }
                 }
             }
@@ -135,17 +145,16 @@ namespace de.garneno.EB.DB
         /// </summary>
         public void Disconnect()
         {
-            // Relies on a command having run, since _dbr and _dbcm are only set by
-            // ExecuteSQLCommand.
-            _dbr.Read();
+            // _dbr and _dbcm are only set by ExecuteSQLCommand, so they are null if no command ran.
+            _dbr?.Read();
             _dbc.Close();
             // Clears the connection pool and forces finalizers so the file handle is released. Per
             // the summary above, the database otherwise stays locked.
             SqliteConnection.ClearAllPools();
             _dbc.Dispose();
-            _dbr.Close();
-            _dbr.Dispose();
-            _dbcm.Cancel();
+            _dbr?.Close();
+            _dbr?.Dispose();
+            _dbcm?.Cancel();
             System.GC.Collect();
             System.GC.WaitForPendingFinalizers();
         }
