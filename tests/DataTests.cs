@@ -331,6 +331,12 @@ public class DataTests : EngineTest
             Assert.Null(g.tableContent[failed]);
         }
         finally { File.Move(dbFile + ".away", dbFile); }
+
+        g.serverName = "127.0.0.1:1";   // nothing listens there: an empty reply with an error
+        int unreachable = g.NextTableCallId;
+        g.StartCoroutine(g.GetAllTypes(unreachable));
+        Assert.True(Until(() => g.upToDate[unreachable]));
+        Assert.Null(g.tableContent[unreachable]);
     }
 }
 

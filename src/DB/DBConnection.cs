@@ -73,9 +73,9 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetTableContent.php", phpParameter);
             yield return tableCall;
 
-            // Failure is detected only by this marker text in the reply; any other reply,
-            // including an error page, gets parsed as a table.
-            if (tableCall.text.Contains("Connection Failed. "))
+            // A network or HTTP error, or this marker text in the reply, is a failure; any other
+            // reply gets parsed as a table.
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -102,15 +102,15 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetRowFromTable.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
             }
             else
             {
-                // Same ending as LoadTableContent: tableContent is null on the failure marker, and
-                // otherwise holds the parsed reply.
+                // Same ending as LoadTableContent: tableContent is null on an error or the failure
+                // marker, and otherwise holds the parsed reply.
                 tableContent[tableCallId] = new TableContainer(tableCall.text);
             }
 
@@ -132,7 +132,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetMatchingPatterns.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -159,7 +159,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetMatchingProductsByPattern.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -185,7 +185,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetProductsByType.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -230,7 +230,7 @@ namespace DB
 
             Debug.Log(tableCall.text);
 
-             if (tableCall.text.Contains("Connection Failed. "))
+             if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -256,7 +256,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetProductsOfCollection.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -282,7 +282,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetProductsByBrightness.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -310,7 +310,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetMaterialCountOfPattern.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -335,7 +335,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetAllTypes.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -360,7 +360,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetAllCollections.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -386,7 +386,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetShaderparameterByTile.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -412,7 +412,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetJointSizeByProductID.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -438,7 +438,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetJointByProductId.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -464,7 +464,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetColorPaletteByProduct.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -488,7 +488,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetAllPatterns.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -513,7 +513,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetIdFromPatternName.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -538,7 +538,7 @@ namespace DB
             WWW tableCall = new WWW("http://" + serverName + "/DB_PHP_Calls/GetInfoBoxFromTileId.php", phpParameter);
             yield return tableCall;
 
-            if (tableCall.text.Contains("Connection Failed. "))
+            if (tableCall.error != null || tableCall.text.Contains("Connection Failed. "))
             {
                 tableContent[tableCallId] = null;
                 Debug.LogWarning(tableCall.text);
@@ -563,8 +563,7 @@ namespace DB
             int maxLength = 0;
             int longestSetIndex = 0;
 
-            // Null sets are skipped when picking the reference set, but the check below copies
-            // every set, so a null entry throws there.
+            // Null sets are skipped, here and in the check below.
             for (int i = 0; i < sets.Count; i++)
             {
                 if (sets[i] != null && sets[i].Length > maxLength)
@@ -581,6 +580,7 @@ namespace DB
 
                 foreach (var set in sets)
                 {
+                    if (set == null) continue;
                     // A new list is built for each set and each element, which costs O(n·m)
                     // allocations. That is acceptable only for small id lists.
                     List<int> test = new List<int>(set);

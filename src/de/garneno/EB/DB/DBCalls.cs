@@ -623,8 +623,8 @@ namespace de.garneno.EB.DB
                 bool foundInAll = true;
                 foreach (int[] set in sets)
                 {
-                    // A null set reaches this constructor and throws, even though the length scan
-                    // above skips nulls.
+                    // Null sets are skipped, as in the length scan above.
+                    if (set == null) continue;
                     List<int> tempAsList = new List<int>(set);
                     if (!tempAsList.Contains(sets[longestSetIndex][i]))
                     {
