@@ -217,6 +217,22 @@ public class DataTests : EngineTest
     }
 
     [Fact]
+    public void UserPatternSelection_FromText_KeepsNameMaterialsAndRotationInAnyCulture()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+        try
+        {
+            var tiles = new List<de.garneno.EB.DataStructures.TileData> { Add<de.garneno.EB.DataStructures.TileData>(), Add<de.garneno.EB.DataStructures.TileData>() };
+            var s = new de.garneno.EB.DataStructures.UserPatternSelection("verband_kiste_2artikel", 12, "22.5", tiles, new List<de.garneno.EB.DataStructures.ProductInfo>(), null);
+            Assert.Equal(de.garneno.EB.Enums.PatternName.VERBAND_KISTE_2ARTIKEL, s.pattern);
+            Assert.Equal(22.5f, s.rotation);
+            Assert.Equal(2, s.materialCount);
+        }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+    }
+
+    [Fact]
     public void LoadAssetBundlesToDevice_ProductAndPreviewBundlesLandAndAreDeleted()
     {
         var db = AddCatalog(out _);

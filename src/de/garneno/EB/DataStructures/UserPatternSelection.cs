@@ -47,7 +47,7 @@ namespace de.garneno.EB.DataStructures
 
         /// <summary>
         /// The pattern name is upper-cased before Enum.Parse, so the PatternName members must be
-        /// upper case. This constructor leaves patternName and materialCount at their defaults.
+        /// upper case. The rotation text is read with a decimal point whatever the culture.
         /// </summary>
         public UserPatternSelection(string patternName,
                                 int patternId,
@@ -56,11 +56,13 @@ namespace de.garneno.EB.DataStructures
                                 List<ProductInfo> productInfo,
                                 JointData jointData)
         {
-            this.pattern = (PatternName)Enum.Parse(typeof(PatternName), patternName.ToUpper());
+            this.pattern = (PatternName)Enum.Parse(typeof(PatternName), patternName.ToUpperInvariant());
+            this.patternName = patternName;
             this.patternId = patternId;
-            // Culture-sensitive, and throws if the rotation text is not a number.
-            this.rotation = float.Parse(rotation);
+            // Throws if the rotation text is not a number.
+            this.rotation = float.Parse(rotation, System.Globalization.CultureInfo.InvariantCulture);
             this.tileData = tileData;
+            this.materialCount = tileData.Count;
             this.jointData = jointData;
             this.productInfo = productInfo;
         }
