@@ -41,9 +41,12 @@ internal class AES
 				using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aesCSP.CreateDecryptor(key, IV), CryptoStreamMode.Read))
 				{
 					// Padding makes plaintext no longer than ciphertext, so data.Length suffices;
-					// the copy below trims to the bytes read.
+					// reads until the stream ends, and the copy below trims to the bytes read.
 					fromEncrypted = new byte[data.Length];
-					decryptedByteCount = cryptoStream.Read(fromEncrypted, 0, fromEncrypted.Length);
+					decryptedByteCount = 0;
+					int read;
+					while ((read = cryptoStream.Read(fromEncrypted, decryptedByteCount, fromEncrypted.Length - decryptedByteCount)) > 0)
+						decryptedByteCount += read;
 				}
 			}
 		}

@@ -46,7 +46,7 @@ namespace de.garneno.EB.DB
         private void OnDisable()
         {
             Debug.Log("Disconnect from DB");
-            conn.Disconnect();
+            conn?.Disconnect();
         }
 
         /// <summary>

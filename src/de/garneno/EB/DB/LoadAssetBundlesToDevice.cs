@@ -335,8 +335,8 @@ namespace de.garneno.EB.DB
                     progress += progressQuerys[progressQuerryId];
                 }
 
-                // An empty productIds list gives 0/0, a NaN progress, and this loop never ends.
-                progress = progress / progressIdCollection.Count;
+                // An empty productIds list has nothing to download, so its progress is 1.
+                progress = progressIdCollection.Count > 0 ? progress / progressIdCollection.Count : 1;
                 progressQuerys[progressId] = progress;
                 yield return null;
             }
