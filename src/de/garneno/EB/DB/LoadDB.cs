@@ -139,6 +139,11 @@ namespace de.garneno.EB.DB
                     // purpose, which forces an online start.
                     File.Delete(localDBPath);
                 }
+                else if (!ForcedInternetConnection)
+                {
+                    // Without a forced connection the database on the device is used offline.
+                    DbExists = File.Exists(localDBPath);
+                }
                 downloader.LostConnection -= Downloader_LostConnection;
             }
             else if (!forcedInternetConnection)
