@@ -164,6 +164,7 @@ public class DataTests : EngineTest
         var db = AddCatalog(out _);
         Assert.Equal(-1, db.GetAllTypes());
         Assert.True(Until(() => db.Connected));
+        int missing = db.LoadTableContent("missing");   // throws when it runs; the queries after it still run
         var calls = new Dictionary<int, Func<TableContainer, bool>>
         {
             [db.LoadTableContent("producttype")] = t => t.rowCount == 4,
@@ -193,9 +194,42 @@ public class DataTests : EngineTest
         };
         Assert.True(Until(() => calls.Keys.All(db.DbCallCompleted)));
         foreach (var c in calls) Assert.True(c.Value(db.DbCallResult(c.Key)), "call " + c.Key);
+        Assert.Throws<Exception>(() => db.DbCallCompleted(missing));
 
         Assert.Equal(new[] { 2, 4 }, DBCalls.GetOverlap(new List<int[]> { new[] { 1, 2, 3, 4 }, new[] { 4, 2, 6 }, new[] { 2, 4 } }));
         Assert.Equal(new[] { 1, 3 }, DBCalls.GetDifference(new[] { 1, 2, 3, 4 }, new[] { 4, 2, 6 }));
+    }
+
+    [Fact]
+    public void DBConnection_WritesRunEachTime_EachColumnKeepsItsValue_DisconnectBeforeAnyCommand()
+    {
+        Directory.CreateDirectory(DataPath);
+        string file = Path.Combine(DataPath, "rows.sqlite");
+        new DBConnection(file).Disconnect();
+        var conn = new DBConnection(file);
+        conn.ExecuteSQLCommand("CREATE TABLE t (ID INTEGER, Name mediumtext, Area REAL, Stamp int(11))");
+        conn.ExecuteSQLCommand("INSERT INTO t VALUES (1, NULL, 0.5, 5000000000)");
+        conn.ExecuteSQLCommand("INSERT INTO t VALUES (1, NULL, 0.5, 5000000000)");
+        var rows = conn.ExecuteSQLCommand("SELECT * FROM t");
+        Assert.Equal(2, rows.rowCount);
+        Assert.Equal(new[] { "1", "", "0.5", "5000000000" }, rows[1]);
+        conn.Disconnect();
+    }
+
+    [Fact]
+    public void UserPatternSelection_FromText_KeepsNameMaterialsAndRotationInAnyCulture()
+    {
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("tr-TR");
+        try
+        {
+            var tiles = new List<de.garneno.EB.DataStructures.TileData> { Add<de.garneno.EB.DataStructures.TileData>(), Add<de.garneno.EB.DataStructures.TileData>() };
+            var s = new de.garneno.EB.DataStructures.UserPatternSelection("verband_kiste_2artikel", 12, "22.5", tiles, new List<de.garneno.EB.DataStructures.ProductInfo>(), null);
+            Assert.Equal(de.garneno.EB.Enums.PatternName.VERBAND_KISTE_2ARTIKEL, s.pattern);
+            Assert.Equal(22.5f, s.rotation);
+            Assert.Equal(2, s.materialCount);
+        }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
     }
 
     [Fact]
@@ -313,6 +347,12 @@ public class DataTests : EngineTest
             Assert.Null(g.tableContent[failed]);
         }
         finally { File.Move(dbFile + ".away", dbFile); }
+
+        g.serverName = "127.0.0.1:1";   // nothing listens there: an empty reply with an error
+        int unreachable = g.NextTableCallId;
+        g.StartCoroutine(g.GetAllTypes(unreachable));
+        Assert.True(Until(() => g.upToDate[unreachable]));
+        Assert.Null(g.tableContent[unreachable]);
     }
 }
 
