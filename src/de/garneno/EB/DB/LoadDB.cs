@@ -96,8 +96,8 @@ namespace de.garneno.EB.DB
         private IEnumerator DownloadDB(string dbName)
         {
             if (!downloading) {
-                // Registered on each pass and removed at the end; if the coroutine is stopped by
-                // the handler, that removal never runs.
+                // Registered on each pass and removed at the end, or by the handler when it stops
+                // the coroutine.
                 downloader.LostConnection += Downloader_LostConnection;
                 Debug.Log("Download DB: '" + company + "/" + this.dbName + "'");
                 if (NetworkInterface.GetIsNetworkAvailable())
@@ -161,6 +161,7 @@ namespace de.garneno.EB.DB
             if (downloadRoutine != null)
             {
                 StopCoroutine(downloadRoutine);
+                downloader.LostConnection -= Downloader_LostConnection;
                 if (!ForcedInternetConnection)
                 {
                     DbExists = File.Exists(localDBPath);
