@@ -145,7 +145,20 @@ public class DataTests : EngineTest
         Assert.True(Until(() => Downloader.ConnectionLost, 2500));
         d.connectionTestUrl = standIn;
         Assert.True(Until(() => back, 2500));
+
+        // Both slots busy with a priority and a normal download: a second priority URL stops the normal one,
+        // which frees its slot, waits in the queue and runs again once the held requests fail.
+        string prio = noAnswer + "/prio", normal = noAnswer + "/normal", prio2 = noAnswer + "/prio2";
+        d.QueueDownloadFile(prio, Path.Combine(DataPath, "prio"), true);
+        EngineHost.Frame();
+        d.QueueDownloadFile(normal, Path.Combine(DataPath, "normal"));
+        EngineHost.Frame();
+        d.QueueDownloadFile(prio2, Path.Combine(DataPath, "prio2"), true);
+        EngineHost.Frame();
+        Assert.Equal(new[] { prio, prio2 }, d.activeDownloadRoutines.Keys.OrderBy(k => k));
+        Assert.True(d.queuedDownloads.ContainsKey(normal));
         silent.Stop();
+        Assert.True(Until(() => d.downloadsRelProgress[Path.Combine(DataPath, "normal")] == -1 && d.activeDownloadRoutines.Count == 0 && d.queuedDownloads.Count == 0));
     }
 
     DBCalls AddCatalog(out LoadDB load)

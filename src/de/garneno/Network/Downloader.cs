@@ -130,12 +130,14 @@ namespace de.garneno.Network
 				else if(prioDownloads.Count > 0 && runningPrioDownloads.Count < maxDownloads){
 					foreach (KeyValuePair<string, Coroutine> downloadRoutine in activeDownloadRoutines)
 					{
-						if (!prioDownloads.Contains(downloadRoutine.Key))
+						if (!runningPrioDownloads.Contains(downloadRoutine.Key))
 						{
 							StopCoroutine(downloadRoutine.Value);
-							// The stopped download goes back into the queue and later restarts
-							// from zero.
+							// The stopped download frees its slot, goes back into the queue and
+							// later restarts from zero.
+							activeDownloadRoutines.Remove(downloadRoutine.Key);
 							QueueDownloadFile(downloadRoutine.Key, activeDownloads[downloadRoutine.Key]);
+							activeDownloads.Remove(downloadRoutine.Key);
 							activeDownloadRoutines[prioDownloads[0]] = StartCoroutine(DownloadFile(prioDownloads[0], queuedDownloads[prioDownloads[0]]));
 							runningPrioDownloads.Add(prioDownloads[0]);
 							prioDownloads.Remove(prioDownloads[0]);
