@@ -234,11 +234,15 @@ public class DataTests : EngineTest
     public void AssetBundleLoader_LoadsSpritesTexturesArrays_ExpiresAndLoadsAgain()
     {
         // The bundles as LoadAssetBundlesToDevice leaves them, and the one AssetBundleLoadingTest asks for.
-        foreach (var b in new[] { "Textures/Tiles/100001", "Textures/Joints/joint_01", "Previews/Products/100001" })
+        void Place(params string[] bundles)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(DataPath, "Garneno/AssetBundles", b)));
-            File.Copy(Server("Android/Garneno/AssetBundles/" + b), Path.Combine(DataPath, "Garneno/AssetBundles", b));
+            foreach (var b in bundles)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(DataPath, "Garneno/AssetBundles", b)));
+                File.Copy(Server("Android/Garneno/AssetBundles/" + b), Path.Combine(DataPath, "Garneno/AssetBundles", b));
+            }
         }
+        Place("Textures/Tiles/100001", "Textures/Joints/joint_01", "Previews/Products/100001");
         string testBundle = Path.Combine(DataPath, "Garneno/AssetBundles/Textures/Tiles/35992009");
         using (var zip = ZipFile.Open(testBundle, ZipArchiveMode.Create))
         using (var s = zip.CreateEntry("am_35992009-test/0.png").Open())
@@ -268,6 +272,15 @@ public class DataTests : EngineTest
             Assert.Null(loader.GetTexture(tex));
             Assert.Null(loader.GetSprite(sprite));
         }
+
+        // An array and a texture asked for before their bundles are on the device load when asked for again once they are.
+        string tile = "Garneno/AssetBundles/Textures/Tiles/100003/am_100003", preview = "Garneno/AssetBundles/Previews/Patterns/verband_kiste/preview_verband_kiste";
+        loader.StartCoroutine(loader.RequestTextureArray(tile, "albedo"));
+        loader.StartCoroutine(loader.RequestTexture(preview));
+        Place("Textures/Tiles/100003", "Previews/Patterns/verband_kiste");
+        loader.StartCoroutine(loader.RequestTextureArray(tile, "albedo"));
+        loader.StartCoroutine(loader.RequestTexture(preview));
+        Assert.True(Until(() => loader.GetTextureArray(tile + "-albedo") != null && loader.GetTexture(preview) != null));
     }
 
     [Fact]

@@ -193,6 +193,13 @@ namespace de.garneno.ABL
                 {
                     loadedBundles[bundleName[0]].ResetLifetime();
                 }
+                // A missing bundle file adds no entry; dropping the placeholder lets a later
+                // request try again.
+                if (!loadedBundles.ContainsKey(bundleName[0]))
+                {
+                    loadedTextureArrays.Remove(path);
+                    yield break;
+                }
 
                 // Loaded turns true when the create request is done. Bundle returns null until
                 // then.
@@ -242,6 +249,11 @@ namespace de.garneno.ABL
                 else
                 {
                     loadedBundles[bundleName[0]].ResetLifetime();
+                }
+                if (!loadedBundles.ContainsKey(bundleName[0]))
+                {
+                    loadedTextures.Remove(path);
+                    yield break;
                 }
 
                 while (!loadedBundles[bundleName[0]].Loaded)
