@@ -13,7 +13,7 @@ namespace de.garneno.ABL
         {
             get
             {
-                if (request.isDone)
+                if (request != null && request.isDone)
                     return request.asset as T;
                 else
                     return null;

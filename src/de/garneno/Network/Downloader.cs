@@ -395,6 +395,8 @@ namespace de.garneno.Network
 					throw e;
 				}
 			}
+			// Disposing stops a timed-out request that is still transferring.
+			www.Dispose();
 		}
 
 		/// <summary>
