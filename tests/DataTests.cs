@@ -145,7 +145,20 @@ public class DataTests : EngineTest
         Assert.True(Until(() => Downloader.ConnectionLost, 2500));
         d.connectionTestUrl = standIn;
         Assert.True(Until(() => back, 2500));
+
+        // Both slots busy with a priority and a normal download: a second priority URL stops the normal one,
+        // which frees its slot, waits in the queue and runs again once the held requests fail.
+        string prio = noAnswer + "/prio", normal = noAnswer + "/normal", prio2 = noAnswer + "/prio2";
+        d.QueueDownloadFile(prio, Path.Combine(DataPath, "prio"), true);
+        EngineHost.Frame();
+        d.QueueDownloadFile(normal, Path.Combine(DataPath, "normal"));
+        EngineHost.Frame();
+        d.QueueDownloadFile(prio2, Path.Combine(DataPath, "prio2"), true);
+        EngineHost.Frame();
+        Assert.Equal(new[] { prio, prio2 }, d.activeDownloadRoutines.Keys.OrderBy(k => k));
+        Assert.True(d.queuedDownloads.ContainsKey(normal));
         silent.Stop();
+        Assert.True(Until(() => d.downloadsRelProgress[Path.Combine(DataPath, "normal")] == -1 && d.activeDownloadRoutines.Count == 0 && d.queuedDownloads.Count == 0));
     }
 
     DBCalls AddCatalog(out LoadDB load)
@@ -255,11 +268,15 @@ public class DataTests : EngineTest
     public void AssetBundleLoader_LoadsSpritesTexturesArrays_ExpiresAndLoadsAgain()
     {
         // The bundles as LoadAssetBundlesToDevice leaves them, and the one AssetBundleLoadingTest asks for.
-        foreach (var b in new[] { "Textures/Tiles/100001", "Textures/Joints/joint_01", "Previews/Products/100001" })
+        void Place(params string[] bundles)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(DataPath, "Garneno/AssetBundles", b)));
-            File.Copy(Server("Android/Garneno/AssetBundles/" + b), Path.Combine(DataPath, "Garneno/AssetBundles", b));
+            foreach (var b in bundles)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(DataPath, "Garneno/AssetBundles", b)));
+                File.Copy(Server("Android/Garneno/AssetBundles/" + b), Path.Combine(DataPath, "Garneno/AssetBundles", b));
+            }
         }
+        Place("Textures/Tiles/100001", "Textures/Joints/joint_01", "Previews/Products/100001");
         string testBundle = Path.Combine(DataPath, "Garneno/AssetBundles/Textures/Tiles/35992009");
         using (var zip = ZipFile.Open(testBundle, ZipArchiveMode.Create))
         using (var s = zip.CreateEntry("am_35992009-test/0.png").Open())
@@ -289,6 +306,15 @@ public class DataTests : EngineTest
             Assert.Null(loader.GetTexture(tex));
             Assert.Null(loader.GetSprite(sprite));
         }
+
+        // An array and a texture asked for before their bundles are on the device load when asked for again once they are.
+        string tile = "Garneno/AssetBundles/Textures/Tiles/100003/am_100003", preview = "Garneno/AssetBundles/Previews/Patterns/verband_kiste/preview_verband_kiste";
+        loader.StartCoroutine(loader.RequestTextureArray(tile, "albedo"));
+        loader.StartCoroutine(loader.RequestTexture(preview));
+        Place("Textures/Tiles/100003", "Previews/Patterns/verband_kiste");
+        loader.StartCoroutine(loader.RequestTextureArray(tile, "albedo"));
+        loader.StartCoroutine(loader.RequestTexture(preview));
+        Assert.True(Until(() => loader.GetTextureArray(tile + "-albedo") != null && loader.GetTexture(preview) != null));
     }
 
     [Fact]
