@@ -54,7 +54,7 @@ namespace Example
             Button("Decline", cg.transform, loader.OnDecline);
         }
 
-        static void BuildCatalog()
+        public static void BuildCatalog()
         {
             Obj("EventSystem").AddComponent<EventSystem>();
 

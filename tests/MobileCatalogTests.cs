@@ -59,6 +59,14 @@ public class MobileCatalogTests : EngineTest
         var m = StartCatalog();
         Assert.False(Catalog.SceneLoaded(0));
         Assert.Equal(0f, Object.FindObjectOfType<NetworkConnectionWarning>().GetComponent<CanvasGroup>().alpha);
+        // A warning activated twice while it blinks stays hidden once hidden.
+        var warning = Object.FindObjectOfType<NetworkConnectionWarning>();
+        warning.Activate();
+        EngineHost.Frames(2);
+        warning.Activate();
+        warning.Hide();
+        EngineHost.Frames(20);
+        Assert.Equal(0f, warning.GetComponent<CanvasGroup>().alpha);
         Assert.Equal(new[] { 100001, 100002, 100003, 100004, 100005 }, Catalog.Visible(m.materialTabs[0]));
         Assert.All(m.materialTabs[0].tilePreviewParent.GetComponentsInChildren<Image>().Where(i => i.name == "Image"), i => Assert.NotNull(i.sprite));
         Assert.Equal(16, m.patternTab.TileCount);
@@ -71,6 +79,9 @@ public class MobileCatalogTests : EngineTest
     public void FiltersNarrowTheMaterialTilesAndResetBringsAllBack()
     {
         var m = StartCatalog();
+        // The filters still act after the catalog was disabled and enabled again.
+        m.enabled = false;
+        m.enabled = true;
         var tab = m.materialTabs[0];
         var all = new[] { 100001, 100002, 100003, 100004, 100005 };
         Catalog.Choose("TypeFilter", 1);
@@ -97,6 +108,60 @@ public class MobileCatalogTests : EngineTest
     }
 
     [Fact]
+    public void PredownloadWithoutAnAssignedDownloaderStartsTheCatalog()
+    {
+        MobileApp.Prepare(DataPath);
+        EngineHost.RegisterScene(1, "Catalog", () =>
+        {
+            MobileApp.BuildCatalog();
+            var c = GameObject.Find("AppManager").GetComponent<CatalogManager>();
+            c.predownloadProducts = true;
+            c.assetDownloader = null;
+        });
+        Application.logMessageReceivedThreaded += (text, stack, type) => { lock (Log) Log.Add(text); };
+        SceneManager.LoadSceneAsync(0);
+        EngineHost.Frames(3);
+        GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Catalog.WaitStarted());
+        Assert.True(Logged("Downloaded Products: 1"));
+    }
+
+    [Fact]
+    public void AFloorUpdateForAProductWithoutAJointRowEndsAndTheNextProductIsLaid()
+    {
+        MobileApp.Prepare(DataPath);
+        // The laminate (product 100005) has no joint.
+        using (var c = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(DataPath, MobileApp.DbName)))
+        {
+            c.Open();
+            using (var cmd = c.CreateCommand())
+            {
+                cmd.CommandText = "DELETE FROM _x_producttype_joint WHERE ProductType_ID = 3";
+                cmd.ExecuteNonQuery();
+            }
+        }
+        Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
+        SceneManager.LoadSceneAsync(0);
+        EngineHost.Frames(3);
+        GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
+        Assert.True(Catalog.WaitStarted());
+        var m = Catalog.Manager;
+        Photos.SetCameraImage();
+        var ground = Photos.OpenGallery(Photos.Gallery, Photos.TakePhoto(Photos.Gallery)).dummyGround;
+        Assert.True(Catalog.WaitFloor(m));
+        // The laminate is chosen, and the laying direction turned while it loads.
+        Catalog.Tap(m.materialTabs[0], 100005);
+        Catalog.Settle();
+        var compass = Catalog.Find<de.garneno.EB.Mobile.TranformManipulation.AngleInput>("LayingDirectionJoystick");
+        Catalog.Turn(compass);
+        Catalog.Settle();
+        Assert.Equal(100001, ground.curSelection.tileData[0].id);
+        Catalog.Tap(m.materialTabs[0], 100001);
+        Assert.True(Catalog.WaitFloor(m));
+        Assert.Equal(90f, ground.globalShaderRotation);
+    }
+
+    [Fact]
     public void ChoosingAProductShowsItsPatternsJointsAndSecondMaterial()
     {
         var m = StartCatalog();
@@ -114,6 +179,16 @@ public class MobileCatalogTests : EngineTest
         Assert.False(m.materialTabs[1].Active);
         Catalog.Tap(m.patternTab, 15);
         Assert.True(EngineHost.FramesUntil(() => m.materialTabs[1].Active && m.materialTabs[1].SelectedId > 0, 300));
+
+        // A loaded product chosen while another one loads keeps the selection once that one is loaded.
+        var loading = Catalog.Tile(m.materialTabs[0], 100002).GetComponent<PrevManager>();
+        Catalog.Tap(m.materialTabs[0], 100002);
+        Catalog.Tap(m.materialTabs[0], 100003);
+        Assert.True(EngineHost.FramesUntil(() => loading.ReadyLoaded, 2000));
+        EngineHost.Frames(5);
+        Assert.Equal(100003, m.materialTabs[0].SelectedId);
+        Assert.False(loading.Selected);
+        Assert.True(Catalog.Tile(m.materialTabs[0], 100003).GetComponent<PrevManager>().Selected);
 
     }
 
@@ -139,6 +214,9 @@ public class MobileCatalogTests : EngineTest
                 Assert.NotNull(ground.m_Material.GetTexture("_TexArray01"));
                 if (ground.curSelection.materialCount == 2)
                     Assert.NotNull(ground.m_Material.GetTexture("_TexArray02"));
+                // The pattern's slots use as many materials as the pattern has.
+                var on = ground.m_Material.GetFloatArray("_ArrayTexToggle");
+                Assert.Equal(ground.curSelection.materialCount, ground.m_Material.GetFloatArray("_ArrayTextureID").Where((id, i) => on[i] == 1).Distinct().Count());
                 laid.Add(ground.curSelection.pattern.ToString());
             }
         }
@@ -178,5 +256,20 @@ public class MobileCatalogTests : EngineTest
             Assert.True(Catalog.WaitFloor(m));
             Assert.Equal(100003, ground.curSelection.tileData[0].id);
         }
+
+        // The catalog deactivated while an update loads: the update runs once it is active again.
+        int other = Catalog.Visible(m.patternTab).First(p => p != m.patternTab.SelectedId);
+        Catalog.Tap(m.patternTab, other);
+        Assert.True(EngineHost.FramesUntil(() => !m.shaderUpToDate, 100));
+        Assert.True(EngineHost.FramesUntil(() => m.shaderUpToDate, 100));
+        Assert.NotEqual(other, ground.curSelection.patternId);
+        m.gameObject.SetActive(false);
+        m.gameObject.SetActive(true);
+        Assert.True(Catalog.WaitFloor(m));
+        Assert.Equal(other, ground.curSelection.patternId);
+
+        // Clearing the current ground leaves none.
+        m.curShaderManager = null;
+        Assert.Null(m.curShaderManager);
     }
 }

@@ -38,7 +38,7 @@ namespace de.garneno.EB.Universal.UI
             }
             set
             {
-                Debug.Log("CurrentShaderManager is Set to: " + value.transform.parent);
+                Debug.Log("CurrentShaderManager is Set to: " + (value != null ? value.transform.parent : null));
                 if (value != _curShaderManager && value != null && value.curSelection != null)
                     SelectUserSelectionOnUI(value.curSelection);
                 _curShaderManager = value;
@@ -86,6 +86,7 @@ namespace de.garneno.EB.Universal.UI
         private bool loadingUserSelection;
         private bool userSelectionChanged;
         private UserPatternSelection userSelection;
+        private SelectionChangedEvent material1Changed;
         private GameObject jointDataObj;
         private AngleInput compass;
         private RotateTransform light;
@@ -120,6 +121,14 @@ namespace de.garneno.EB.Universal.UI
             if (jointTab != null)
             {
                 jointTab.SelectionChanged -= JointTab_SelectionChanged;
+            }
+            if (patternTab != null)
+            {
+                patternTab.SelectionChanged -= PatternTab_SelectionChanged;
+            }
+            if (material1Changed != null)
+            {
+                materialTabs[0].SelectionChanged -= material1Changed;
             }
 
             foreach (DropDownFilter filter in dropDownFilter)
@@ -174,6 +183,9 @@ namespace de.garneno.EB.Universal.UI
             }
 
 
+            if (assetDownloader == null)
+                assetDownloader = FindObjectOfType<LoadAssetBundlesToDevice>();
+
             // Predownloading blocks the rest of initialisation until the download progress for
             // initIds reaches exactly 1. Meanwhile the progress circle shows that value, and the
             // user is told not to enter VR.
@@ -205,9 +217,6 @@ namespace de.garneno.EB.Universal.UI
             if (assetLoader == null)
                 assetLoader = FindObjectOfType<AssetBundleLoader>();
 
-            if (assetDownloader == null)
-                assetDownloader = FindObjectOfType<LoadAssetBundlesToDevice>();
-
             if (infoBox == null)
                 infoBox = FindObjectOfType<InfoBox>();
 
@@ -231,8 +240,9 @@ namespace de.garneno.EB.Universal.UI
 
             Debug.Log("material tab: "+materialTabs[0]);
             // Only the first material tab drives pattern and joint updates. The lambda ignores the
-            // event arguments and re-reads SelectedId from the tab.
-            materialTabs[0].SelectionChanged += (a, b) => { Material1_SelectionChanged(this, new SelectionChangedEventArgs(materialTabs[0].SelectedId));};
+            // event arguments and re-reads SelectedId from the tab; it is kept for
+            // UnsubscribeEvents.
+            materialTabs[0].SelectionChanged += material1Changed = (a, b) => { Material1_SelectionChanged(this, new SelectionChangedEventArgs(materialTabs[0].SelectedId));};
          
             jointTab.SelectionChanged += JointTab_SelectionChanged;
             patternTab.SelectionChanged += PatternTab_SelectionChanged;
@@ -281,7 +291,7 @@ namespace de.garneno.EB.Universal.UI
             jointDataHolder["MobileJoints"] = jointDataObj.AddComponent<JointData>();
             tileDataHolder = new List<TileData>();
 
-            while (!productPrevsCreated && !patternPrevsCreated)
+            while (!productPrevsCreated || !patternPrevsCreated)
                 yield return null;
             Debug.Log("Find prefiltered Products");
             var preselectedFilteredIds = FindObjectOfType<PreselectedProductIds>();
@@ -367,6 +377,23 @@ namespace de.garneno.EB.Universal.UI
         }
 
         private void OnDisable()
+        {
+            // Once initialised, the subscriptions stay while disabled, as nothing adds them again
+            // on enable; OnDestroy releases them.
+            if (!catalogInitialized)
+                UnsubscribeEvents();
+            // Deactivating the object stops its coroutines, ShaderControl and
+            // LoadUserSelectionForShader among them: their flags are cleared, and an update they
+            // had begun runs again once enabled.
+            if (!gameObject.activeInHierarchy)
+            {
+                if (shaderControlRunning)
+                    shaderUpToDate = false;
+                shaderControlRunning = loadingUserSelection = userSelectionChanged = false;
+            }
+        }
+
+        private void OnDestroy()
         {
             UnsubscribeEvents();
         }
@@ -540,13 +567,13 @@ namespace de.garneno.EB.Universal.UI
                 var materialCount = tableCall.DbCallResult(callId).GetCell(0, 0);
                 StartCoroutine(UpdatePatternFilter(patternId, 1));
 
-                if (materialCount > 1)
+                if (materialCount > 1 && materialTabs.Count > 1)
                 {
                     Debug.Log("Activate Second Material");
                     materialTabs[1].SetTabActive(true);
                     StartCoroutine(UpdatePatternFilter(patternId, 2));
                 }
-                else
+                else if (materialTabs.Count > 1)
                 {
                     materialTabs[1].SetTabActive(false);
                     // With only one material, the second tab gets no filter query, so its flag is
@@ -863,8 +890,8 @@ namespace de.garneno.EB.Universal.UI
                             yield return null;
 
                         // Checked again because the shader manager can change while the selection
-                        // is loading.
-                        if (curShaderManager != null)
+                        // is loading; a selection that failed to load is null.
+                        if (curShaderManager != null && userSelection != null)
                         {
                             Debug.Log("Update Shader on '" + curShaderManager + "' to:\n" + userSelection);
                             StartCoroutine(curShaderManager.SetShader(userSelection));
@@ -921,8 +948,8 @@ namespace de.garneno.EB.Universal.UI
             }
             Debug.Log("LoadUserSelectionForShader3 '" + jointSlider + "'");
             // Columns 1 and 2 are passed as text, and columns 3 to 6 are parsed as floats. A parse
-            // or index failure is only logged and skips the joint update, and the wait on loaded
-            // below then depends on the holder's earlier state.
+            // or index failure, as for a product without a joint row, is logged and ends the load
+            // without a selection.
             try
             {
                 if (jointSlider.Active)
@@ -953,6 +980,10 @@ namespace de.garneno.EB.Universal.UI
             catch (Exception e)
             {
                 Debug.Log(e.Message);
+                userSelection = null;
+                userSelectionChanged = true;
+                loadingUserSelection = false;
+                yield break;
             }
 
 

@@ -119,7 +119,8 @@ namespace de.garneno.EB.Universal.UI
                 }
                 yield return null;
             }
-            if(connectionLostWhileLoading == false)
+            // A tile chosen since then keeps the selection, and a tile selected already stays so.
+            if(connectionLostWhileLoading == false && manager.id == SelectedId && !manager.Selected)
             {
                 _selectedPrevReadyLoaded = true;
                 Debug.Log("Select Tile: " + manager.id + " noEvents: " + noEvents);
@@ -317,13 +318,13 @@ namespace de.garneno.EB.Universal.UI
                         tabButton.SetAsLastSibiling();
 
                     int productId = product.GetComponent<PrevManager>().id;
+                    // SelectedId is set at once, even though the tile is only marked selected when
+                    // loading is done; SelectOnReadyLoaded selects the tile only while it is set.
+                    SelectedId = previewTiles.FirstOrDefault(x => x.Value == product).Key;
                     LoadAssetBundlesToDevice loadObj = FindObjectOfType<LoadAssetBundlesToDevice>();
                     StartCoroutine(loadObj.CheckAndPrepareAssetBundlesForProduct(productId));
                     StartCoroutine(manager.ProgressUpdate(loadObj));
                     StartCoroutine(SelectOnReadyLoaded(manager, true));
-                    // SelectedId is set at once, even though the tile is only marked selected when
-                    // loading is done.
-                    SelectedId = previewTiles.FirstOrDefault(x => x.Value == product).Key;
                 }
 
                 if(!wasLocked && !noEvents)

@@ -26,8 +26,12 @@ namespace de.garneno.EB.Universal.UI
         public void Activate()
         {
             Debug.Log("#+Activate()");
-            // Each call to Activate starts a new blink, and only the latest one is kept for Hide
-            // to stop.
+            // Each call to Activate starts a new blink in place of one still running, so Hide
+            // stops the one there is.
+            if(higlighting != null)
+            {
+                StopCoroutine(higlighting);
+            }
             higlighting = StartCoroutine(Show());
         }
 
