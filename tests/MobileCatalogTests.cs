@@ -149,7 +149,8 @@ public class MobileCatalogTests : EngineTest
         Photos.SetCameraImage();
         var ground = Photos.OpenGallery(Photos.Gallery, Photos.TakePhoto(Photos.Gallery)).dummyGround;
         Assert.True(Catalog.WaitFloor(m));
-        // The laminate is chosen, and the laying direction turned while it loads.
+        // The laminate is chosen, and the laying direction turned while it loads: its update fails,
+        // and the floor keeps its product.
         Catalog.Tap(m.materialTabs[0], 100005);
         Catalog.Settle();
         var compass = Catalog.Find<de.garneno.EB.Mobile.TranformManipulation.AngleInput>("LayingDirectionJoystick");
