@@ -23,9 +23,11 @@ public class MobileCatalogTests : EngineTest
         EngineHost.Frames(3);
     }
 
-    CatalogManager StartCatalog()
+    /// <summary>Starts the catalog; beforeAccept runs on the disclaimer, before the catalog scene is built.</summary>
+    CatalogManager StartCatalog(System.Action beforeAccept = null)
     {
         Start();
+        beforeAccept?.Invoke();
         GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
         Assert.True(Catalog.WaitStarted());
         return Catalog.Manager;
@@ -110,42 +112,38 @@ public class MobileCatalogTests : EngineTest
     [Fact]
     public void PredownloadWithoutAnAssignedDownloaderStartsTheCatalog()
     {
-        MobileApp.Prepare(DataPath);
-        EngineHost.RegisterScene(1, "Catalog", () =>
+        StartCatalog(() =>
         {
-            MobileApp.BuildCatalog();
-            var c = GameObject.Find("AppManager").GetComponent<CatalogManager>();
-            c.predownloadProducts = true;
-            c.assetDownloader = null;
+            EngineHost.RegisterScene(1, "Catalog", () =>
+            {
+                MobileApp.BuildCatalog();
+                var c = GameObject.Find("AppManager").GetComponent<CatalogManager>();
+                c.predownloadProducts = true;
+                c.assetDownloader = null;
+            });
+            // Start resets the engine, so the log is listened to again.
+            Application.logMessageReceivedThreaded += (text, stack, type) => { lock (Log) Log.Add(text); };
         });
-        Application.logMessageReceivedThreaded += (text, stack, type) => { lock (Log) Log.Add(text); };
-        SceneManager.LoadSceneAsync(0);
-        EngineHost.Frames(3);
-        GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
-        Assert.True(Catalog.WaitStarted());
         Assert.True(Logged("Downloaded Products: 1"));
     }
 
     [Fact]
     public void AFloorUpdateForAProductWithoutAJointRowEndsAndTheNextProductIsLaid()
     {
-        MobileApp.Prepare(DataPath);
         // The laminate (product 100005) has no joint.
-        using (var c = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(DataPath, MobileApp.DbName)))
+        var m = StartCatalog(() =>
         {
-            c.Open();
-            using (var cmd = c.CreateCommand())
+            using (var c = new Mono.Data.Sqlite.SqliteConnection("Data Source=" + Path.Combine(DataPath, MobileApp.DbName)))
             {
-                cmd.CommandText = "DELETE FROM _x_producttype_joint WHERE ProductType_ID = 3";
-                cmd.ExecuteNonQuery();
+                c.Open();
+                using (var cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = "DELETE FROM _x_producttype_joint WHERE ProductType_ID = 3";
+                    cmd.ExecuteNonQuery();
+                }
             }
-        }
-        Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
-        SceneManager.LoadSceneAsync(0);
-        EngineHost.Frames(3);
-        GameObject.Find("Accept").GetComponent<Button>().onClick.Invoke();
-        Assert.True(Catalog.WaitStarted());
-        var m = Catalog.Manager;
+            Mono.Data.Sqlite.SqliteConnection.ClearAllPools();
+        });
         Photos.SetCameraImage();
         var ground = Photos.OpenGallery(Photos.Gallery, Photos.TakePhoto(Photos.Gallery)).dummyGround;
         Assert.True(Catalog.WaitFloor(m));
