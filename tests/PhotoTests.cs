@@ -211,6 +211,7 @@ public class PhotoTests : EngineTest
         Assert.Equal(1f, Photos.Delete(w));
         Assert.True(Until(() => other.eargleCam.Activated));
         Assert.Same(other, g.SelectedWorker);
+        Assert.Same(other.picture, g.galleryBackground.sprite); // the other photo is shown, not the deleted one
         Assert.True(g.GalleryModeActivated);
         Assert.Same(other.eargleCam.dummyGround, m.curShaderManager);
         Assert.False(File.Exists(file));

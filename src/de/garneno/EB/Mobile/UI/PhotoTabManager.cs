@@ -364,8 +364,8 @@ namespace de.garneno.EB.Mobile.UI{
                             worker= previewTiles[pair.Key].GetComponent<EARGLE.ScreenshotWorker>();
                             if (worker.Status == Status.READY)
                             {
-                                EnableArSystem(pair.Key);
                                 SelectPreviewTile(previewTiles[pair.Key]);
+                                EnableArSystem(pair.Key);
                                 changedSelection = true;
                                 break;
                             }
