@@ -114,6 +114,11 @@ public class PhotoTests : EngineTest
     {
         StartCatalog(forcedInternetConnection: true);
         string host = "http://127.0.0.1";
+        // With the servers down the address file is asked again once they are back, and no address comes from the error.
+        LocalServer.Stop();
+        Assert.True(Until(() => Logged("Error: WorkerAdress")));
+        Assert.False(Logged("Loaded Upload Adress"));
+        LocalServer.Start();
         Assert.True(Until(() => Logged("Loaded Upload Adress: " + host + ":" + LocalServer.Port)));
         Assert.True(Logged("Loaded Segmentation Adress: " + host + ":" + LocalServer.Port));
         // The licence host refuses a forced start, so the connection counts as lost; with the servers stopped the

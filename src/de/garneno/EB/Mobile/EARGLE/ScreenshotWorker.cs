@@ -194,6 +194,16 @@ namespace de.garneno.EB.Mobile.EARGLE
                 WWWForm form = new WWWForm();
                 WWW www = new WWW(url);
                 yield return www;
+                // A failed download is asked again after the download timeout, once the connection
+                // is not lost, so the addresses are never taken from an error.
+                while (!string.IsNullOrEmpty(www.error))
+                {
+                    Debug.LogError("WorkerAdress: " + www.error);
+                    yield return new WaitForSeconds(DownloadParameter.timeout);
+                    while (Downloader.ConnectionLost) yield return null;
+                    www = new WWW(url);
+                    yield return www;
+                }
                 Debug.Log("WorkerAdress: " + www.text);
                 // The address file is a list of "#"-separated entries of the form KEY%value. An
                 // entry that matches a key but has no "%" throws. Keys not found keep their
