@@ -90,6 +90,11 @@ public class PhotoTests : EngineTest
         Assert.False(g.GalleryModeActivated);
         Assert.False(g.galleryForground.enabled);
         Assert.True(g.arCamera.enabled);
+
+        // Activated again without a worker, the AR system keeps its view and shows the gallery.
+        cam.StartCoroutine(cam.ActivateEargleCam(true));
+        Assert.True(Until(() => cam.Activated, 200));
+        Assert.True(g.galleryForground.enabled);
     }
 
     [Fact]

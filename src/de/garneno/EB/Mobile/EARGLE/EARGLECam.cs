@@ -120,7 +120,10 @@ namespace de.garneno.EB.Mobile.EARGLE
             simpleARCamera.enabled = activate;
             if (activate)
             {
-                worker.ViewResult();
+                if (worker != null)
+                {
+                    worker.ViewResult();
+                }
                 StartCoroutine(CopyRenderTextureToStaticFloor(!wasRendered));
                 // The copy coroutine waits for the end of the frame, so the gallery is only
                 // switched after the floor texture is set.
