@@ -78,6 +78,7 @@ public class PhotoTests : EngineTest
         Assert.InRange(w.floorRotation, -4f, -2f);
         var cam = Photos.OpenGallery(g, w);
         Assert.True(cam.Activated);
+        Assert.Equal(cam.floorCam.aspect, EARGLECam.GetAspectRationFromFOV(EARGLECam.GetFOVof(cam.floorCam)), 3);
         Assert.True(g.GalleryModeActivated);
         Assert.Same(cam.dummyGround, m.curShaderManager);
         Assert.True(g.galleryForground.enabled);

@@ -272,9 +272,8 @@ namespace de.garneno.EB.Mobile.EARGLE
         /// <returns></returns>
         public static float GetAspectRationFromFOV(Vector2 fov)
         {
-            // Uses the tangent of the full angles instead of the half angles, so this is not the
-            // exact inverse of GetFOVof.
-            return Mathf.Tan(fov.x * Mathf.Deg2Rad) / Mathf.Tan(fov.y * Mathf.Deg2Rad);
+            // Uses the tangents of the half angles, so this is the inverse of GetFOVof.
+            return Mathf.Tan(fov.x * Mathf.Deg2Rad / 2) / Mathf.Tan(fov.y * Mathf.Deg2Rad / 2);
         }
     }
 }
