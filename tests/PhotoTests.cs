@@ -53,8 +53,13 @@ public class PhotoTests : EngineTest
         // Without the camera image manager the worker captures the screen with the UI hidden.
         Object.DestroyImmediate(Object.FindObjectOfType<CamImageManager>());
         RenderTexture.SetScreenPixels(Enumerable.Repeat(new Color32(100, 90, 80, 255), Screen.width * Screen.height).ToArray());
-        var w = Photos.TakePhoto(g);
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a decimal comma
+        ScreenshotWorker w;
+        try { w = Photos.TakePhoto(g); }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         AssertReady(w);
+        Assert.True(Logged("?path=uploads%2F") && Logged("&lefty=0.5&"), "segmentation query escaped and locale-independent");
         Assert.True(Logged("Set to default Upload Adress: http://upload.example:80"));
         Assert.True(Logged("Vanishing Point"));
         Assert.Equal(900, w.screenshot.width);

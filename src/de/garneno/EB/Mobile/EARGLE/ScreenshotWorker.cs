@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System;
@@ -681,7 +682,9 @@ namespace de.garneno.EB.Mobile.EARGLE
             float leftY = Horizon.leftHorizonPoints.y / Screen.height;
             float rightX = Horizon.rightHorizonPoints.x / Screen.width;
             float rightY = Horizon.rightHorizonPoints.y / Screen.height;
-            string url = SEGMENTATION_SERVER_ADDRESS + ":" + SEGMENTATION_SERVER_PORT + "?path=" + path + "&leftx=" + leftX + "&lefty=" + leftY + "&rightx=" + rightX + "&righty=" + rightY;
+            // The path is escaped and the numbers are written with a decimal point, whatever the
+            // device's locale.
+            string url = SEGMENTATION_SERVER_ADDRESS + ":" + SEGMENTATION_SERVER_PORT + "?path=" + Uri.EscapeDataString(path) + "&leftx=" + leftX.ToString(CultureInfo.InvariantCulture) + "&lefty=" + leftY.ToString(CultureInfo.InvariantCulture) + "&rightx=" + rightX.ToString(CultureInfo.InvariantCulture) + "&righty=" + rightY.ToString(CultureInfo.InvariantCulture);
             Debug.Log(url);
             using (WWW www = new WWW(url))
             {
