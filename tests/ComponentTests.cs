@@ -423,6 +423,13 @@ public class ComponentTests : EngineTest
         Assert.True(particles.isPlaying);
         Assert.NotNull(manager.AddPlane(Vector3.zero, Quaternion.identity, square));
         Assert.Equal(1, ext.TrackedARPlanesCount());
+
+        // A plane lost without a merge takes the ids merged into it along.
+        ARPlane kept = ext.GetAllDifTrackedARPlanes()[0], merged = manager.AddPlane(new Vector3(0, 0, 1.5f), Quaternion.identity, square);
+        manager.MergePlane(merged, kept); manager.RemovePlane(merged); manager.RemovePlane(kept);
+        Frame();
+        Assert.Equal(0, ext.TrackedARPlanesCount());
+        ext.EnableVisibilityOnPlanes(true);
     }
 
     [Fact]
