@@ -697,6 +697,7 @@ namespace de.garneno.EB.Mobile.EARGLE
                     if (lastProgress != www.progress)
                     {
                         lastDownloadProgressTime = Time.realtimeSinceStartup;
+                        lastProgress = www.progress;
                     }
 
                     try
