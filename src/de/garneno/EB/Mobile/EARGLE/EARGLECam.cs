@@ -182,7 +182,6 @@ namespace de.garneno.EB.Mobile.EARGLE
 
                 try
                 {
-                    Destroy(currentRT);
                     currentRT = null;
                     if (newTexture)
                     {
