@@ -165,12 +165,12 @@ namespace de.garneno.EB.Mobile.UI{
                 {
                     eargleCamController.DeactivateEargleCam();
                 }
-                GalleryModeActivated = false;
             }
             else
             {
                 galleryForground.enabled = false;
             }
+            GalleryModeActivated = false;
             ResetSelection();
         }
         #endregion
