@@ -53,8 +53,13 @@ public class PhotoTests : EngineTest
         // Without the camera image manager the worker captures the screen with the UI hidden.
         Object.DestroyImmediate(Object.FindObjectOfType<CamImageManager>());
         RenderTexture.SetScreenPixels(Enumerable.Repeat(new Color32(100, 90, 80, 255), Screen.width * Screen.height).ToArray());
-        var w = Photos.TakePhoto(g);
+        var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE"); // a decimal comma
+        ScreenshotWorker w;
+        try { w = Photos.TakePhoto(g); }
+        finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
         AssertReady(w);
+        Assert.True(Logged("?path=uploads%2F") && Logged("&lefty=0.5&"), "segmentation query escaped and locale-independent");
         Assert.True(Logged("Set to default Upload Adress: http://upload.example:80"));
         Assert.True(Logged("Vanishing Point"));
         Assert.Equal(900, w.screenshot.width);
@@ -78,6 +83,7 @@ public class PhotoTests : EngineTest
         Assert.InRange(w.floorRotation, -4f, -2f);
         var cam = Photos.OpenGallery(g, w);
         Assert.True(cam.Activated);
+        Assert.Equal(cam.floorCam.aspect, EARGLECam.GetAspectRationFromFOV(EARGLECam.GetFOVof(cam.floorCam)), 3);
         Assert.True(g.GalleryModeActivated);
         Assert.Same(cam.dummyGround, m.curShaderManager);
         Assert.True(g.galleryForground.enabled);
@@ -90,6 +96,11 @@ public class PhotoTests : EngineTest
         Assert.False(g.GalleryModeActivated);
         Assert.False(g.galleryForground.enabled);
         Assert.True(g.arCamera.enabled);
+
+        // Activated again without a worker, the AR system keeps its view and shows the gallery.
+        cam.StartCoroutine(cam.ActivateEargleCam(true));
+        Assert.True(Until(() => cam.Activated, 200));
+        Assert.True(g.galleryForground.enabled);
     }
 
     [Fact]
@@ -114,6 +125,11 @@ public class PhotoTests : EngineTest
     {
         StartCatalog(forcedInternetConnection: true);
         string host = "http://127.0.0.1";
+        // With the servers down the address file is asked again once they are back, and no address comes from the error.
+        LocalServer.Stop();
+        Assert.True(Until(() => Logged("Error: WorkerAdress")));
+        Assert.False(Logged("Loaded Upload Adress"));
+        LocalServer.Start();
         Assert.True(Until(() => Logged("Loaded Upload Adress: " + host + ":" + LocalServer.Port)));
         Assert.True(Logged("Loaded Segmentation Adress: " + host + ":" + LocalServer.Port));
         // The licence host refuses a forced start, so the connection counts as lost; with the servers stopped the
@@ -211,6 +227,7 @@ public class PhotoTests : EngineTest
         Assert.Equal(1f, Photos.Delete(w));
         Assert.True(Until(() => other.eargleCam.Activated));
         Assert.Same(other, g.SelectedWorker);
+        Assert.Same(other.picture, g.galleryBackground.sprite); // the other photo is shown, not the deleted one
         Assert.True(g.GalleryModeActivated);
         Assert.Same(other.eargleCam.dummyGround, m.curShaderManager);
         Assert.False(File.Exists(file));

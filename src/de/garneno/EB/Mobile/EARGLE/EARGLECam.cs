@@ -120,7 +120,10 @@ namespace de.garneno.EB.Mobile.EARGLE
             simpleARCamera.enabled = activate;
             if (activate)
             {
-                worker.ViewResult();
+                if (worker != null)
+                {
+                    worker.ViewResult();
+                }
                 StartCoroutine(CopyRenderTextureToStaticFloor(!wasRendered));
                 // The copy coroutine waits for the end of the frame, so the gallery is only
                 // switched after the floor texture is set.
@@ -179,7 +182,6 @@ namespace de.garneno.EB.Mobile.EARGLE
 
                 try
                 {
-                    Destroy(currentRT);
                     currentRT = null;
                     if (newTexture)
                     {
@@ -269,9 +271,8 @@ namespace de.garneno.EB.Mobile.EARGLE
         /// <returns></returns>
         public static float GetAspectRationFromFOV(Vector2 fov)
         {
-            // Uses the tangent of the full angles instead of the half angles, so this is not the
-            // exact inverse of GetFOVof.
-            return Mathf.Tan(fov.x * Mathf.Deg2Rad) / Mathf.Tan(fov.y * Mathf.Deg2Rad);
+            // Uses the tangents of the half angles, so this is the inverse of GetFOVof.
+            return Mathf.Tan(fov.x * Mathf.Deg2Rad / 2) / Mathf.Tan(fov.y * Mathf.Deg2Rad / 2);
         }
     }
 }

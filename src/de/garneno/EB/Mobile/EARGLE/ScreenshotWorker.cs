@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Net.Sockets;
 using System;
@@ -194,6 +195,16 @@ namespace de.garneno.EB.Mobile.EARGLE
                 WWWForm form = new WWWForm();
                 WWW www = new WWW(url);
                 yield return www;
+                // A failed download is asked again after the download timeout, once the connection
+                // is not lost, so the addresses are never taken from an error.
+                while (!string.IsNullOrEmpty(www.error))
+                {
+                    Debug.LogError("WorkerAdress: " + www.error);
+                    yield return new WaitForSeconds(DownloadParameter.timeout);
+                    while (Downloader.ConnectionLost) yield return null;
+                    www = new WWW(url);
+                    yield return www;
+                }
                 Debug.Log("WorkerAdress: " + www.text);
                 // The address file is a list of "#"-separated entries of the form KEY%value. An
                 // entry that matches a key but has no "%" throws. Keys not found keep their
@@ -671,7 +682,9 @@ namespace de.garneno.EB.Mobile.EARGLE
             float leftY = Horizon.leftHorizonPoints.y / Screen.height;
             float rightX = Horizon.rightHorizonPoints.x / Screen.width;
             float rightY = Horizon.rightHorizonPoints.y / Screen.height;
-            string url = SEGMENTATION_SERVER_ADDRESS + ":" + SEGMENTATION_SERVER_PORT + "?path=" + path + "&leftx=" + leftX + "&lefty=" + leftY + "&rightx=" + rightX + "&righty=" + rightY;
+            // The path is escaped and the numbers are written with a decimal point, whatever the
+            // device's locale.
+            string url = SEGMENTATION_SERVER_ADDRESS + ":" + SEGMENTATION_SERVER_PORT + "?path=" + Uri.EscapeDataString(path) + "&leftx=" + leftX.ToString(CultureInfo.InvariantCulture) + "&lefty=" + leftY.ToString(CultureInfo.InvariantCulture) + "&rightx=" + rightX.ToString(CultureInfo.InvariantCulture) + "&righty=" + rightY.ToString(CultureInfo.InvariantCulture);
             Debug.Log(url);
             using (WWW www = new WWW(url))
             {
@@ -684,6 +697,7 @@ namespace de.garneno.EB.Mobile.EARGLE
                     if (lastProgress != www.progress)
                     {
                         lastDownloadProgressTime = Time.realtimeSinceStartup;
+                        lastProgress = www.progress;
                     }
 
                     try
