@@ -320,8 +320,12 @@ public class DataTests : EngineTest
     [Fact]
     public void Cryption_KeyFromServer_ServerOpensUploadAndReplyDecrypts()
     {
-        AddDownloader();
+        // Started with the servers down: the key is fetched once they are back.
+        LocalServer.Stop();
+        var d = AddDownloader();
         var crypt = Add<Cryption>(c => c.publicKeyUrl = LocalServer.Url + "publicKey.pem");
+        Assert.True(Until(() => d.downloadsRelProgress.Values.Any(p => p < 0)));
+        LocalServer.Start();
         Assert.True(Until(() => crypt.publicKeyLoaded));
         var tex = new Texture2D(8, 8);
         var form = new WWWForm();

@@ -74,9 +74,18 @@ namespace de.garneno.EB.Crypt
             string filePath = Path.Combine(Application.persistentDataPath, "publicKey.pem");
             downloader.QueueDownloadFile(publicKeyUrl, filePath, true);
             // Polls each frame until the downloader reports the file complete; publicKeyLoaded
-            // stays false until the PEM is parsed.
+            // stays false until the PEM is parsed. A failed download is queued again after the
+            // download timeout, once the connection is not lost.
             while ((downloader.GetProgressOfDownload(filePath)) < 1.0f)
+            {
+                if (downloader.downloadsRelProgress[filePath] < 0f)
+                {
+                    yield return new WaitForSeconds(DownloadParameter.timeout);
+                    while (Downloader.ConnectionLost) yield return null;
+                    downloader.QueueDownloadFile(publicKeyUrl, filePath, true);
+                }
                 yield return null;
+            }
 
             RSA = PemReader.GetRSAProviderFromPemFile(filePath);
             publicKeyLoaded = true;
