@@ -185,9 +185,14 @@ public class PhotoTests : EngineTest
         Assert.True(unfinished.StoppedByError);
         LocalServer.Start();
         Assert.True(Until(() => !Downloader.ConnectionLost));
+        // The restarted app fetches its key again; the photo waits for it and is uploaded once.
+        File.Delete(Path.Combine(DataPath, "publicKey.pem"));
+        string received = Path.Combine(Path.GetDirectoryName(LocalServer.Server.DatabasePath), "uploads");
+        int uploads = Directory.GetFiles(received).Length;
         Photos.Restart(DataPath);
         Assert.True(Until(() => Photos.Workers(Photos.Gallery).Length == 2 && Photos.Workers(Photos.Gallery).All(x => x.Status == PhotoTabManager.Status.READY)));
         Assert.All(Photos.Workers(Photos.Gallery), AssertReady);
+        Assert.Equal(uploads + 1, Directory.GetFiles(received).Length);
     }
 
     [Fact]

@@ -506,7 +506,9 @@ namespace de.garneno.EB.Mobile.EARGLE
         private IEnumerator ProcessScreenshot() // Sending Picture
         {
             // Uploading needs the public key to encrypt the AES key, so this waits as long as it
-            // takes.
+            // takes; the photo counts as uploading meanwhile, so StartWorkers does not start it
+            // again.
+            Status = PhotoTabManager.Status.UPLOADING;
             while (!crypt.publicKeyLoaded)
             {
                 Debug.Log("Wait for public Key");
