@@ -19,11 +19,11 @@ namespace TriangleNet
 		public Configuration(Func<IPredicates> predicates, Func<TrianglePool> trianglePool)
 		{
 			Predicates = predicates;
-			this.TrianglePool = trianglePool;
+			TrianglePool = trianglePool;
 		}
 
-		public System.Func<IPredicates> Predicates { get; set; }
+		public Func<IPredicates> Predicates { get; set; }
 
-		public System.Func<TrianglePool> TrianglePool { get; set; }
+		public Func<TrianglePool> TrianglePool { get; set; }
 	}
 }
