@@ -241,7 +241,6 @@ namespace de.garneno.Network
 			activeDownloads[url] = filePath;
 			queuedDownloads.Remove(url);
 
-			var form = new WWWForm();
 			var www = new WWW(url);
 
 			var lastDownloadProgressTime = Time.realtimeSinceStartup;
@@ -269,9 +268,7 @@ namespace de.garneno.Network
 					}
 					var passedTime = Time.realtimeSinceStartup - lastDownloadProgressTime;
 
-					var currentTimeout = DownloadParameter.timeout;
-
-					if (passedTime >= currentTimeout)
+					if (passedTime >= DownloadParameter.timeout)
 					{
 
 						throw new NetworkTimeoutException("Download from '" + url + "' for filepath '" + filePath + "' timed out.");
@@ -291,8 +288,7 @@ namespace de.garneno.Network
 					if (LoadDB.ForcedInternetConnection)
 					{
 						Debug.LogError(e.Message);
-						var ex = new LostConnectionEventArgs(e);
-						OnLostConnection(ex);
+						OnLostConnection(new LostConnectionEventArgs(e));
 					}
 					break;
 				}
