@@ -113,8 +113,7 @@ namespace de.garneno.ABL
             string[] bundleName = GetBundleAndName(path);
             if (BundleLoaded(bundleName[0]))
             {
-                Sprite s = loadedBundles[bundleName[0]].Bundle.LoadAsset<Sprite>(bundleName[1]);
-                return s;
+                return loadedBundles[bundleName[0]].Bundle.LoadAsset<Sprite>(bundleName[1]);
             }
             else
                 return null;
