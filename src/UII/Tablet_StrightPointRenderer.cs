@@ -18,7 +18,6 @@ namespace UII
         {
             if (actualContainer)
             {
-                float discountedTracerLength = tracerLength / 2.0001f;
                 TabletRaycast rayCast = (TabletRaycast)customRaycast;
 
                 Transform root = rayCast.finger.transform.Find("FingerRoot");
