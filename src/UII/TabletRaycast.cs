@@ -11,14 +11,14 @@ namespace UII
         public override bool CustomRaycast(Ray ray, out RaycastHit hitData, float length = Mathf.Infinity)
         {
             Transform root = finger.transform.Find("FingerRoot");
-            Transform colider = finger.transform.Find("Finger");
+            Transform fingerBone = finger.transform.Find("Finger");
 
             // The incoming ray and length are ignored; the cast always starts at FingerRoot along
             // its forward.
             ray = new Ray(root.position, root.forward);
 
             // Reach is twice the Finger's local y scale, so 0.05 gives 0.1.
-            return Physics.Raycast(ray, out hitData, colider.localScale.y * 2, ~layersToIgnore, triggerInteraction);
+            return Physics.Raycast(ray, out hitData, fingerBone.localScale.y * 2, ~layersToIgnore, triggerInteraction);
         }
     }
 }

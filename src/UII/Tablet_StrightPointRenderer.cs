@@ -21,14 +21,14 @@ namespace UII
                 TabletRaycast rayCast = (TabletRaycast)customRaycast;
 
                 Transform root = rayCast.finger.transform.Find("FingerRoot");
-                Transform colider = rayCast.finger.transform.Find("Finger");
+                Transform fingerBone = rayCast.finger.transform.Find("Finger");
                 Transform endCollider = rayCast.finger.transform.Find("TouchCollider (Fingertip)");
 
-                actualTracer.transform.up = colider.up;
+                actualTracer.transform.up = fingerBone.up;
                 // Twice the finger's y scale, matching the length TabletRaycast casts.
-                actualTracer.transform.localScale = Vector3.Scale(colider.localScale, new Vector3(1, 2, 1));
+                actualTracer.transform.localScale = Vector3.Scale(fingerBone.localScale, new Vector3(1, 2, 1));
 
-                actualTracer.transform.position = colider.position;
+                actualTracer.transform.position = fingerBone.position;
                 actualCursor.transform.localScale = endCollider.localScale;
 
                 RaycastHit rayCastHit = new RaycastHit();
