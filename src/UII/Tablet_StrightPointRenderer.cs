@@ -38,7 +38,7 @@ namespace UII
                 actualCursor.transform.position = rayCastHit.point;
 
                 // Save origin
-                Transform o = GetOrigin(true);
+                Transform origin = GetOrigin(true);
 
                 //Calculate cursor size
                 var scalFac = 1.05f;
@@ -55,7 +55,7 @@ namespace UII
 
                     if (cursorDistanceRescale)
                     {
-                        var distance = Vector3.Distance(destinationHit.point, o.position);
+                        var distance = Vector3.Distance(destinationHit.point, origin.position);
                         actualCursor.transform.localScale = Vector3.Min(cursorOriginalScale * distance, maximumCursorScale);
                     }
                 }
@@ -63,7 +63,7 @@ namespace UII
                 {
                     if (cursorMatchTargetRotation)
                     {
-                        actualCursor.transform.forward = o.forward;
+                        actualCursor.transform.forward = origin.forward;
                     }
 
                     if (cursorDistanceRescale)
