@@ -75,13 +75,13 @@ namespace de.garneno.EB.Standalone.UII.FloorSelection
         /// </summary>
         private List<FloorCollider> GetActiveFloors()
         {
-            var floorCollider = new List<FloorCollider>();
+            var distinctFloors = new List<FloorCollider>();
 
             foreach (FloorCollider floor in activeFloors)
             {
                 var add = true;
 
-                foreach (FloorCollider fc in floorCollider)
+                foreach (FloorCollider fc in distinctFloors)
                 {
                     if (fc.manager != floor.manager)
                         continue;
@@ -90,10 +90,10 @@ namespace de.garneno.EB.Standalone.UII.FloorSelection
                 }
 
                 if (add)
-                    floorCollider.Add(floor);
+                    distinctFloors.Add(floor);
             }
 
-            return floorCollider;
+            return distinctFloors;
         }
 
         /// <summary>
@@ -136,9 +136,9 @@ namespace de.garneno.EB.Standalone.UII.FloorSelection
             }
 
             string log = string.Empty;
-            foreach (float floor in floorAngles)
+            foreach (float angle in floorAngles)
             {
-                log += floor + " ";
+                log += angle + " ";
             }
 
             // On equal angles IndexOf picks the earliest floor in the list.
