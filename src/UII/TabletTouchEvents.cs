@@ -173,9 +173,9 @@ namespace UII
         }
         private bool ColliderNameInList(List<Collider> colliderList, string colName)
         {
-            foreach (Collider Col in colliderList)
+            foreach (Collider col in colliderList)
             {
-                if (Col.name == colName)
+                if (col.name == colName)
                 {
                     return true;
                 }
