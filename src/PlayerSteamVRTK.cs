@@ -5,7 +5,7 @@ using VRTK;
 using Valve.VR.InteractionSystem;
 
 /// <summary>
-/// This Script holds basic InformationInteractable for other Scripts to access. Which players are in VR mode, what is their position etc.
+/// This Script holds basic Information for other Scripts to access. Which players are in VR mode, what is their position etc.
 /// </summary>
 public class PlayerSteamVRTK : MonoBehaviour
 {
@@ -13,7 +13,7 @@ public class PlayerSteamVRTK : MonoBehaviour
     /// The alias must sit directly under an object whose name contains "rig", in any case;
     /// cameraRig stays null until then.
     /// </summary>
-    public Transform cameraRigAlias; //INPUT Anly sollen remember that the cameraRigAlias is somewhere inside the cameraRig and leads to the right one.
+    public Transform cameraRigAlias; //INPUT Only. Remember that the cameraRigAlias is somewhere inside the cameraRig and leads to the right one.
     [HideInInspector]
     public Transform cameraRig; //OUTPUT 
     public Transform hmdAlias;
@@ -124,7 +124,7 @@ public class PlayerSteamVRTK : MonoBehaviour
     }
 
     /// <summary>
-    /// Gets the Fee Position of the Player
+    /// Gets the Feet Position of the Player
     /// </summary>
     public Vector3 FeetPosGuess()
     {
