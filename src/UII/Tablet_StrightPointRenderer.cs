@@ -18,18 +18,17 @@ namespace UII
         {
             if (actualContainer)
             {
-                float discountedTracerLength = tracerLength / 2.0001f;
                 TabletRaycast rayCast = (TabletRaycast)customRaycast;
 
                 Transform root = rayCast.finger.transform.Find("FingerRoot");
-                Transform colider = rayCast.finger.transform.Find("Finger");
+                Transform fingerBone = rayCast.finger.transform.Find("Finger");
                 Transform endCollider = rayCast.finger.transform.Find("TouchCollider (Fingertip)");
 
-                actualTracer.transform.up = colider.up;
+                actualTracer.transform.up = fingerBone.up;
                 // Twice the finger's y scale, matching the length TabletRaycast casts.
-                actualTracer.transform.localScale = Vector3.Scale(colider.localScale, new Vector3(1, 2, 1));
+                actualTracer.transform.localScale = Vector3.Scale(fingerBone.localScale, new Vector3(1, 2, 1));
 
-                actualTracer.transform.position = colider.position;
+                actualTracer.transform.position = fingerBone.position;
                 actualCursor.transform.localScale = endCollider.localScale;
 
                 RaycastHit rayCastHit = new RaycastHit();
@@ -39,7 +38,7 @@ namespace UII
                 actualCursor.transform.position = rayCastHit.point;
 
                 // Save origin
-                Transform o = GetOrigin(true);
+                Transform origin = GetOrigin(true);
 
                 //Calculate cursor size
                 var scalFac = 1.05f;
@@ -56,7 +55,7 @@ namespace UII
 
                     if (cursorDistanceRescale)
                     {
-                        var distance = Vector3.Distance(destinationHit.point, o.position);
+                        var distance = Vector3.Distance(destinationHit.point, origin.position);
                         actualCursor.transform.localScale = Vector3.Min(cursorOriginalScale * distance, maximumCursorScale);
                     }
                 }
@@ -64,7 +63,7 @@ namespace UII
                 {
                     if (cursorMatchTargetRotation)
                     {
-                        actualCursor.transform.forward = o.forward;
+                        actualCursor.transform.forward = origin.forward;
                     }
 
                     if (cursorDistanceRescale)
