@@ -23,7 +23,7 @@ namespace de.garneno.EB.DB
 
         private string assetBundlePath;
 
-        private int _nextPorgressId;
+        private int _nextProgressId;
 
         /// <summary>
         /// Hands out ids in order 0, 1, 2 and so on; every read consumes an id, so read it once per
@@ -33,8 +33,8 @@ namespace de.garneno.EB.DB
         {
             get
             {
-                _nextPorgressId++;
-                return _nextPorgressId - 1;
+                _nextProgressId++;
+                return _nextProgressId - 1;
             }
         }
 
