@@ -77,15 +77,15 @@ namespace de.garneno.EB.DataStructures
             outString += "PatternName:\t" + patternName + "\n";
             outString += "Rotation:\t" + rotation + "°\n";
             outString += "\nTiles:\t" + tileData.Count + "\n";
-            foreach (TileData tileData in tileData)
+            foreach (TileData tile in tileData)
             {
-                outString += tileData.ToString() + "\n\n";
+                outString += tile.ToString() + "\n\n";
             }
             outString += "\n\nProductInfo:\t" + productInfo.Count + "\n";
 
-            foreach (ProductInfo productInfo in productInfo)
+            foreach (ProductInfo info in productInfo)
             {
-                outString += productInfo.ToString() + "\n\n";
+                outString += info.ToString() + "\n\n";
             }
             outString += "\n" + jointData.ToString() + "\n";
             return outString;
