@@ -583,8 +583,8 @@ namespace DB
                     if (set == null) continue;
                     // A new list is built for each set and each element, which costs O(n·m)
                     // allocations. That is acceptable only for small id lists.
-                    List<int> test = new List<int>(set);
-                    if (!test.Contains(sets[longestSetIndex][i]))
+                    List<int> setAsList = new List<int>(set);
+                    if (!setAsList.Contains(sets[longestSetIndex][i]))
                     {
                         inAllSets = false;
                     }
@@ -614,14 +614,14 @@ namespace DB
                 return a;
             }
 
-            List<int> o = new List<int>(a);
+            List<int> difference = new List<int>(a);
 
             foreach (var id in b)
             {
-                o.Remove(id);
+                difference.Remove(id);
             }
 
-            return o.ToArray();
+            return difference.ToArray();
         }
 
         #endregion
