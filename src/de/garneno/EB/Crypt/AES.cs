@@ -50,9 +50,9 @@ internal class AES
 				}
 			}
 		}
-		byte[] decrypedData = new byte[decryptedByteCount];
-		Array.Copy(fromEncrypted, decrypedData, decryptedByteCount);
-		return decrypedData;
+		byte[] decryptedData = new byte[decryptedByteCount];
+		Array.Copy(fromEncrypted, decryptedData, decryptedByteCount);
+		return decryptedData;
 	}
 	#endregion
 }

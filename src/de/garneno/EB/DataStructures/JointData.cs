@@ -88,11 +88,11 @@ namespace de.garneno.EB.DataStructures
             loaded = false;
 
             var uvScale = float.Parse(table[0][3]);
-            var normalIntesity = float.Parse(table[0][4]);
+            var normalIntensity = float.Parse(table[0][4]);
             var gloss = float.Parse(table[0][5]);
             var metallic = float.Parse(table[0][6]);
 
-            SetJointData(table[0][1], table[0][2], jointSpecs, width, colorId, r, g, b, uvScale, normalIntesity, gloss, metallic, loader);
+            SetJointData(table[0][1], table[0][2], jointSpecs, width, colorId, r, g, b, uvScale, normalIntensity, gloss, metallic, loader);
         }
 
         /// <summary>
