@@ -37,9 +37,7 @@ namespace de.garneno.EB.Crypt
             System.Buffer.BlockCopy(aesKey.Key, 0, encodedAESkey, 0, aesKey.Key.Length);
             System.Buffer.BlockCopy(aesKey.IV, 0, encodedAESkey, aesKey.Key.Length, aesKey.IV.Length);
 
-            byte[] encryptedEncodedAESkey = RSA.Encrypt(encodedAESkey, false);
-
-            return encryptedEncodedAESkey;
+            return RSA.Encrypt(encodedAESkey, false);
 
         }
 

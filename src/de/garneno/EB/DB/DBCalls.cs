@@ -447,8 +447,7 @@ namespace de.garneno.EB.DB
             if (_connected)
             {
                 int newid = nextDbCallId;
-                string cmd = "SELECT * FROM productinfo WHERE ID IN " + productIdsStr + "";
-                futureDbCalls[newid] = cmd;
+                futureDbCalls[newid] = "SELECT * FROM productinfo WHERE ID IN " + productIdsStr;
                 return newid;
             }
             else

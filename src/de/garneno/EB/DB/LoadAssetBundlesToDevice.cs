@@ -279,8 +279,7 @@ namespace de.garneno.EB.DB
                 List<float> progressCollection = new List<float>();
                 foreach (string asset in bundlesToCheck)
                 {
-                    float progress = downloader.GetProgressOfDownload(asset);
-                    progressCollection.Add(progress);
+                    progressCollection.Add(downloader.GetProgressOfDownload(asset));
                 }
 
                 float avg = 0;

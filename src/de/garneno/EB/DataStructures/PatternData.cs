@@ -35,11 +35,7 @@ namespace de.garneno.EB.DataStructures
         /// </summary>
         public void SetPatternData(string id, string name, string shaderName, string materialCount, string previewAlbedoPath, AssetBundleLoader loader)
         {
-            int int_id = int.Parse(id);
-            int int_materialCount = int.Parse(materialCount);
-
-
-            SetPatternData(int_id, name, shaderName, int_materialCount, previewAlbedoPath, loader);
+            SetPatternData(int.Parse(id), name, shaderName, int.Parse(materialCount), previewAlbedoPath, loader);
         }
 
         public override string ToString()

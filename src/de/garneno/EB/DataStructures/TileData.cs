@@ -208,8 +208,7 @@ namespace de.garneno.EB.DataStructures
         /// </summary>
         private Texture2DArray GetTextureArray(AssetBundleLoader loader,string texIdentifier)
         {
-            Texture2DArray outputArray = loader.GetTextureArray(TextureNamingHelper.GetArrayPath(bundlePath,texIdentifier));
-            return outputArray;
+            return loader.GetTextureArray(TextureNamingHelper.GetArrayPath(bundlePath,texIdentifier));
         }
         public void LoadAlbedos(AssetBundleLoader loader)
         {
