@@ -465,7 +465,7 @@ namespace de.garneno.EB.DB
                 string bundleManifestUrl = bundleUrl + ".manifest";
                 Debug.Log("Download: " + bundleUrl);
                 downloader.QueueDownloadFile(bundleUrl, Path.Combine(Application.persistentDataPath, bundlePath), false);
-                downloader.QueueDownloadFile(bundleManifestUrl, Path.Combine(Application.persistentDataPath, bundlePath + ".manifest"), false);
+                downloader.QueueDownloadFile(bundleManifestUrl, Path.Combine(Application.persistentDataPath, bundleManifestPath), false);
             }
             yield return null;
 
