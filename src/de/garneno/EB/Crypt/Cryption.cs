@@ -10,7 +10,7 @@ namespace de.garneno.EB.Crypt
     {
         public string publicKeyUrl;
 
-        private RSACryptoServiceProvider RSA;
+        private RSACryptoServiceProvider rsa;
         private Aes aesKey;
         private Downloader downloader;
 
@@ -37,7 +37,7 @@ namespace de.garneno.EB.Crypt
             System.Buffer.BlockCopy(aesKey.Key, 0, encodedAESkey, 0, aesKey.Key.Length);
             System.Buffer.BlockCopy(aesKey.IV, 0, encodedAESkey, aesKey.Key.Length, aesKey.IV.Length);
 
-            return RSA.Encrypt(encodedAESkey, false);
+            return rsa.Encrypt(encodedAESkey, false);
 
         }
 
@@ -85,7 +85,7 @@ namespace de.garneno.EB.Crypt
                 yield return null;
             }
 
-            RSA = PemReader.GetRSAProviderFromPemFile(filePath);
+            rsa = PemReader.GetRSAProviderFromPemFile(filePath);
             publicKeyLoaded = true;
         }
     }
