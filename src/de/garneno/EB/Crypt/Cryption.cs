@@ -10,7 +10,7 @@ namespace de.garneno.EB.Crypt
     {
         public string publicKeyUrl;
 
-        private RSACryptoServiceProvider RSA;
+        private RSACryptoServiceProvider rsa;
         private Aes aesKey;
         private Downloader downloader;
 
@@ -37,9 +37,7 @@ namespace de.garneno.EB.Crypt
             System.Buffer.BlockCopy(aesKey.Key, 0, encodedAESkey, 0, aesKey.Key.Length);
             System.Buffer.BlockCopy(aesKey.IV, 0, encodedAESkey, aesKey.Key.Length, aesKey.IV.Length);
 
-            byte[] encryptedEncodedAESkey = RSA.Encrypt(encodedAESkey, false);
-
-            return encryptedEncodedAESkey;
+            return rsa.Encrypt(encodedAESkey, false);
 
         }
 
@@ -87,7 +85,7 @@ namespace de.garneno.EB.Crypt
                 yield return null;
             }
 
-            RSA = PemReader.GetRSAProviderFromPemFile(filePath);
+            rsa = PemReader.GetRSAProviderFromPemFile(filePath);
             publicKeyLoaded = true;
         }
     }

@@ -23,7 +23,7 @@ namespace de.garneno.EB.DB
 
         private string assetBundlePath;
 
-        private int _nextPorgressId;
+        private int _nextProgressId;
 
         /// <summary>
         /// Hands out ids in order 0, 1, 2 and so on; every read consumes an id, so read it once per
@@ -33,8 +33,8 @@ namespace de.garneno.EB.DB
         {
             get
             {
-                _nextPorgressId++;
-                return _nextPorgressId - 1;
+                _nextProgressId++;
+                return _nextProgressId - 1;
             }
         }
 
@@ -279,8 +279,7 @@ namespace de.garneno.EB.DB
                 List<float> progressCollection = new List<float>();
                 foreach (string asset in bundlesToCheck)
                 {
-                    float progress = downloader.GetProgressOfDownload(asset);
-                    progressCollection.Add(progress);
+                    progressCollection.Add(downloader.GetProgressOfDownload(asset));
                 }
 
                 float avg = 0;
@@ -466,7 +465,7 @@ namespace de.garneno.EB.DB
                 string bundleManifestUrl = bundleUrl + ".manifest";
                 Debug.Log("Download: " + bundleUrl);
                 downloader.QueueDownloadFile(bundleUrl, Path.Combine(Application.persistentDataPath, bundlePath), false);
-                downloader.QueueDownloadFile(bundleManifestUrl, Path.Combine(Application.persistentDataPath, bundlePath + ".manifest"), false);
+                downloader.QueueDownloadFile(bundleManifestUrl, Path.Combine(Application.persistentDataPath, bundleManifestPath), false);
             }
             yield return null;
 
