@@ -6,36 +6,12 @@ using de.garneno.EB.Mobile.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace de.garneno.EB.Universal.PSM {
     public class PatternShaderManager : MonoBehaviour {
-        [DebuggerBrowsable( DebuggerBrowsableState.Never )]
-        ShaderReadyLoadedEvent _shaderReadyLoaded;
-        public event ShaderReadyLoadedEvent ShaderReadyLoaded {
-            add {
-                ShaderReadyLoadedEvent tmpEvent, original;
-                do {
-                    tmpEvent = _shaderReadyLoaded;
-                    // Lock-free subscribe: CompareExchange only stores the combined delegate if no
-                    // other thread changed the field in between, otherwise the loop retries with
-                    // the fresh value.
-                    original = System.Threading.Interlocked.CompareExchange( ref _shaderReadyLoaded, tmpEvent + value, tmpEvent );
-                } while ( original != tmpEvent );
-            }
-            remove {
-                ShaderReadyLoadedEvent tmpEvent, original;
-                do {
-                    tmpEvent = _shaderReadyLoaded;
-                    // Same retry pattern as add, so a concurrent add and remove cannot drop each
-                    // other's change.
-                    original = System.Threading.Interlocked.CompareExchange( ref _shaderReadyLoaded, tmpEvent - value, tmpEvent );
-                } while ( original != tmpEvent );
-            }
-        }
+        public event ShaderReadyLoadedEvent ShaderReadyLoaded;
 
         public float randomSeedTexture = 3827f;
 
@@ -362,8 +338,8 @@ namespace de.garneno.EB.Universal.PSM {
         }
 
         protected virtual void OnShaderReadyLoaded() {
-            if ( _shaderReadyLoaded != null )
-                _shaderReadyLoaded( this );
+            if ( ShaderReadyLoaded != null )
+                ShaderReadyLoaded( this );
         }
 
 
