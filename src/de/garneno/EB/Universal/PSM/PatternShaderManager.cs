@@ -526,9 +526,9 @@ namespace de.garneno.EB.Universal.PSM {
             float sqrt2 = Mathf.Sqrt( 2f );
             // Number of planks in one herringbone repeat, always even. Example: height 1.0, width
             // 0.2, joint 0: ratio 5, ceil(0.5 + 2.5) = 3, times 2 gives 6 slots.
-            int amountTilesOnNorwegian = 2 * (int)Mathf.Ceil( 0.5f + 0.5f * ( ( ArrayTexHeight[0] + jointWidth ) / ( ArrayTexWidth[0] + jointWidth ) ) );
+            int herringboneTiles = 2 * (int)Mathf.Ceil( 0.5f + 0.5f * ( ( ArrayTexHeight[0] + jointWidth ) / ( ArrayTexWidth[0] + jointWidth ) ) );
 
-            SetUsedTilesCount( amountTilesOnNorwegian );
+            SetUsedTilesCount( herringboneTiles );
             for ( int i = 0; ArrayTexToggle[i] > 0 && ( i < ArrayTextureID.Length ); i++ ) {
                 ArrayTextureID[i] = 1;
 
@@ -544,7 +544,7 @@ namespace de.garneno.EB.Universal.PSM {
                 if ( i % 2 == 0 ) {
                     // Planks lie at 45 degrees, so lengths along the grid are scaled by sqrt(2).
                     ArrayTexXrepeat[i] = ( ArrayTileHeight[i] + jointWidth ) * sqrt2;
-                    ArrayTexYrepeat[i] = 0.5f * amountTilesOnNorwegian * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
+                    ArrayTexYrepeat[i] = 0.5f * herringboneTiles * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
                     ArrayTexXcenter[i] = 0;
                     ArrayTexYcenter[i] = 0.5f * i * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
                     ArrayTexXoffset[i] = 0f;
@@ -555,7 +555,7 @@ namespace de.garneno.EB.Universal.PSM {
                     ArrayRandomOffset[i] = 0;
                 } else {
                     ArrayTexXrepeat[i] = ( ArrayTileHeight[i] + jointWidth ) * sqrt2;
-                    ArrayTexYrepeat[i] = 0.5f * amountTilesOnNorwegian * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
+                    ArrayTexYrepeat[i] = 0.5f * herringboneTiles * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
                     // The odd leg is moved half a diagonal across so its plank ends meet the even
                     // leg.
                     ArrayTexXcenter[i] = ( ArrayTileHeight[i] + jointWidth ) / sqrt2;
