@@ -116,7 +116,7 @@ namespace de.garneno.EB.Universal.UI
             }
             if (compass != null)
             {
-                compass.StateChanged -= RotationManager_StateChanged;
+                compass.StateChanged -= Compass_StateChanged;
             }
             if (jointTab != null)
             {
@@ -138,7 +138,7 @@ namespace de.garneno.EB.Universal.UI
                 if (filter is PatternDDFilter)
                     filter.ValueChanged -= PatternFilter_ValueChanged;
                 if (filter is TypeDDFilter)
-                    filter.ValueChanged -= TypeFilter_StateChanged;
+                    filter.ValueChanged -= TypeFilter_ValueChanged;
             }
         }
 
@@ -267,7 +267,7 @@ namespace de.garneno.EB.Universal.UI
                     compass = item;
             }
 
-            compass.StateChanged += RotationManager_StateChanged;
+            compass.StateChanged += Compass_StateChanged;
 
             foreach (DropDownFilter filter in dropDownFilter)
             {
@@ -276,7 +276,7 @@ namespace de.garneno.EB.Universal.UI
                 if (filter is PatternDDFilter)
                     filter.ValueChanged += PatternFilter_ValueChanged;
                 if (filter is TypeDDFilter)
-                    filter.ValueChanged += TypeFilter_StateChanged;
+                    filter.ValueChanged += TypeFilter_ValueChanged;
             }
 
 
@@ -431,7 +431,7 @@ namespace de.garneno.EB.Universal.UI
                     StartCoroutine(materialTab.UpdateProductsByFilter());
                 }
         }
-        private void RotationManager_StateChanged(object sender, StateChangedEventArgs e)
+        private void Compass_StateChanged(object sender, StateChangedEventArgs e)
         {
             selectedRotation = compass.CurRotation;
             shaderUpToDate = false;
@@ -449,7 +449,7 @@ namespace de.garneno.EB.Universal.UI
                 }
         }
 
-        private void TypeFilter_StateChanged(object sender, ValueChangedEventArgs e)
+        private void TypeFilter_ValueChanged(object sender, ValueChangedEventArgs e)
         {
             foreach (var materialTab in materialTabs)
                 if (materialTab.gameObject.activeSelf)
