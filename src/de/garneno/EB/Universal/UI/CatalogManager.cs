@@ -706,10 +706,9 @@ namespace de.garneno.EB.Universal.UI
             // Preview assets must be fully downloaded before ProductInfo components are created,
             // since SetProductInfo gets the asset loader to fetch them.
             assetDownloader.CheckPreviewAssets(productIds);
-            float progress = 0;
             var progressId = assetDownloader.NextProgressId;
             StartCoroutine(assetDownloader.GetProgressOfPreviewDownload(productIds, progressId));
-            while ((progress = assetDownloader.progressQuerys[progressId]) < 1) yield return null;
+            while (assetDownloader.progressQuerys[progressId] < 1) yield return null;
 
             assetDownloader.RemoveProgressQuerry(progressId);
 
@@ -772,12 +771,11 @@ namespace de.garneno.EB.Universal.UI
             while (!tableCall.DbCallCompleted(callId))
                 yield return null;
             TableContainer cont = tableCall.DbCallResult(callId);
-            float progress = 0;
             var progressId = assetDownloader.NextProgressId;
             // This waits on the product preview download again, keyed by the product ids, before
             // pattern components are created.
             StartCoroutine(assetDownloader.GetProgressOfPreviewDownload(productIds, progressId));
-            while ((progress = assetDownloader.progressQuerys[progressId]) < 1) yield return null;
+            while (assetDownloader.progressQuerys[progressId] < 1) yield return null;
             assetDownloader.RemoveProgressQuerry(progressId);
             var patternDataHolder = new GameObject("PatternDataHolder");
             patternDataHolder.transform.parent = transform;
