@@ -316,10 +316,10 @@ namespace de.garneno.EB.Universal.UI
                 Destroy(preselectedFilteredIds.gameObject);
             }
 
-            var vuB = FindObjectOfType<VuforiaBehaviour>();
+            var vuforia = FindObjectOfType<VuforiaBehaviour>();
             // Only under Vuforia is a first material forced. The loop retries each frame until
             // material tab 0 reports a positive id.
-            if (vuB != null)
+            if (vuforia != null)
                 while (materialTabs[0].SelectedId <= 0)
                 {
                     materialTabs[0].SelectFirstActiveMaterial(false, false);
@@ -795,9 +795,9 @@ namespace de.garneno.EB.Universal.UI
             while (!previewsLoaded)
             {
                 bool allLoaded = true;
-                foreach (var pDatas in patternDatas)
+                foreach (var pdata in patternDatas)
                 {
-                    if (pDatas.Value.previewAlbedo == null)
+                    if (pdata.Value.previewAlbedo == null)
                     {
                         allLoaded = false;
                         break;
@@ -1001,11 +1001,11 @@ namespace de.garneno.EB.Universal.UI
                 var tileDataGO = new GameObject("TileDataHolder_" + i);
                 tileDataGO.transform.parent = transform;
                 TileData td = tileDataGO.AddComponent<TileData>();
-                int callId_ = tableCall.GetAllShaderparameter(materialTabs[i].SelectedId);
-                while (!tableCall.DbCallCompleted(callId_))
+                int parameterCallId = tableCall.GetAllShaderparameter(materialTabs[i].SelectedId);
+                while (!tableCall.DbCallCompleted(parameterCallId))
                     yield return null;
 
-                td.SetTileData(tableCall.DbCallResult(callId_));
+                td.SetTileData(tableCall.DbCallResult(parameterCallId));
                 tileDataHolder.Add(td);
                 // Every selected product id must be in productInfos, which holds only the ids
                 // loaded at startup.
