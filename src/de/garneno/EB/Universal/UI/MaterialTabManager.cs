@@ -82,14 +82,12 @@ namespace de.garneno.EB.Universal.UI
             previewTiles[id].transform.SetParent(tilePreviewParent, false);
 
             Image prevImage = previewTiles[id].transform.Find("ProductMask/Image").GetComponent<Image>();
-            prevImage.GetComponent<Image>().sprite = albedoPrev;
+            prevImage.sprite = albedoPrev;
 
             PrevManager mgr = previewTiles[id].GetComponent<PrevManager>();
             mgr.id = id;
 
             Button prevButton = prevImage.transform.Find("Button").GetComponent<Button>();
-
-            LoadAssetBundlesToDevice loadObj = FindObjectOfType<LoadAssetBundlesToDevice>();
 
             // The tile is looked up by id when clicked, not when created, so the lambda uses
             // whatever object is stored under that id at click time.
@@ -185,14 +183,13 @@ namespace de.garneno.EB.Universal.UI
             typeFilterUpToDate = false;
             if (type != null)
             {
-                int callId = tableCall.GetProductsOfType(type.ToString());
+                int callId = tableCall.GetProductsOfType(type);
                 while (!tableCall.DbCallCompleted(callId))
                 {
                     yield return null;
                 }
 
-                int[] productIds = tableCall.DbCallResult(callId).ColumnToIntArray(0);
-                typeFilteredProductIds = productIds;
+                typeFilteredProductIds = tableCall.DbCallResult(callId).ColumnToIntArray(0);
             }
             else
             {
@@ -215,8 +212,7 @@ namespace de.garneno.EB.Universal.UI
                     yield return null;
                 }
 
-                int[] productIds = tableCall.DbCallResult(callId).ColumnToIntArray(0);
-                typeFilteredProductIds = productIds;
+                typeFilteredProductIds = tableCall.DbCallResult(callId).ColumnToIntArray(0);
             }
             else
             {
@@ -230,14 +226,13 @@ namespace de.garneno.EB.Universal.UI
             collectionFilterUpToDate = false;
             if (collection != null)
             {
-                int callId = tableCall.GetProductsOfCollection(collection.ToString());
+                int callId = tableCall.GetProductsOfCollection(collection);
                 while (!tableCall.DbCallCompleted(callId))
                 {
                     yield return null;
                 }
 
-                int[] productIds = tableCall.DbCallResult(callId).ColumnToIntArray(0);
-                collectionFilteredProductIds = productIds;
+                collectionFilteredProductIds = tableCall.DbCallResult(callId).ColumnToIntArray(0);
             }
             else
             {
@@ -334,8 +329,7 @@ namespace de.garneno.EB.Universal.UI
 
                 if(!noEvents)
                 {
-                    SelectionChangedEventArgs args = new SelectionChangedEventArgs(SelectedId);
-                    OnSelectionChanged(args);
+                    OnSelectionChanged(new SelectionChangedEventArgs(SelectedId));
                 }
             }
         }
@@ -378,8 +372,7 @@ namespace de.garneno.EB.Universal.UI
                 Debug.Log("active filter: " + activeFilters.Count);
                 // Only filters that are not null take part, so an empty array still removes every
                 // product.
-                int[] productIds = DBCalls.GetOverlap(activeFilters);
-                return productIds;
+                return DBCalls.GetOverlap(activeFilters);
             }
             return null;
         }

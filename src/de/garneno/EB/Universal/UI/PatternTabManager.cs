@@ -88,8 +88,7 @@ namespace de.garneno.EB.Universal.UI
                 }
                 if (!noEvents)
                 {
-                    SelectionChangedEventArgs args = new SelectionChangedEventArgs(SelectedId);
-                    OnSelectionChanged(args);
+                    OnSelectionChanged(new SelectionChangedEventArgs(SelectedId));
                 }
             }
         }
