@@ -1,7 +1,6 @@
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Vector3 = UnityEngine.Vector3;
 
 namespace de.garneno.EB.Universal.UI
 {

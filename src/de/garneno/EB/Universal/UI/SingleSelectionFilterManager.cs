@@ -23,8 +23,7 @@ namespace de.garneno.EB.Universal.UI
         private void Filter_StateChanged(object sender, StateChangedEventArgs e)
         {
             T senderFilter = (T)sender;
-            T filter;
-            filter = senderFilter.gameObject.GetComponent<T>();
+            T filter = senderFilter.gameObject.GetComponent<T>();
             // A click that deselects the current filter is undone, so the selection cannot be
             // cleared by clicking it again.
             if (!filter.Selected)
