@@ -6,36 +6,12 @@ using de.garneno.EB.Mobile.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
-using Debug = UnityEngine.Debug;
 
 namespace de.garneno.EB.Universal.PSM {
     public class PatternShaderManager : MonoBehaviour {
-        [DebuggerBrowsable( DebuggerBrowsableState.Never )]
-        ShaderReadyLoadedEvent _shaderReadyLoaded;
-        public event ShaderReadyLoadedEvent ShaderReadyLoaded {
-            add {
-                ShaderReadyLoadedEvent tmpEvent, original;
-                do {
-                    tmpEvent = _shaderReadyLoaded;
-                    // Lock-free subscribe: CompareExchange only stores the combined delegate if no
-                    // other thread changed the field in between, otherwise the loop retries with
-                    // the fresh value.
-                    original = System.Threading.Interlocked.CompareExchange( ref _shaderReadyLoaded, tmpEvent + value, tmpEvent );
-                } while ( original != tmpEvent );
-            }
-            remove {
-                ShaderReadyLoadedEvent tmpEvent, original;
-                do {
-                    tmpEvent = _shaderReadyLoaded;
-                    // Same retry pattern as add, so a concurrent add and remove cannot drop each
-                    // other's change.
-                    original = System.Threading.Interlocked.CompareExchange( ref _shaderReadyLoaded, tmpEvent - value, tmpEvent );
-                } while ( original != tmpEvent );
-            }
-        }
+        public event ShaderReadyLoadedEvent ShaderReadyLoaded;
 
         public float randomSeedTexture = 3827f;
 
@@ -362,8 +338,8 @@ namespace de.garneno.EB.Universal.PSM {
         }
 
         protected virtual void OnShaderReadyLoaded() {
-            if ( _shaderReadyLoaded != null )
-                _shaderReadyLoaded( this );
+            if ( ShaderReadyLoaded != null )
+                ShaderReadyLoaded( this );
         }
 
 
@@ -550,9 +526,9 @@ namespace de.garneno.EB.Universal.PSM {
             float sqrt2 = Mathf.Sqrt( 2f );
             // Number of planks in one herringbone repeat, always even. Example: height 1.0, width
             // 0.2, joint 0: ratio 5, ceil(0.5 + 2.5) = 3, times 2 gives 6 slots.
-            int amountTilesOnNorwegian = 2 * (int)Mathf.Ceil( 0.5f + 0.5f * ( ( ArrayTexHeight[0] + jointWidth ) / ( ArrayTexWidth[0] + jointWidth ) ) );
+            int herringboneTiles = 2 * (int)Mathf.Ceil( 0.5f + 0.5f * ( ( ArrayTexHeight[0] + jointWidth ) / ( ArrayTexWidth[0] + jointWidth ) ) );
 
-            SetUsedTilesCount( amountTilesOnNorwegian );
+            SetUsedTilesCount( herringboneTiles );
             for ( int i = 0; ArrayTexToggle[i] > 0 && ( i < ArrayTextureID.Length ); i++ ) {
                 ArrayTextureID[i] = 1;
 
@@ -568,7 +544,7 @@ namespace de.garneno.EB.Universal.PSM {
                 if ( i % 2 == 0 ) {
                     // Planks lie at 45 degrees, so lengths along the grid are scaled by sqrt(2).
                     ArrayTexXrepeat[i] = ( ArrayTileHeight[i] + jointWidth ) * sqrt2;
-                    ArrayTexYrepeat[i] = 0.5f * amountTilesOnNorwegian * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
+                    ArrayTexYrepeat[i] = 0.5f * herringboneTiles * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
                     ArrayTexXcenter[i] = 0;
                     ArrayTexYcenter[i] = 0.5f * i * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
                     ArrayTexXoffset[i] = 0f;
@@ -579,7 +555,7 @@ namespace de.garneno.EB.Universal.PSM {
                     ArrayRandomOffset[i] = 0;
                 } else {
                     ArrayTexXrepeat[i] = ( ArrayTileHeight[i] + jointWidth ) * sqrt2;
-                    ArrayTexYrepeat[i] = 0.5f * amountTilesOnNorwegian * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
+                    ArrayTexYrepeat[i] = 0.5f * herringboneTiles * ( ArrayTileWidth[i] + jointWidth ) * sqrt2;
                     // The odd leg is moved half a diagonal across so its plank ends meet the even
                     // leg.
                     ArrayTexXcenter[i] = ( ArrayTileHeight[i] + jointWidth ) / sqrt2;

@@ -116,7 +116,7 @@ namespace de.garneno.EB.Universal.UI
             }
             if (compass != null)
             {
-                compass.StateChanged -= RotationManager_StateChanged;
+                compass.StateChanged -= Compass_StateChanged;
             }
             if (jointTab != null)
             {
@@ -138,7 +138,7 @@ namespace de.garneno.EB.Universal.UI
                 if (filter is PatternDDFilter)
                     filter.ValueChanged -= PatternFilter_ValueChanged;
                 if (filter is TypeDDFilter)
-                    filter.ValueChanged -= TypeFilter_StateChanged;
+                    filter.ValueChanged -= TypeFilter_ValueChanged;
             }
         }
 
@@ -267,7 +267,7 @@ namespace de.garneno.EB.Universal.UI
                     compass = item;
             }
 
-            compass.StateChanged += RotationManager_StateChanged;
+            compass.StateChanged += Compass_StateChanged;
 
             foreach (DropDownFilter filter in dropDownFilter)
             {
@@ -276,7 +276,7 @@ namespace de.garneno.EB.Universal.UI
                 if (filter is PatternDDFilter)
                     filter.ValueChanged += PatternFilter_ValueChanged;
                 if (filter is TypeDDFilter)
-                    filter.ValueChanged += TypeFilter_StateChanged;
+                    filter.ValueChanged += TypeFilter_ValueChanged;
             }
 
 
@@ -316,10 +316,10 @@ namespace de.garneno.EB.Universal.UI
                 Destroy(preselectedFilteredIds.gameObject);
             }
 
-            var vuB = FindObjectOfType<VuforiaBehaviour>();
+            var vuforia = FindObjectOfType<VuforiaBehaviour>();
             // Only under Vuforia is a first material forced. The loop retries each frame until
             // material tab 0 reports a positive id.
-            if (vuB != null)
+            if (vuforia != null)
                 while (materialTabs[0].SelectedId <= 0)
                 {
                     materialTabs[0].SelectFirstActiveMaterial(false, false);
@@ -431,7 +431,7 @@ namespace de.garneno.EB.Universal.UI
                     StartCoroutine(materialTab.UpdateProductsByFilter());
                 }
         }
-        private void RotationManager_StateChanged(object sender, StateChangedEventArgs e)
+        private void Compass_StateChanged(object sender, StateChangedEventArgs e)
         {
             selectedRotation = compass.CurRotation;
             shaderUpToDate = false;
@@ -449,7 +449,7 @@ namespace de.garneno.EB.Universal.UI
                 }
         }
 
-        private void TypeFilter_StateChanged(object sender, ValueChangedEventArgs e)
+        private void TypeFilter_ValueChanged(object sender, ValueChangedEventArgs e)
         {
             foreach (var materialTab in materialTabs)
                 if (materialTab.gameObject.activeSelf)
@@ -706,10 +706,9 @@ namespace de.garneno.EB.Universal.UI
             // Preview assets must be fully downloaded before ProductInfo components are created,
             // since SetProductInfo gets the asset loader to fetch them.
             assetDownloader.CheckPreviewAssets(productIds);
-            float progress = 0;
             var progressId = assetDownloader.NextProgressId;
             StartCoroutine(assetDownloader.GetProgressOfPreviewDownload(productIds, progressId));
-            while ((progress = assetDownloader.progressQuerys[progressId]) < 1) yield return null;
+            while (assetDownloader.progressQuerys[progressId] < 1) yield return null;
 
             assetDownloader.RemoveProgressQuerry(progressId);
 
@@ -772,12 +771,11 @@ namespace de.garneno.EB.Universal.UI
             while (!tableCall.DbCallCompleted(callId))
                 yield return null;
             TableContainer cont = tableCall.DbCallResult(callId);
-            float progress = 0;
             var progressId = assetDownloader.NextProgressId;
             // This waits on the product preview download again, keyed by the product ids, before
             // pattern components are created.
             StartCoroutine(assetDownloader.GetProgressOfPreviewDownload(productIds, progressId));
-            while ((progress = assetDownloader.progressQuerys[progressId]) < 1) yield return null;
+            while (assetDownloader.progressQuerys[progressId] < 1) yield return null;
             assetDownloader.RemoveProgressQuerry(progressId);
             var patternDataHolder = new GameObject("PatternDataHolder");
             patternDataHolder.transform.parent = transform;
@@ -797,9 +795,9 @@ namespace de.garneno.EB.Universal.UI
             while (!previewsLoaded)
             {
                 bool allLoaded = true;
-                foreach (var pDatas in patternDatas)
+                foreach (var pdata in patternDatas)
                 {
-                    if (pDatas.Value.previewAlbedo == null)
+                    if (pdata.Value.previewAlbedo == null)
                     {
                         allLoaded = false;
                         break;
@@ -1003,11 +1001,11 @@ namespace de.garneno.EB.Universal.UI
                 var tileDataGO = new GameObject("TileDataHolder_" + i);
                 tileDataGO.transform.parent = transform;
                 TileData td = tileDataGO.AddComponent<TileData>();
-                int callId_ = tableCall.GetAllShaderparameter(materialTabs[i].SelectedId);
-                while (!tableCall.DbCallCompleted(callId_))
+                int parameterCallId = tableCall.GetAllShaderparameter(materialTabs[i].SelectedId);
+                while (!tableCall.DbCallCompleted(parameterCallId))
                     yield return null;
 
-                td.SetTileData(tableCall.DbCallResult(callId_));
+                td.SetTileData(tableCall.DbCallResult(parameterCallId));
                 tileDataHolder.Add(td);
                 // Every selected product id must be in productInfos, which holds only the ids
                 // loaded at startup.
