@@ -27,7 +27,7 @@ namespace de.garneno.CAM
                 return;
             // Applied every frame because the size, mirroring and rotation the camera reports can
             // change once frames arrive.
-            float ratio = (float)backCam.width / (float)backCam.height;
+            float ratio = (float)backCam.width / backCam.height;
             fit.aspectRatio = ratio;
 
             float scaleY = backCam.videoVerticallyMirrored ? -1f : 1f;

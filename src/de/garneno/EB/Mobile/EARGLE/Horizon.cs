@@ -28,7 +28,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             // Scales the camera's field of view by the screen aspect and maps screen x linearly
             // onto it. Example: fov 60 on a 1080x2160 screen gives xFov 30. A point at the centre
             // returns 0, and one at the right edge returns 15.
-            float xFov = cam.fieldOfView * ((float)Screen.width / (float)Screen.height);
+            float xFov = cam.fieldOfView * ((float)Screen.width / Screen.height);
             float normedX = vanishingPoint.x / Screen.width;
             float rot = -(xFov / 2) + (xFov * normedX);
             return rot;

@@ -301,7 +301,7 @@ namespace de.garneno.EB.Mobile.EARGLE
                 arf.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             }
 
-            arf.aspectRatio = (float) this.screenshot.width / (float) this.screenshot.height;
+            arf.aspectRatio = (float) this.screenshot.width / this.screenshot.height;
             
             previewImg.sprite = Sprite.Create(
                                                 this.screenshot,
@@ -491,7 +491,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             {
                 arf.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             }
-            arf.aspectRatio = (float) screenshot.width / (float) screenshot.height;
+            arf.aspectRatio = (float) screenshot.width / screenshot.height;
             previewImg.sprite = Sprite.Create(screenshot, new Rect(0, 0, screenshot.width, screenshot.height),
                 new Vector2(0.5f, 0.5f), 100);
             Status = PhotoTabManager.Status.IDLE;
