@@ -67,8 +67,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             // Round-trips the camera viewport through bytes and logs whether both are equal; the
             // result only goes to the log.
             CamViewport cp0 = new CamViewport(FindObjectOfType<Camera>());
-            byte[] CVPbytes = cp0.GetBytes();
-            CamViewport cp1 = new CamViewport(CVPbytes);
+            CamViewport cp1 = new CamViewport(cp0.GetBytes());
             Debug.Log("CVP: are equal: " + cp0.Equals(cp1));
 
             Debug.Log("CVP:\n" + cp0.ToString());
@@ -238,8 +237,6 @@ namespace de.garneno.EB.Mobile.EARGLE
                 cam.stereoConvergence = camParas.stereoConvergence;
                 cam.depth = camParas.depth;
                 cam.projectionMatrix = camParas.projectionMatrix;
-                // The value is computed but never used.
-                Vector2 camFov = GetFOVof(cam);
             }
         }
 

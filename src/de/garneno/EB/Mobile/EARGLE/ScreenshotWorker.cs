@@ -192,7 +192,6 @@ namespace de.garneno.EB.Mobile.EARGLE
                 string bundleSource = FindObjectOfType<LoadAssetBundlesToDevice>().assetBundleSource;
                 string url = Path.Combine(Path.Combine(bundleSource, LoadDB.staticCompany), LoadDB.staticWorkerAdressFile);
                 Debug.Log("WebService url: " + url);
-                WWWForm form = new WWWForm();
                 WWW www = new WWW(url);
                 yield return www;
                 // A failed download is asked again after the download timeout, once the connection
