@@ -52,7 +52,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             depth = BitConverter.ToSingle(bytes, offset);
             offset += sizeof(float);
 
-            // The matrix starts at offset 32 and takes the remaining 64 bytes: 4+4+16+4+4+4+64 =
+            // The matrix starts at offset 36 and takes the remaining 64 bytes: 4+4+16+4+4+4+64 =
             // 100.
             projectionMatrix = ToMatrix4x4(bytes, offset);
         }

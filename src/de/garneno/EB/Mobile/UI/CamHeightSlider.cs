@@ -40,7 +40,7 @@ namespace de.garneno.EB.Mobile.UI
         }
 
         /// <summary>
-        /// Must be called after Start, since slider is fetched there; each call adds another
+        /// Must be called after Awake, since slider is fetched there; each call adds another
         /// listener, so repeated calls repeat the writes.
         /// </summary>
         public void SetCallbacks()
