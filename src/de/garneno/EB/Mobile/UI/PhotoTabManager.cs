@@ -291,8 +291,8 @@ namespace de.garneno.EB.Mobile.UI{
             {
                 System.IO.DirectoryInfo d = new System.IO.DirectoryInfo(dir);
 
-                System.IO.FileInfo[] Files = d.GetFiles("*.bin");
-                foreach (System.IO.FileInfo file in Files)
+                System.IO.FileInfo[] files = d.GetFiles("*.bin");
+                foreach (System.IO.FileInfo file in files)
                 {
                     Debug.Log("Found UserImage: "+file.FullName);
                     LoadWorker(file.FullName);
@@ -480,7 +480,7 @@ namespace de.garneno.EB.Mobile.UI{
 
             while (true)
             {
-                int runningWoker = 0;
+                int runningWorkers = 0;
                 idleScreenshotLeft = false;
                 foreach (KeyValuePair<int, EARGLE.ScreenshotWorker> worker in workers)
                 {
@@ -488,14 +488,14 @@ namespace de.garneno.EB.Mobile.UI{
                     // stopped with an error.
                     if (worker.Value.Status!=Status.IDLE && worker.Value.Status != Status.READY && !worker.Value.StoppedByError)
                     {
-                        runningWoker++;
+                        runningWorkers++;
                     }
                     if(worker.Value.Status == Status.IDLE)
                     {
                         idleScreenshotLeft = true;
                     }
                 }
-                if (runningWoker < maxParallelWorker)
+                if (runningWorkers < maxParallelWorker)
                 {
                     // While the connection is lost, idle photos wait; at most one new worker is
                     // started per frame.
@@ -531,8 +531,8 @@ namespace de.garneno.EB.Mobile.UI{
         private PhotoGalleryContentChangedEventArgs GetContentChangedEventArgs()
         {
             int ready = 0;
-            int noreadyStatus = 0;
-            string routput = "GalleryChanged Photo status:\n";
+            int working = 0;
+            string statusLog = "GalleryChanged Photo status:\n";
             foreach (KeyValuePair<int, GameObject> pair in previewTiles)
             {
                 EARGLE.ScreenshotWorker swk = pair.Value.GetComponent<EARGLE.ScreenshotWorker>();
@@ -544,12 +544,12 @@ namespace de.garneno.EB.Mobile.UI{
                 }
                 else
                 {
-                    noreadyStatus++;
+                    working++;
                 }
-                routput += pair.Key +" "+ pair.Value.GetComponent<EARGLE.ScreenshotWorker>().Status + (!swk.StoppedByError ? "No Error" : "StoppedByError") + "\n";
+                statusLog += pair.Key +" "+ pair.Value.GetComponent<EARGLE.ScreenshotWorker>().Status + (!swk.StoppedByError ? "No Error" : "StoppedByError") + "\n";
             }
-            Debug.Log(routput + "available: " + ready + " unprocessed: " + noreadyStatus);
-            return new PhotoGalleryContentChangedEventArgs(ready, noreadyStatus);
+            Debug.Log(statusLog + "available: " + ready + " unprocessed: " + working);
+            return new PhotoGalleryContentChangedEventArgs(ready, working);
         }
         private void PhotoAdded()
         {
