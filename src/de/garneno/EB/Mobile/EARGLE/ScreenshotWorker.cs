@@ -208,25 +208,25 @@ namespace de.garneno.EB.Mobile.EARGLE
                 // The address file is a list of "#"-separated entries of the form KEY%value. An
                 // entry that matches a key but has no "%" throws. Keys not found keep their
                 // earlier values.
-                string[] adresses = www.text.Split('#');
+                string[] entries = www.text.Split('#');
 
-                foreach (string adress in adresses)
+                foreach (string entry in entries)
                 {
-                    if (adress.Contains("SEGMENTATIONADDRESS"))
+                    if (entry.Contains("SEGMENTATIONADDRESS"))
                     {
-                        SEGMENTATION_SERVER_ADDRESS = adress.Split('%')[1];
+                        SEGMENTATION_SERVER_ADDRESS = entry.Split('%')[1];
                     }
-                    else if (adress.Contains("UPLOADADDRESS"))
+                    else if (entry.Contains("UPLOADADDRESS"))
                     {
-                        UPLOAD_SERVER_ADDRESS = adress.Split('%')[1];
+                        UPLOAD_SERVER_ADDRESS = entry.Split('%')[1];
                     }
-                    else if (adress.Contains("SEGMENTATIONPORT"))
+                    else if (entry.Contains("SEGMENTATIONPORT"))
                     {
-                        SEGMENTATION_SERVER_PORT = adress.Split('%')[1];
+                        SEGMENTATION_SERVER_PORT = entry.Split('%')[1];
                     }
-                    else if (adress.Contains("UPLOADPORT"))
+                    else if (entry.Contains("UPLOADPORT"))
                     {
-                        UPLOAD_SERVER_PORT = adress.Split('%')[1];
+                        UPLOAD_SERVER_PORT = entry.Split('%')[1];
                     }
                 }
 
@@ -248,7 +248,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             }
         }
 
-        public void InitWorker(Image galleryForeground, Image galleryBackground, Canvas[] uiCanvases, Transform arCam, float camHeight, EARGLECam eARGLECam,
+        public void InitWorker(Image galleryForeground, Image galleryBackground, Canvas[] uiCanvases, Transform arCam, float camHeight, EARGLECam eargleCam,
             bool fromScreenshot = true)
         {
             Debug.Log("Init worker");
@@ -256,7 +256,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             this.galleryForeground = galleryForeground;
             this.galleryBackground = galleryBackground;
             this.uiCanvases = uiCanvases;
-            eargleCam = eARGLECam;
+            this.eargleCam = eargleCam;
             showBtn.interactable = false;
             this.camHeight = camHeight;
             SetHeightIndicator(camHeight);
@@ -333,11 +333,11 @@ namespace de.garneno.EB.Mobile.EARGLE
         {
             if (Status == PhotoTabManager.Status.READY)
             {
-                AspectRatioFitter mainART = galleryForeground.GetComponent<AspectRatioFitter>();
-                mainART.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
+                AspectRatioFitter arf = galleryForeground.GetComponent<AspectRatioFitter>();
+                arf.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
                 // The ratio is the sprite's pixel width over its pixel height, because
                 // pixelsPerUnit cancels out.
-                mainART.aspectRatio =
+                arf.aspectRatio =
                     (pictureMask.bounds.size.x * pictureMask.pixelsPerUnit) /
                     (pictureMask.bounds.size.y * pictureMask.pixelsPerUnit);
 
