@@ -13,7 +13,7 @@ namespace de.garneno.EB.Android.UI
         [Tooltip("Button for Hiding/Expanding")]
         public RectTransform btnRect;
 
-        private bool hided;
+        private bool hidden;
         private RectTransform rect;
         private RectTransform parentRect;
         void Start()
@@ -22,7 +22,7 @@ namespace de.garneno.EB.Android.UI
             parentRect = transform.parent.GetComponent<RectTransform>();
             btnRect.GetComponent<Button>().onClick.AddListener(() =>
             {
-                if (hided)
+                if (hidden)
                 {
                     Expand();
                 }
@@ -32,7 +32,7 @@ namespace de.garneno.EB.Android.UI
                 }
             });
 
-            // hided starts false, so this first invoke hides the panel.
+            // hidden starts false, so this first invoke hides the panel.
             btnRect.GetComponent<Button>().onClick.Invoke();
         }
 
@@ -52,14 +52,14 @@ namespace de.garneno.EB.Android.UI
             float right = rect.offsetMax.x - (left - desiredLeft);
             rect.offsetMin = new Vector2(desiredLeft, rect.offsetMin.y);
             rect.offsetMax = new Vector2(right, rect.offsetMax.y);
-            hided = true;
+            hidden = true;
         }
 
-        private float GetWidth(RectTransform w, RectTransform parent)
+        private float GetWidth(RectTransform panel, RectTransform parent)
         {
             // Width is the parent's sizeDelta.x minus the left offset plus the right offset. From
             // the hidden example: 1000 - 920 + 320 = 400.
-            return parent.sizeDelta.x - w.offsetMin.x + w.offsetMax.x;
+            return parent.sizeDelta.x - panel.offsetMin.x + panel.offsetMax.x;
         }
 
         private void Expand()
@@ -70,7 +70,7 @@ namespace de.garneno.EB.Android.UI
             float right = 0;
             rect.offsetMin = new Vector2(left, rect.offsetMin.y);
             rect.offsetMax = new Vector2(right, rect.offsetMax.y);
-            hided = false;
+            hidden = false;
         }
     }
 }
