@@ -1022,7 +1022,7 @@ namespace de.garneno.EB.Mobile.EARGLE
         /// </summary>
         private float GetOverallAvgTime(PhotoTabManager.Status status)
         {
-            float overallProgress = 0;
+            float overallAvgTime = 0;
             foreach (KeyValuePair<PhotoTabManager.Status, List<float>> loadTime in loadingTimes)
             {
                 if (loadTime.Key == status)
@@ -1030,10 +1030,10 @@ namespace de.garneno.EB.Mobile.EARGLE
                     break;
                 }
                 int count = loadTime.Value.Count;
-                overallProgress += (loadTime.Value[count - 2] + loadTime.Value[count - 1]) / 2;
+                overallAvgTime += (loadTime.Value[count - 2] + loadTime.Value[count - 1]) / 2;
             }
 
-            return overallProgress;
+            return overallAvgTime;
         }
 
         private float GetOverallProgress()
@@ -1045,16 +1045,16 @@ namespace de.garneno.EB.Mobile.EARGLE
             // current phase ends. With the seeded defaults in the order listed in InitLoadingTimes
             // (0.1, 0.1, 0.1, 1, 25, 2, 0.1; total 28.4 s), this cap during UPLOADING is 1.3 /
             // 28.4, about 0.046.
-            float overallAvgTimeTillNextPhase = GetOverallAvgTime(Status + 1) / GetOverallAvgTime();
+            float progressAtNextPhase = GetOverallAvgTime(Status + 1) / GetOverallAvgTime();
             if (Status != PhotoTabManager.Status.READY)
             {
                 // Elapsed wall time is measured against the expected total, but the result never
                 // passes the cap for the current phase. A slow phase therefore holds the bar still
                 // instead of running ahead of the real state.
                 float currentProgress = overallProcessingTime / overallAvgTime;
-                if (currentProgress > overallAvgTimeTillNextPhase)
+                if (currentProgress > progressAtNextPhase)
                 {
-                    return overallAvgTimeTillNextPhase;
+                    return progressAtNextPhase;
                 }
                 else
                 {
