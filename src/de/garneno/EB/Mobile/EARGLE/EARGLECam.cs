@@ -66,12 +66,12 @@ namespace de.garneno.EB.Mobile.EARGLE
             }
             // Round-trips the camera viewport through bytes and logs whether both are equal; the
             // result only goes to the log.
-            CamViewport cp0 = new CamViewport(FindObjectOfType<Camera>());
-            CamViewport cp1 = new CamViewport(cp0.GetBytes());
-            Debug.Log("CVP: are equal: " + cp0.Equals(cp1));
+            CamViewport viewport = new CamViewport(FindObjectOfType<Camera>());
+            CamViewport roundTrip = new CamViewport(viewport.GetBytes());
+            Debug.Log("CVP: are equal: " + viewport.Equals(roundTrip));
 
-            Debug.Log("CVP:\n" + cp0.ToString());
-            Debug.Log("CVP:\n" + cp1.ToString());
+            Debug.Log("CVP:\n" + viewport.ToString());
+            Debug.Log("CVP:\n" + roundTrip.ToString());
         }
 
         private void Update()

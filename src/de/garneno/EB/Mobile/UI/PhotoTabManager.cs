@@ -347,8 +347,8 @@ namespace de.garneno.EB.Mobile.UI{
                 }
             });
             longPress.onLongPress.AddListener(delegate {
-                Universal.UI.DisableCGOnClick doc = deleteBtn.GetComponent<Universal.UI.DisableCGOnClick>();
-                doc.Enabled = true;
+                Universal.UI.DisableCGOnClick disableOnClick = deleteBtn.GetComponent<Universal.UI.DisableCGOnClick>();
+                disableOnClick.Enabled = true;
             });
 
             deleteBtn.onClick.AddListener(delegate {
