@@ -192,7 +192,6 @@ namespace de.garneno.EB.Mobile.EARGLE
                 string bundleSource = FindObjectOfType<LoadAssetBundlesToDevice>().assetBundleSource;
                 string url = Path.Combine(Path.Combine(bundleSource, LoadDB.staticCompany), LoadDB.staticWorkerAdressFile);
                 Debug.Log("WebService url: " + url);
-                WWWForm form = new WWWForm();
                 WWW www = new WWW(url);
                 yield return www;
                 // A failed download is asked again after the download timeout, once the connection
@@ -209,25 +208,25 @@ namespace de.garneno.EB.Mobile.EARGLE
                 // The address file is a list of "#"-separated entries of the form KEY%value. An
                 // entry that matches a key but has no "%" throws. Keys not found keep their
                 // earlier values.
-                string[] adresses = www.text.Split('#');
+                string[] entries = www.text.Split('#');
 
-                foreach (string adress in adresses)
+                foreach (string entry in entries)
                 {
-                    if (adress.Contains("SEGMENTATIONADDRESS"))
+                    if (entry.Contains("SEGMENTATIONADDRESS"))
                     {
-                        SEGMENTATION_SERVER_ADDRESS = adress.Split('%')[1];
+                        SEGMENTATION_SERVER_ADDRESS = entry.Split('%')[1];
                     }
-                    else if (adress.Contains("UPLOADADDRESS"))
+                    else if (entry.Contains("UPLOADADDRESS"))
                     {
-                        UPLOAD_SERVER_ADDRESS = adress.Split('%')[1];
+                        UPLOAD_SERVER_ADDRESS = entry.Split('%')[1];
                     }
-                    else if (adress.Contains("SEGMENTATIONPORT"))
+                    else if (entry.Contains("SEGMENTATIONPORT"))
                     {
-                        SEGMENTATION_SERVER_PORT = adress.Split('%')[1];
+                        SEGMENTATION_SERVER_PORT = entry.Split('%')[1];
                     }
-                    else if (adress.Contains("UPLOADPORT"))
+                    else if (entry.Contains("UPLOADPORT"))
                     {
-                        UPLOAD_SERVER_PORT = adress.Split('%')[1];
+                        UPLOAD_SERVER_PORT = entry.Split('%')[1];
                     }
                 }
 
@@ -249,7 +248,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             }
         }
 
-        public void InitWorker(Image galleryForeground, Image galleryBackground, Canvas[] uiCanvases, Transform arCam, float camHeight, EARGLECam eARGLECam,
+        public void InitWorker(Image galleryForeground, Image galleryBackground, Canvas[] uiCanvases, Transform arCam, float camHeight, EARGLECam eargleCam,
             bool fromScreenshot = true)
         {
             Debug.Log("Init worker");
@@ -257,7 +256,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             this.galleryForeground = galleryForeground;
             this.galleryBackground = galleryBackground;
             this.uiCanvases = uiCanvases;
-            eargleCam = eARGLECam;
+            this.eargleCam = eargleCam;
             showBtn.interactable = false;
             this.camHeight = camHeight;
             SetHeightIndicator(camHeight);
@@ -301,7 +300,7 @@ namespace de.garneno.EB.Mobile.EARGLE
                 arf.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             }
 
-            arf.aspectRatio = (float) this.screenshot.width / (float) this.screenshot.height;
+            arf.aspectRatio = (float) this.screenshot.width / this.screenshot.height;
             
             previewImg.sprite = Sprite.Create(
                                                 this.screenshot,
@@ -334,11 +333,11 @@ namespace de.garneno.EB.Mobile.EARGLE
         {
             if (Status == PhotoTabManager.Status.READY)
             {
-                AspectRatioFitter mainART = galleryForeground.GetComponent<AspectRatioFitter>();
-                mainART.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
+                AspectRatioFitter arf = galleryForeground.GetComponent<AspectRatioFitter>();
+                arf.aspectMode = AspectRatioFitter.AspectMode.FitInParent;
                 // The ratio is the sprite's pixel width over its pixel height, because
                 // pixelsPerUnit cancels out.
-                mainART.aspectRatio =
+                arf.aspectRatio =
                     (pictureMask.bounds.size.x * pictureMask.pixelsPerUnit) /
                     (pictureMask.bounds.size.y * pictureMask.pixelsPerUnit);
 
@@ -491,7 +490,7 @@ namespace de.garneno.EB.Mobile.EARGLE
             {
                 arf.aspectMode = AspectRatioFitter.AspectMode.HeightControlsWidth;
             }
-            arf.aspectRatio = (float) screenshot.width / (float) screenshot.height;
+            arf.aspectRatio = (float) screenshot.width / screenshot.height;
             previewImg.sprite = Sprite.Create(screenshot, new Rect(0, 0, screenshot.width, screenshot.height),
                 new Vector2(0.5f, 0.5f), 100);
             Status = PhotoTabManager.Status.IDLE;
@@ -1023,7 +1022,7 @@ namespace de.garneno.EB.Mobile.EARGLE
         /// </summary>
         private float GetOverallAvgTime(PhotoTabManager.Status status)
         {
-            float overallProgress = 0;
+            float overallAvgTime = 0;
             foreach (KeyValuePair<PhotoTabManager.Status, List<float>> loadTime in loadingTimes)
             {
                 if (loadTime.Key == status)
@@ -1031,10 +1030,10 @@ namespace de.garneno.EB.Mobile.EARGLE
                     break;
                 }
                 int count = loadTime.Value.Count;
-                overallProgress += (loadTime.Value[count - 2] + loadTime.Value[count - 1]) / 2;
+                overallAvgTime += (loadTime.Value[count - 2] + loadTime.Value[count - 1]) / 2;
             }
 
-            return overallProgress;
+            return overallAvgTime;
         }
 
         private float GetOverallProgress()
@@ -1046,16 +1045,16 @@ namespace de.garneno.EB.Mobile.EARGLE
             // current phase ends. With the seeded defaults in the order listed in InitLoadingTimes
             // (0.1, 0.1, 0.1, 1, 25, 2, 0.1; total 28.4 s), this cap during UPLOADING is 1.3 /
             // 28.4, about 0.046.
-            float overallAvgTimeTillNextPhase = GetOverallAvgTime(Status + 1) / GetOverallAvgTime();
+            float progressAtNextPhase = GetOverallAvgTime(Status + 1) / GetOverallAvgTime();
             if (Status != PhotoTabManager.Status.READY)
             {
                 // Elapsed wall time is measured against the expected total, but the result never
                 // passes the cap for the current phase. A slow phase therefore holds the bar still
                 // instead of running ahead of the real state.
                 float currentProgress = overallProcessingTime / overallAvgTime;
-                if (currentProgress > overallAvgTimeTillNextPhase)
+                if (currentProgress > progressAtNextPhase)
                 {
-                    return overallAvgTimeTillNextPhase;
+                    return progressAtNextPhase;
                 }
                 else
                 {
