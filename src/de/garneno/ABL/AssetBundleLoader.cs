@@ -86,7 +86,7 @@ namespace de.garneno.ABL
 
         public Texture2DArray GetTextureArray(string path)
         {
-            string[] bundleName = GetBundleAndName(path);
+            string[] bundleAndName = GetBundleAndName(path);
 
             if (LoadedTextureArray(path))
             {
@@ -98,7 +98,7 @@ namespace de.garneno.ABL
 
         public Texture2D GetTexture(string path)
         {
-            string[] bundleName = GetBundleAndName(path);
+            string[] bundleAndName = GetBundleAndName(path);
 
             if (LoadedTexture(path))
             {
@@ -110,10 +110,10 @@ namespace de.garneno.ABL
 
         public Sprite GetSprite(string path)
         {
-            string[] bundleName = GetBundleAndName(path);
-            if (BundleLoaded(bundleName[0]))
+            string[] bundleAndName = GetBundleAndName(path);
+            if (BundleLoaded(bundleAndName[0]))
             {
-                return loadedBundles[bundleName[0]].Bundle.LoadAsset<Sprite>(bundleName[1]);
+                return loadedBundles[bundleAndName[0]].Bundle.LoadAsset<Sprite>(bundleAndName[1]);
             }
             else
                 return null;
@@ -126,11 +126,11 @@ namespace de.garneno.ABL
         /// </summary>
         string[] GetBundleAndName(string texturePath)
         {
-            string[] bundleName = new string[2];
+            string[] bundleAndName = new string[2];
             string[] parts = texturePath.Split('/');
-            bundleName[1] = parts[parts.Length - 1];
-            bundleName[0] = texturePath.Substring(0, texturePath.Length - bundleName[1].Length - 1);
-            return bundleName;
+            bundleAndName[1] = parts[parts.Length - 1];
+            bundleAndName[0] = texturePath.Substring(0, texturePath.Length - bundleAndName[1].Length - 1);
+            return bundleAndName;
         }
 
         /// <summary>
@@ -157,14 +157,14 @@ namespace de.garneno.ABL
         /// </summary>
         public void RequestSprite(string path)
         {
-            string[] bundleName = GetBundleAndName(path);
-            if (!loadedBundles.ContainsKey(bundleName[0]))
+            string[] bundleAndName = GetBundleAndName(path);
+            if (!loadedBundles.ContainsKey(bundleAndName[0]))
             {
-                RequestBundle(bundleName[0]);
+                RequestBundle(bundleAndName[0]);
             }
             else
             {
-                loadedBundles[bundleName[0]].ResetLifetime();
+                loadedBundles[bundleAndName[0]].ResetLifetime();
             }
         }
 
@@ -178,23 +178,23 @@ namespace de.garneno.ABL
 
             if (!loadedTextureArrays.ContainsKey(path))
             {
-                string[] bundleName = GetBundleAndName(path);
+                string[] bundleAndName = GetBundleAndName(path);
                 Debug.Log("Request TextureArray: " + path);
                 // The null placeholder marks the load as pending. A second call during the wait
                 // then takes the else branch instead of starting another load.
                 loadedTextureArrays[path] = null;
-                if (!loadedBundles.ContainsKey(bundleName[0]))
+                if (!loadedBundles.ContainsKey(bundleAndName[0]))
                 {
-                    Debug.Log("Request Bundle: " + bundleName[0]);
-                    RequestBundle(bundleName[0]);
+                    Debug.Log("Request Bundle: " + bundleAndName[0]);
+                    RequestBundle(bundleAndName[0]);
                 }
                 else
                 {
-                    loadedBundles[bundleName[0]].ResetLifetime();
+                    loadedBundles[bundleAndName[0]].ResetLifetime();
                 }
                 // A missing bundle file adds no entry; dropping the placeholder lets a later
                 // request try again.
-                if (!loadedBundles.ContainsKey(bundleName[0]))
+                if (!loadedBundles.ContainsKey(bundleAndName[0]))
                 {
                     loadedTextureArrays.Remove(path);
                     yield break;
@@ -202,19 +202,19 @@ namespace de.garneno.ABL
 
                 // Loaded turns true when the create request is done. Bundle returns null until
                 // then.
-                while (!loadedBundles[bundleName[0]].Loaded)
+                while (!loadedBundles[bundleAndName[0]].Loaded)
                 {
-                    Debug.Log("Bundle '" + bundleName[0] + "' Progress: " + loadedBundles[bundleName[0]].Progress());
+                    Debug.Log("Bundle '" + bundleAndName[0] + "' Progress: " + loadedBundles[bundleAndName[0]].Progress());
                     yield return null;
                 }
 
-                while (loadedBundles[bundleName[0]].Bundle == null)
+                while (loadedBundles[bundleAndName[0]].Bundle == null)
                 {
-                    Debug.Log("Wait for Bundle: " + bundleName[0]);
+                    Debug.Log("Wait for Bundle: " + bundleAndName[0]);
                     yield return null;
                 }
                 loadedTextureArrays[path] = new LoadedAsset<Texture2DArray>(
-                    loadedBundles[bundleName[0]].Bundle, bundleName[1], defaultTextureExpireTime);
+                    loadedBundles[bundleAndName[0]].Bundle, bundleAndName[1], defaultTextureExpireTime);
             }
             else
             {
@@ -239,35 +239,35 @@ namespace de.garneno.ABL
         {
             if (!loadedTextures.ContainsKey(path))
             {
-                string[] bundleName = GetBundleAndName(path);
+                string[] bundleAndName = GetBundleAndName(path);
                 loadedTextures[path] = null;
-                if (!loadedBundles.ContainsKey(bundleName[0]))
+                if (!loadedBundles.ContainsKey(bundleAndName[0]))
                 {
-                    RequestBundle(bundleName[0]);
+                    RequestBundle(bundleAndName[0]);
                 }
                 else
                 {
-                    loadedBundles[bundleName[0]].ResetLifetime();
+                    loadedBundles[bundleAndName[0]].ResetLifetime();
                 }
-                if (!loadedBundles.ContainsKey(bundleName[0]))
+                if (!loadedBundles.ContainsKey(bundleAndName[0]))
                 {
                     loadedTextures.Remove(path);
                     yield break;
                 }
 
-                while (!loadedBundles[bundleName[0]].Loaded)
+                while (!loadedBundles[bundleAndName[0]].Loaded)
                 {
-                    Debug.Log("Bundle '" + bundleName[0] + "' Progress: " + loadedBundles[bundleName[0]].Progress());
+                    Debug.Log("Bundle '" + bundleAndName[0] + "' Progress: " + loadedBundles[bundleAndName[0]].Progress());
                     yield return null;
                 }
 
-                while (loadedBundles[bundleName[0]].Bundle == null)
+                while (loadedBundles[bundleAndName[0]].Bundle == null)
                 {
-                    Debug.Log("Wait for Bundle: " + bundleName[0]);
+                    Debug.Log("Wait for Bundle: " + bundleAndName[0]);
                     yield return null;
                 }
                 loadedTextures[path] = new LoadedAsset<Texture2D>(
-                    loadedBundles[bundleName[0]].Bundle, bundleName[1], defaultTextureExpireTime);
+                    loadedBundles[bundleAndName[0]].Bundle, bundleAndName[1], defaultTextureExpireTime);
             }
             else
             {
